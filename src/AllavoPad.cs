@@ -1,7 +1,7 @@
 /*
  * Decides whether player one is driving the menus with a gamepad, or forcePad is set. If so, the
  * D-pad Up hint becomes the game's glyph for the UseKeyItem action, rotated 90 degrees; Down and
- * Left are built at -90 and 180, but only LabelUp returns a hint. The three hint strings are a
+ * Left are built at -90 and 180; LabelUp returns the Up hint and Label the Left or Down one. The three hint strings are a
  * shared static cache, rebuilt at most once a second, that falls back to plain text whenever no
  * glyph is found. Dump is a read-out of the anchor glyph and of every binding display on screen.
  */
@@ -56,6 +56,14 @@ namespace DravaRio {
       // reuse the cache, so a changed binding can take up to a second to show.
       if (Time.unscaledTime - shownAt > 1f) { shownAt = Time.unscaledTime; Refresh(eventSystem); }
       return shown[2];
+    }
+
+    // The D-pad Left (left) or Down hint while a pad is in use, the given key text otherwise.
+    public static string Label(string keyText, bool left) {
+      MPEventSystem eventSystem = PadEventSystem();
+      if (!eventSystem) return keyText;
+      if (Time.unscaledTime - shownAt > 1f) { shownAt = Time.unscaledTime; Refresh(eventSystem); }
+      return left ? shown[1] : shown[0];
     }
 
     // The gamepad glyph sprite for an action, or null when there is none or the lookup fails.

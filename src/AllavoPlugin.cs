@@ -29,6 +29,8 @@ using UnityEngine.UI;
 using static DravaRio.AllavoExpansion;
 using static DravaRio.AllavoReactions;
 using static RoR2.Networking.GameNetworkManager;
+// The game's console registers [ConCommand] methods only from assemblies marked so.
+[assembly: HG.Reflection.SearchableAttribute.OptIn]
 namespace DravaRio
 {
     /// <summary>

@@ -247,7 +247,7 @@ namespace DravaRio
 
             // Move rows get a spiral mark and no key cap or seal. That leaves row.key and row.seal
             // null, so RefreshKeys skips them and Update counts them as done.
-            if (line.kind == TutorialRow.Move)
+            if (line.kind == TutorialRow.Tip)
             {
                 var spiral = AllavoLobby.Picture("Mark", block, AllavoLobby.Spiral(), deep);
                 AllavoLobby.Place(spiral.rectTransform, 40f, 25f, 34f, 34f);
@@ -279,7 +279,7 @@ namespace DravaRio
             if (index < count - 1)
                 AllavoLobby.Place(AllavoLobby.Box("Divider", block, new Color(0.45f, 0.30f, 0.15f, 0.2f)), 22f, rowHeight - 1f, sheetWidth - 44f, 1f);
 
-            if (line.kind != TutorialRow.Move)
+            if (line.kind != TutorialRow.Tip)
             {
                 row.seal = new GameObject("Seal", typeof(RectTransform), typeof(CanvasGroup)).GetComponent<RectTransform>();
                 row.seal.SetParent(block, false);

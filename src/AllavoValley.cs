@@ -144,6 +144,19 @@ namespace DravaRio
 
         private class Half { public Func<AllavoValleyActor> make; }
 
+        //a mod's half of a title-screen pair: the pair (pairOrder), its side (true: Naruto) and what makes its actor
+        public static void Register(string pair, bool naruto, Func<AllavoValleyActor> make)
+        {
+            if (!pairs.TryGetValue(pair, out var halves)) pairs[pair] = halves = new Half[2];
+            halves[naruto ? 0 : 1] = new Half { make = make };
+        }
+
+        /// <summary>A new actor for that half of the pair; null when the half isn't registered.</summary>
+        internal static AllavoValleyActor Make(string pair, bool naruto)
+        {
+            return pairs.TryGetValue(pair, out var halves) && halves[naruto ? 0 : 1] is Half half ? half.make() : null;
+        }
+
         /// <summary>The title screen's lab verbs, from chat: clash (now), next (the next pair), probe,
         /// statues x,y,distance,tall,yaw,buried,apart (place the statues), perch scale,
         /// thrust side,state,seconds,holdAt[,growth,scale], reach ballReach,stopGap,

@@ -8,7 +8,6 @@
  * back before the next rebuild.
  */
 using BepInEx.Configuration;
-using DravaRio.Nemesis;
 using RoR2;
 using RoR2.Skills;
 using RoR2.UI;

@@ -213,7 +213,7 @@ namespace DravaRio.FinalValley {
         /// Sets the day stage's main and boss tracks by name. A name the game doesn't know
         /// warns and falls back to the fallback stage's track.
         /// </summary>
-        internal static void SetMusic(string main, string boss, SceneDef fallback) {
+        internal static void SetMusic(string main, string boss, SceneDef fallback = null) {
             // A null or empty name skips the lookup and gives no warning, so blank settings
             // quietly use the fallback.
             var mainTrack = string.IsNullOrEmpty(main) ? null : MusicTrackCatalog.FindMusicTrackDef(main.Trim());

@@ -378,8 +378,12 @@ namespace DravaRio.FinalValley
             group = GetComponent<BossGroup>();
         }
 
+        // the rival takes the fight elsewhere in the Valley: its body and the duel (with the reward's drop point) move there
         internal void MoveTo(Vector3 at)
         {
+            transform.position = at;
+            var body = rivalMaster ? rivalMaster.GetBody() : null;
+            if (body) body.transform.position = at + Vector3.up;
         }
 
         private void Start()

@@ -1,0 +1,54 @@
+// Stand-in for UnityEngine's AssetBundle (the engine): a bundle file that exists loads; the blank placeholder files hold no assets.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public sealed class AssetBundle : Object
+    {
+        static readonly List<AssetBundle> loaded = new List<AssetBundle>();
+        readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        readonly List<string> scenes = new List<string>();
+        string path;
+
+        AssetBundle() { }
+        static AssetBundle() { StandIn.Engine.onReset += loaded.Clear; }
+
+        // Null for a missing file, or for a file whose bundle is already loaded (as Unity refuses a second load).
+        public static AssetBundle LoadFromFile(string path)
+        {
+            if (string.IsNullOrEmpty(path) || !File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
+            string full = Path.GetFullPath(path);
+            loaded.RemoveAll(b => !b);
+            if (loaded.Any(b => b.path == full)) { Debug.LogError("The AssetBundle '" + path + "' can't be loaded because another AssetBundle with the same files is already loaded."); return null; }
+            var bundle = new AssetBundle { path = full, name = Path.GetFileName(path) };
+            loaded.Add(bundle);
+            return bundle;
+        }
+
+        // The game side (or a test) puts an asset or a scene path in a loaded bundle.
+        public void Add(string assetName, Object asset) => assets[assetName] = asset;
+        public void AddScene(string scenePath) => scenes.Add(scenePath);
+
+        public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
+        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
+        public Object LoadAsset(string name, Type type)
+        {
+            if (name == null) return null;
+            var hit = assets.FirstOrDefault(kv => (kv.Key.Equals(name, StringComparison.OrdinalIgnoreCase) || Path.GetFileNameWithoutExtension(kv.Key).Equals(name, StringComparison.OrdinalIgnoreCase)) && type.IsInstanceOfType(kv.Value) && kv.Value);
+            return hit.Value;
+        }
+        public T[] LoadAllAssets<T>() where T : Object => assets.Values.OfType<T>().Where(a => a).ToArray();
+        public string[] GetAllAssetNames() => assets.Keys.ToArray();
+        public string[] GetAllScenePaths() => scenes.ToArray();
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects) foreach (var a in assets.Values) if (a) DestroyImmediate(a);
+            loaded.Remove(this);
+            DestroyImmediate(this);
+        }
+    }
+}

@@ -1,0 +1,128 @@
+// Stand-in for UnityEngine's coroutine types (the engine): Coroutine, yield instructions, AsyncOperation.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset() { }
+    }
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        float until = -1f;
+        public float waitTime { get; set; }
+        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (until < 0f) until = Time.realtimeSinceStartup + waitTime;
+                if (Time.realtimeSinceStartup < until) return true;
+                until = -1f;
+                return false;
+            }
+        }
+    }
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => !predicate();
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        bool done;
+        public bool allowSceneActivation = true;
+        public float progress => done ? 1f : 0f;
+        public bool isDone => done;
+        public int priority { get; set; }
+        public event Action<AsyncOperation> completed
+        {
+            add { if (done) value(this); else onDone += value; }
+            remove => onDone -= value;
+        }
+        Action<AsyncOperation> onDone;
+        internal void Finish() { if (done) return; done = true; onDone?.Invoke(this); }
+    }
+
+    // A running coroutine: a stack of enumerators and what it waits for.
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal enum Phase { Update, Fixed, EndOfFrame }
+        internal readonly MonoBehaviour owner;
+        internal readonly IEnumerator root;
+        readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal bool done;
+        internal Phase phase;
+        float resumeAt;
+        Coroutine waitFor;
+        AsyncOperation waitOp;
+
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            this.owner = owner; root = routine; stack.Push(routine);
+        }
+        internal void Stop() { done = true; stack.Clear(); }
+
+        // Whether the coroutine may resume in the given phase now.
+        internal bool Ready(Phase p)
+        {
+            if (done || p != phase) return false;
+            if (Time.time < resumeAt) return false;
+            if (waitFor != null && !waitFor.done) return false;
+            if (waitOp != null && !waitOp.isDone) return false;
+            return true;
+        }
+
+        // Runs the routine until its next yield.
+        internal void Advance()
+        {
+            phase = Phase.Update; resumeAt = 0f; waitFor = null; waitOp = null;
+            while (!done && stack.Count > 0)
+            {
+                var top = stack.Peek();
+                bool more;
+                try { more = top.MoveNext(); }
+                catch (Exception e) { Debug.LogException(e); Finish(); return; }
+                if (done) return;
+                if (!more) { stack.Pop(); continue; }
+                var y = top.Current;
+                switch (y)
+                {
+                    case null: return;
+                    case WaitForSeconds w: resumeAt = Time.time + w.seconds; return;
+                    case WaitForFixedUpdate _: phase = Phase.Fixed; return;
+                    case WaitForEndOfFrame _: phase = Phase.EndOfFrame; return;
+                    case Coroutine c: waitFor = c; return;
+                    case AsyncOperation op: waitOp = op; if (op.isDone) continue; return;
+                    case IEnumerator e:
+                        stack.Push(e);
+                        if (e is CustomYieldInstruction ci) { if (!ci.keepWaiting) stack.Pop(); else return; }
+                        continue;
+                    default: return;
+                }
+            }
+            if (stack.Count == 0) Finish();
+        }
+        void Finish()
+        {
+            done = true; stack.Clear();
+            owner.coroutines.Remove(this);
+        }
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in for UnityEngine's Time (the engine): clocks advanced by StandIn.Engine.Step.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        public static float time { get; internal set; }
+        public static float deltaTime { get; internal set; }
+        public static float unscaledTime { get; internal set; }
+        public static float unscaledDeltaTime { get; internal set; }
+        public static float fixedTime { get; internal set; }
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float realtimeSinceStartup { get; internal set; }
+        public static float timeScale { get; set; } = 1f;
+        public static int frameCount { get; internal set; }
+
+        internal static void ResetClock()
+        {
+            time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = realtimeSinceStartup = 0f;
+            frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f;
+        }
+    }
+}
