@@ -44,7 +44,7 @@ namespace DravaRio
             scene.Open(nar, "NarutoSixPathsBody", where, false);
             scene.Open(sas, "SasukeRinneganBody", scene.sasukeMark, false);
             foreach (var w in scene.watchers)
-                scene.Open(w.Key, BodyCatalog.GetBodyName(w.Key.bodyIndex), w.Value, true);
+                scene.Open(w.Key, Allavo.NameOf(w.Key.bodyIndex), w.Value, true);
         }
 
         // Every other player's Naruto and Sasuke join the moment.
@@ -60,7 +60,7 @@ namespace DravaRio
                 var id = master ? master.GetComponent<NetworkIdentity>() : null;
                 if (!body || !id || body == naruto || body == sasuke)
                     continue;
-                var name = BodyCatalog.GetBodyName(body.bodyIndex);
+                var name = Allavo.NameOf(body.bodyIndex);
                 if (name == "NarutoSixPathsBody" || name == "SasukeRinneganBody")
                     found.Add(new KeyValuePair<uint, CharacterBody>(id.netId.Value, body));
             }
@@ -70,7 +70,7 @@ namespace DravaRio
             int l = 0, r = 0;
             foreach (var w in found)
             {
-                bool onLeft = BodyCatalog.GetBodyName(w.Value.bodyIndex) == "NarutoSixPathsBody";
+                bool onLeft = Allavo.NameOf(w.Value.bodyIndex) == "NarutoSixPathsBody";
                 var at = onLeft ? anchor - right * (1.9f * ++l) : sasukeMark + right * (1.9f * ++r);
                 watchers[w.Value] = Allavo.Ground(at, 2f, 4f);
             }
@@ -152,7 +152,7 @@ namespace DravaRio
         {
             if (!body)
                 return false;
-            var type = AllavoEntrance.StateOf(BodyCatalog.GetBodyName(body.bodyIndex));
+            var type = AllavoEntrance.StateOf(Allavo.NameOf(body.bodyIndex));
             var machine = EntityStateMachine.FindByCustomName(body.gameObject, "Body");
             if (!machine || type == null)
                 return false;

@@ -98,14 +98,14 @@ namespace DravaRio
             CharacterBody body = master.GetBody();
             if (body)
             {
-                return BodyCatalog.GetBodyName(body.bodyIndex);
+                return Allavo.NameOf(body.bodyIndex);
             }
             if (master.bodyPrefab)
             {
-                return master.bodyPrefab.name;
+                return Allavo.NameOf(master.bodyPrefab);
             }
             NetworkUser user = master.playerCharacterMasterController ? master.playerCharacterMasterController.networkUser : null;
-            return user && user.bodyIndexPreference != BodyIndex.None ? BodyCatalog.GetBodyName(user.bodyIndexPreference) : null;
+            return user && user.bodyIndexPreference != BodyIndex.None ? Allavo.NameOf(user.bodyIndexPreference) : null;
         }
 
         private static void FindPair(out CharacterMaster naruto, out CharacterMaster sasuke)
@@ -148,7 +148,7 @@ namespace DravaRio
             {
                 return true;
             }
-            string character = BodyCatalog.GetBodyName(body.bodyIndex);
+            string character = Allavo.NameOf(body.bodyIndex);
             if (character != Naruto && character != Sasuke)
             {
                 return false;
@@ -273,7 +273,7 @@ namespace DravaRio
         private static void Test(ConCommandArgs args)
         {
             CharacterBody body = args.senderBody;
-            string own = body ? BodyCatalog.GetBodyName(body.bodyIndex) : null;
+            string own = body ? Allavo.NameOf(body.bodyIndex) : null;
             if (own != Naruto && own != Sasuke)
             {
                 Debug.Log("allavo_entrance: play Naruto (Six Paths) or Sasuke (Rinnegan)");
@@ -304,7 +304,7 @@ namespace DravaRio
 
         private static CharacterMaster TestAlly(CharacterBody body, string character, float aside)
         {
-            GameObject prefab = MasterCatalog.FindMasterPrefab(character.Replace("Body", "MonsterMaster"));
+            GameObject prefab = Allavo.OwnMasterPrefab(character);
             if (!prefab)
             {
                 Debug.Log("allavo_entrance: " + character + " isn't loaded (is its mod installed?)");

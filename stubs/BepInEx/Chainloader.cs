@@ -25,6 +25,8 @@ namespace BepInEx.Bootstrap
         {
             Paths.SetRoot(Path.Combine(root, "BepInEx"));
             Directory.CreateDirectory(Paths.ConfigPath);
+            // The game is up (its own content and assets loaded) before the loader wakes the plug-ins.
+            StandIn.GameAssets.Register();
             log ??= Logging.Logger.CreateLogSource("BepInEx");
             BaseUnityPlugin.locationOf = t => locations.TryGetValue(t.Assembly, out var at) ? at : null;
 

@@ -48,6 +48,7 @@ namespace RoR2BepInExPack
         public static class RoR2_Base_dampcave
         {
             public const string dccsDampCaveMonsters_asset = "RoR2/Base/dampcave/dccsDampCaveMonsters.asset";
+            public const string dpDampCaveMonsters_asset = "RoR2/Base/dampcave/dpDampCaveMonsters.asset";
         }
         public static class RoR2_Base_foggyswamp
         {
@@ -56,6 +57,7 @@ namespace RoR2BepInExPack
         public static class RoR2_Base_frozenwall
         {
             public const string dccsFrozenWallMonsters_asset = "RoR2/Base/frozenwall/dccsFrozenWallMonsters.asset";
+            public const string dpFrozenWallMonsters_asset = "RoR2/Base/frozenwall/dpFrozenWallMonsters.asset";
         }
         public static class RoR2_Base_GoldChest
         {
@@ -161,6 +163,7 @@ namespace RoR2BepInExPack
         public static class RoR2_Base_wispgraveyard
         {
             public const string dccsWispGraveyardMonsters_asset = "RoR2/Base/wispgraveyard/dccsWispGraveyardMonsters.asset";
+            public const string dpWispGraveyardMonsters_asset = "RoR2/Base/wispgraveyard/dpWispGraveyardMonsters.asset";
         }
         public static class RoR2_DLC1_OptionPickup
         {

@@ -9,8 +9,9 @@ namespace RoR2
 {
     public class CharacterBody : NetworkBehaviour
     {
+        // NonLethal: damage leaves the body at 1 health at least (the rival boss holds it while bars remain).
         [Flags]
-        public enum BodyFlags : uint { None = 0, IgnoreFallDamage = 1, ImmuneToExecutes = 16 }
+        public enum BodyFlags : uint { None = 0, IgnoreFallDamage = 1, ImmuneToExecutes = 16, NonLethal = 0x800000 }
 
         [Serializable]
         public class TimedBuff { public BuffIndex buffIndex; public float timer; }

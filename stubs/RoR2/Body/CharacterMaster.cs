@@ -64,6 +64,7 @@ namespace RoR2
             return Respawn(ref args);
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public CharacterBody Respawn(ref RespawnArgs args)
         {
             DestroyBody();

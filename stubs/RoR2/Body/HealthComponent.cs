@@ -33,7 +33,8 @@ namespace RoR2
 
             float before = health;
             float dealt = Mathf.Max(0f, damageInfo.damage * (damageInfo.crit ? 2f : 1f));
-            float floor = (damageInfo.damageType.damageType & DamageType.NonLethal) != 0 ? 1f : 0f;
+            float floor = (damageInfo.damageType.damageType & DamageType.NonLethal) != 0
+                || (b && (b.bodyFlags & CharacterBody.BodyFlags.NonLethal) != 0) ? 1f : 0f;
             health = Mathf.Max(Mathf.Min(floor, before), before - dealt);
             var report = new DamageReport(damageInfo, this, dealt, before);
             GlobalEventManager.RaiseDamageDealt(report);

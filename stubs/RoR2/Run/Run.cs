@@ -92,7 +92,7 @@ namespace RoR2
         // A player's master (kept across stages) with its body standing at the origin.
         public CharacterMaster AddPlayer(NetworkUser user, GameObject bodyPrefab)
         {
-            var go = new GameObject("PlayerMaster");
+            var go = new GameObject("PlayerMaster", typeof(NetworkIdentity));
             DontDestroyOnLoad(go);
             go.AddComponent<Inventory>();
             var master = go.AddComponent<CharacterMaster>();
@@ -101,6 +101,7 @@ namespace RoR2
             var controller = go.AddComponent<PlayerCharacterMasterController>();
             controller.networkUser = user;
             if (user) user.master = master;
+            NetworkServer.Spawn(go);
             master.SpawnBody(Vector3.zero, Quaternion.identity);
             return master;
         }

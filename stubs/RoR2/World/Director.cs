@@ -265,15 +265,18 @@ namespace RoR2
                 case DirectorPlacementRule.PlacementMode.Approximate:
                 case DirectorPlacementRule.PlacementMode.ApproximateSimple:
                 case DirectorPlacementRule.PlacementMode.NearestNode:
+                default:
                 {
+                    // A mode this build doesn't name (e.g. 6) places at the nearest free node, as NearestNode.
+                    bool nearest = rule.placementMode != DirectorPlacementRule.PlacementMode.Approximate && rule.placementMode != DirectorPlacementRule.PlacementMode.ApproximateSimple;
                     var target = rule.targetPosition;
                     if (graph)
                     {
                         var nodes = Candidates(graph, card).Select(n => (n, p: graph.GetNodePosition(n, out var v) ? v : target)).ToList();
-                        if (rule.placementMode != DirectorPlacementRule.PlacementMode.NearestNode)
+                        if (!nearest)
                             nodes = nodes.Where(x => { float d = Vector3.Distance(x.p, target); return d >= rule.minDistance && d <= Mathf.Max(rule.minDistance, rule.maxDistance); }).ToList();
                         if (nodes.Count == 0) return null;
-                        var pick = rule.placementMode == DirectorPlacementRule.PlacementMode.NearestNode
+                        var pick = nearest
                             ? nodes.OrderBy(x => (x.p - target).sqrMagnitude).First() : nodes[rng.RangeInt(0, nodes.Count)];
                         node = pick.n; at = pick.p;
                     }
@@ -295,8 +298,6 @@ namespace RoR2
                     graph.GetNodePosition(node, out at);
                     break;
                 }
-                default:
-                    return null;
             }
 
             // Placed exactly: upright; on a node: turned any way about the vertical.
