@@ -44,6 +44,7 @@ namespace Sibling
             model.AddComponent<CharacterModel>();
             body.AddComponent<CharacterBody>().baseNameToken = name.ToUpperInvariant() + "_NAME";
             body.AddComponent<ModelLocator>().modelTransform = model.transform;
+            body.AddComponent<HealthComponent>();
 
             var master = Prefab(name.Replace("Body", "MonsterMaster"));
             master.AddComponent<CharacterMaster>().bodyPrefab = body;

@@ -262,9 +262,6 @@ namespace DravaRio.Tests
             TheGame.Run("run_end");
             TheGame.Run("choose NarutoSixPathsBody");
             TheGame.Scene("zfinalvalley");
-            // The example's bodies are bare: this one gets the health every body of the game has.
-            var body = StandIn.Game.user.cachedBody;
-            if (!body.healthComponent) body.gameObject.AddComponent<HealthComponent>().health = 100f;
             return new GameObject("HUDSimple").AddComponent<HUD>();
         }
 

@@ -36,14 +36,13 @@ namespace DravaRio.Tests
             }
         }
 
-        // A run as NarutoSixPaths (a bare example body: it gets the health and hands a survivor has), on the plains.
+        // A run as NarutoSixPaths (the example body gets the hands a survivor has: an interactor), on the plains.
         public static CharacterBody Start(RuleBook book = null)
         {
             TheGame.Run("run_end");
             Run.Begin(Allavo.OwnBodyPrefab(Allavo.NarutoSixPaths), ruleBook: book);
             TheGame.Scene("golemplains");
             var body = Player.GetBody();
-            body.gameObject.AddComponent<HealthComponent>();
             body.gameObject.AddComponent<Interactor>();
             return body;
         }

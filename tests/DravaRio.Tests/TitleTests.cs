@@ -333,9 +333,7 @@ namespace DravaRio.Tests
             try
             {
                 var rig = StandIn.Game.user.cameraRigController;
-                // A player the game can hurt (the example's bodies carry no health of their own).
                 var player = StandIn.Game.user.cachedBody;
-                player.gameObject.AddComponent<HealthComponent>().health = 100f;
                 foreach (bool byStop in new[] { true, false })
                 {
                     var boss = UnityEngine.Object.Instantiate(Allavo.OwnBodyPrefab(Allavo.SasukeRinnegan)).GetComponent<CharacterBody>();

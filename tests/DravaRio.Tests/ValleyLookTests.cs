@@ -110,7 +110,6 @@ namespace DravaRio.Tests
             var body = Player;
             if (!body.GetComponent<CharacterMotor>()) body.gameObject.AddComponent<CharacterMotor>().isGrounded = true;
             if (!body.GetComponent<Interactor>()) body.gameObject.AddComponent<Interactor>();
-            if (!body.healthComponent) body.gameObject.AddComponent<HealthComponent>();
             return body;
         }
 

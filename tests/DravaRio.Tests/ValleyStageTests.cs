@@ -22,12 +22,11 @@ namespace DravaRio.Tests
         static object Call(string type, string name, params object[] args) => ((MethodInfo)M(type, name)).Invoke(null, args);
         static GameObject[] Named(string prefix) => UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name.StartsWith(prefix) && g.activeInHierarchy).ToArray();
         static CharacterBody Player => PlayerCharacterMasterController.instances[0].master.GetBody();
-        // The example's bodies come bare: the player's gets the motor and health a survivor has.
+        // The example's bodies come without a motor: the player's gets the one a survivor has.
         static CharacterBody Survivor()
         {
             var body = Player;
             if (!body.characterMotor) body.gameObject.AddComponent<CharacterMotor>();
-            if (!body.healthComponent) body.gameObject.AddComponent<HealthComponent>();
             return body;
         }
 
@@ -157,13 +156,11 @@ namespace DravaRio.Tests
         static CharacterMaster[] Monsters => CharacterMaster.readOnlyInstancesList.Where(m => m && m.teamIndex == TeamIndex.Monster).ToArray();
         static void Kill(CharacterBody body) => body.healthComponent.TakeDamage(new DamageInfo { damage = 1e9f, position = body.transform.position });
 
-        // The example's Naruto body as a fighter's is, with its health (the rival's bars need it from the start); taken back after.
+        // A fight of the example's rival, whose run ends after.
         static void WithHealth(Action test)
         {
-            var prefab = Allavo.OwnBodyPrefab(Allavo.NarutoSixPaths);
-            var lent = prefab.GetComponent<HealthComponent>() ? null : prefab.AddComponent<HealthComponent>();
             try { test(); }
-            finally { if (lent) UnityEngine.Object.DestroyImmediate(lent); TheGame.Run("run_end"); }
+            finally { TheGame.Run("run_end"); }
         }
         // Blow after blow (its guard takes the edge off each) until the rival, bar by bar, has fallen.
         static string Defeat(CharacterMaster rival) => TheGame.Printed(() =>
