@@ -199,8 +199,9 @@ namespace UnityEngine
             if (destroyed || dying) return;
             dying = true;
             bool wasActive = activeInHierarchy;
-            foreach (var ch in transform.children.ToArray()) ch.gameObject.DestroyNow();
+            // Its own components go first, so their OnDestroy still finds the children.
             foreach (var c in components.ToArray()) c.DestroyComponent(wasActive);
+            foreach (var ch in transform.children.ToArray()) ch.gameObject.DestroyNow();
             transform.DetachFromParent();
             destroyed = true;
             all.Remove(this);

@@ -211,7 +211,10 @@ namespace DravaRio.Tests
                 TheGame.Run("fv_look");
                 Assert.True(Vector3.Distance(pinned, sounds[0].gameObject.transform.position) < 0.01f);
                 File.WriteAllText(Cfg, saved);
+                AkSoundEngine.posted.Clear();
                 TheGame.Run("run_end");
+                // Leaving stops the three sounds on their emitters and unloads the bank.
+                Assert.Equal(3, AkSoundEngine.posted.Count(e => e.StartsWith("Stop_DLC4_Stages")));
                 Assert.False(AkBankManager.IsLoaded("DLC4_Stages"));
             }
             finally { File.WriteAllText(Cfg, saved); TheGame.Run("fv_look"); TheGame.Run("run_end"); }
