@@ -1,4 +1,4 @@
-// The start (issue 9): the loader wakes DravaRio beside the example, settings, console commands, Update, the title valley.
+// The start (issue 9): the loader wakes DravaRio beside the example, settings, console commands, Update (the title valley: TitleTests).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -74,15 +74,6 @@ namespace DravaRio.Tests
                 Assert.Equal(five, updates);
             }
             finally { harmony.UnpatchAll("tests.start.update"); }
-        }
-
-        [Fact]
-        public void TheTitleOpensTheValleyWithTheExamplesPair()
-        {
-            TheGame.Scene("title");
-            TheGame.Wait(1f);
-            Assert.True(AllavoValleyStage.current);
-            Assert.Equal(AllavoValley.SixPaths, AllavoValleyStage.current.PairName);
         }
     }
 }

@@ -185,7 +185,7 @@ namespace DravaRio.Tests
             var rival = Assert.Single(Monsters);
             Assert.EndsWith("NarutoSixPathsMonsterMaster(Clone)", rival.name);
             // a rival takes the fight elsewhere in the valley: the duel and its rival move there
-            AllavoArena.current.moveDuel(new Vector3(30f, 0f, -40f));
+            AllavoArena.current.MoveDuel(new Vector3(30f, 0f, -40f));
             Assert.Equal(new Vector3(30f, 0f, -40f), Named("FinalValleyDuel(Clone)").Single().transform.position);
             Assert.Equal(new Vector3(30f, 1f, -40f), rival.GetBody().transform.position);
             string said = Defeat(rival);
