@@ -61,7 +61,7 @@ namespace Sibling
         }
 
         // A networked prefab with nothing else yet (kept asleep by PrefabAPI) that the parts are then added to.
-        static GameObject Prefab(string name)
+        public static GameObject Prefab(string name)
         {
             var blank = new GameObject(name, typeof(NetworkIdentity));
             var prefab = blank.InstantiateClone(name);
@@ -69,7 +69,7 @@ namespace Sibling
             return prefab;
         }
 
-        class Content : IContentPackProvider
+        public class Content : IContentPackProvider
         {
             readonly ContentPack pack;
             public Content(ContentPack pack) => this.pack = pack;

@@ -32,8 +32,6 @@ namespace StandIn
                 ("_Cull", ShaderPropertyType.Float)));
             // The game's own Rewired actions (its ids) that the UI and mods read by id or name.
             foreach (var (id, action) in new[] { (4, "Jump"), (6, "Equipment"), (15, "UICancel"), (31, "UISubmitAlt") }) Rewired.ReInput.mapping.AddAction(id, action);
-            // The game's own content pack (its expansion), gathered with the mods' packs.
-            ContentManager.collectContentPackProviders += add => add(new GamePack());
             ContentManager.Load();
             Language.SetCurrentLanguage("en");
             RoR2Application.Boot();
@@ -164,25 +162,6 @@ namespace StandIn
             if (player.controllers.Joysticks.Count == 0) player.controllers.AddController(Rewired.ReInput.controllers.AddJoystick("Gamepad"), true);
             int element = int.Parse(what, CultureInfo.InvariantCulture);
             foreach (var joystick in player.controllers.Joysticks) joystick.PressElement(element);
-        }
-
-        // The game's own pack: its first expansion (DLC1) with its On and Off icons.
-        sealed class GamePack : IContentPackProvider
-        {
-            public string identifier => "RoR2.DLC1";
-            public System.Collections.IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args) { yield break; }
-            public System.Collections.IEnumerator GenerateContentPackAsync(GetContentPackAsyncArgs args)
-            {
-                var dlc1 = ScriptableObject.CreateInstance<RoR2.ExpansionManagement.ExpansionDef>();
-                dlc1.name = "DLC1";
-                dlc1.nameToken = "DLC1_NAME";
-                dlc1.iconSprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
-                dlc1.disabledIconSprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
-                args.output.identifier = identifier;
-                args.output.expansionDefs.Add(new[] { dlc1 });
-                yield break;
-            }
-            public System.Collections.IEnumerator FinalizeAsync(FinalizeAsyncArgs args) { yield break; }
         }
     }
 }

@@ -68,6 +68,13 @@ namespace StandIn
             // The monsters' masters and bodies are the game's own content too (found by name in the catalogs).
             provider.pack.masterPrefabs.Add(monsters.Values.Where(c => c).Select(c => c.prefab).ToArray());
             provider.pack.bodyPrefabs.Add(monsters.Values.Where(c => c).Select(c => c.prefab.GetComponent<CharacterMaster>().bodyPrefab).ToArray());
+            // Its first expansion (DLC1), with its On and Off icons.
+            var dlc1 = ScriptableObject.CreateInstance<RoR2.ExpansionManagement.ExpansionDef>();
+            dlc1.name = "DLC1";
+            dlc1.nameToken = "DLC1_NAME";
+            dlc1.iconSprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
+            dlc1.disabledIconSprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
+            provider.pack.expansionDefs.Add(new[] { dlc1 });
             ContentManager.collectContentPackProviders += add => add(provider);
 
             Addressables.Register(Paths.RoR2_Base_Common.Director_prefab, Director(true));
@@ -252,7 +259,7 @@ namespace StandIn
             typeof(SceneInfo).GetField("groundNodesAsset", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(info, graph);
         }
 
-        // The game's own content pack: its stages, music and items.
+        // The game's own content pack: its stages, music, items, monsters and expansion.
         class Provider : IContentPackProvider
         {
             public readonly ContentPack pack = new ContentPack();

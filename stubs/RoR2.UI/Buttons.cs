@@ -141,9 +141,6 @@ namespace RoR2.UI
 
 namespace RoR2.HudOverlay
 {
-    // Holds the HUD overlays opened through it (nothing is drawn).
-    public static class HudOverlayManager
-    {
-        public static readonly List<GameObject> overlays = new List<GameObject>();
-    }
+    // src only opens this namespace, which needs one type to exist in the assembly.
+    public static class HudOverlayManager { }
 }

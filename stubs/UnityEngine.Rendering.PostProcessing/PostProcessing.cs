@@ -15,7 +15,6 @@ namespace UnityEngine.Rendering.PostProcessing
         public static implicit operator T(ParameterOverride<T> prop) => prop.value;
     }
     [Serializable] public sealed class FloatParameter : ParameterOverride<float> { }
-    [Serializable] public sealed class IntParameter : ParameterOverride<int> { }
     [Serializable] public sealed class BoolParameter : ParameterOverride<bool> { }
     [Serializable] public sealed class ColorParameter : ParameterOverride<Color> { }
     [Serializable] public sealed class Vector4Parameter : ParameterOverride<Vector4> { }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's coroutine types (the engine): Coroutine, yield instructions, AsyncOperation.
+// Stand-in for UnityEngine's coroutine types (the engine): Coroutine and the yield instructions.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public class YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal readonly float seconds;
@@ -37,33 +36,11 @@ namespace UnityEngine
             }
         }
     }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public class AsyncOperation : YieldInstruction
-    {
-        bool done;
-        public bool allowSceneActivation = true;
-        public float progress => done ? 1f : 0f;
-        public bool isDone => done;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed
-        {
-            add { if (done) value(this); else onDone += value; }
-            remove => onDone -= value;
-        }
-        Action<AsyncOperation> onDone;
-        internal void Finish() { if (done) return; done = true; onDone?.Invoke(this); }
-    }
 
     // A running coroutine: a stack of enumerators and what it waits for.
     public sealed class Coroutine : YieldInstruction
     {
-        internal enum Phase { Update, Fixed, EndOfFrame }
+        internal enum Phase { Update, EndOfFrame }
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator root;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
@@ -71,7 +48,6 @@ namespace UnityEngine
         internal Phase phase;
         float resumeAt;
         Coroutine waitFor;
-        AsyncOperation waitOp;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -85,14 +61,13 @@ namespace UnityEngine
             if (done || p != phase) return false;
             if (Time.time < resumeAt) return false;
             if (waitFor != null && !waitFor.done) return false;
-            if (waitOp != null && !waitOp.isDone) return false;
             return true;
         }
 
         // Runs the routine until its next yield.
         internal void Advance()
         {
-            phase = Phase.Update; resumeAt = 0f; waitFor = null; waitOp = null;
+            phase = Phase.Update; resumeAt = 0f; waitFor = null;
             while (!done && stack.Count > 0)
             {
                 var top = stack.Peek();
@@ -106,10 +81,8 @@ namespace UnityEngine
                 {
                     case null: return;
                     case WaitForSeconds w: resumeAt = Time.time + w.seconds; return;
-                    case WaitForFixedUpdate _: phase = Phase.Fixed; return;
                     case WaitForEndOfFrame _: phase = Phase.EndOfFrame; return;
                     case Coroutine c: waitFor = c; return;
-                    case AsyncOperation op: waitOp = op; if (op.isDone) continue; return;
                     case IEnumerator e:
                         stack.Push(e);
                         if (e is CustomYieldInstruction ci) { if (!ci.keepWaiting) stack.Pop(); else return; }

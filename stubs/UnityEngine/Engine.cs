@@ -46,7 +46,6 @@ namespace StandIn
                 Time.deltaTime = Time.fixedDeltaTime;
                 StartPending();
                 Each(mb => MonoBehaviour.Call(mb, "FixedUpdate"));
-                Resume(Coroutine.Phase.Fixed);
             }
             Time.time = Time.fixedTime + fixedAccumulator;
             Time.deltaTime = dt * Time.timeScale;

@@ -18,6 +18,7 @@ using RoR2.Skills;
 using RoR2.UI;
 using UnityEngine;
 using UnityEngine.Networking;
+using Sibling;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -43,13 +44,13 @@ namespace DravaRio.Tests
             Allavo.RegisterPart<CoreHalfA>(combo.id, combo.a);
             Allavo.RegisterPart<CoreHalfB>(combo.id, combo.b);
             pack.entityStateTypes.Add(new[] { typeof(CoreHalfA), typeof(CoreHalfB), typeof(CoreCast) });
-            ContentManager.collectContentPackProviders += add => add(new Content(pack));
+            ContentManager.collectContentPackProviders += add => add(new ExamplePlugin.Content(pack));
         }
 
         static void Character(ContentPack pack, string id, SkillDef cast)
         {
             string name = Allavo.OwnNamePrefix + id;
-            var body = Prefab(name);
+            var body = ExamplePlugin.Prefab(name);
             body.AddComponent<CharacterBody>().baseNameToken = name.ToUpperInvariant() + "_NAME";
             body.AddComponent<HealthComponent>();
             body.AddComponent<TeamComponent>();
@@ -62,30 +63,12 @@ namespace DravaRio.Tests
             GenericSkill Skill() { var s = body.AddComponent<GenericSkill>(); s.skillDef = cast; return s; }
             skills.primary = Skill(); skills.secondary = Skill(); skills.utility = Skill(); skills.special = Skill();
 
-            var master = Prefab(name.Replace("Body", "MonsterMaster"));
+            var master = ExamplePlugin.Prefab(name.Replace("Body", "MonsterMaster"));
             master.AddComponent<CharacterMaster>().bodyPrefab = body;
             master.AddComponent<BaseAI>();
             pack.bodyPrefabs.Add(new[] { body });
             pack.masterPrefabs.Add(new[] { master });
             Allavo.RegisterCharacter(id, _ => false, null);
-        }
-
-        static GameObject Prefab(string name)
-        {
-            var blank = new GameObject(name, typeof(NetworkIdentity));
-            var prefab = blank.InstantiateClone(name);
-            DestroyImmediate(blank);
-            return prefab;
-        }
-
-        class Content : IContentPackProvider
-        {
-            readonly ContentPack pack;
-            public Content(ContentPack pack) => this.pack = pack;
-            public string identifier => pack.identifier;
-            public IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args) { args.ReportProgress(1); yield break; }
-            public IEnumerator GenerateContentPackAsync(GetContentPackAsyncArgs args) { ContentPack.Copy(pack, args.output); args.ReportProgress(1); yield break; }
-            public IEnumerator FinalizeAsync(FinalizeAsyncArgs args) { args.ReportProgress(1); yield break; }
         }
     }
 

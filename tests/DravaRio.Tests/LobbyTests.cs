@@ -347,9 +347,7 @@ namespace DravaRio.Tests
                 foreach (var id in new[] { Allavo.NarutoShippuden, Allavo.SasukeShippuden })
                 {
                     string name = Allavo.OwnNamePrefix + id;
-                    var blank = new GameObject(name, typeof(UnityEngine.Networking.NetworkIdentity));
-                    var body = R2API.PrefabAPI.InstantiateClone(blank, name);
-                    Object.DestroyImmediate(blank);
+                    var body = Sibling.ExamplePlugin.Prefab(name);
                     body.AddComponent<CharacterBody>().baseNameToken = name.ToUpperInvariant() + "_NAME";
                     var survivor = ScriptableObject.CreateInstance<SurvivorDef>();
                     survivor.cachedName = name.Replace("Body", "");

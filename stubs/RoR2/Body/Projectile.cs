@@ -1,10 +1,7 @@
-// Stand-in for RoR2.Projectile (the game): src only opens the namespace; a projectile records who fired it.
+// Stand-in for RoR2.Projectile (the game): src only opens the namespace, which needs one type to exist in the assembly.
 using UnityEngine;
 
 namespace RoR2.Projectile
 {
-    public class ProjectileController : MonoBehaviour
-    {
-        public GameObject owner;
-    }
+    public class ProjectileController : MonoBehaviour { }
 }
