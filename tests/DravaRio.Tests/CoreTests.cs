@@ -14,7 +14,6 @@ using R2API.Networking.Interfaces;
 using RoR2;
 using RoR2.CharacterAI;
 using RoR2.ContentManagement;
-using RoR2.Skills;
 using RoR2.UI;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -25,8 +24,8 @@ using Object = UnityEngine.Object;
 namespace DravaRio.Tests
 {
     // A sibling mod for these tests, woken by the loader like any survivor mod: Haku and Zabuza (a combo pair and
-    // the IceDragon team-up) with whole bodies (health, team, aim, "Body" and "Weapon" machines, four skills),
-    // their masters and their combo halves. No survivor defs, so the lobby's survivors stay the example's.
+    // the IceDragon team-up, which the example's pair has no data for) with the example's bodies, their masters and
+    // their combo halves. No survivor defs, so the lobby's survivors stay the example's.
     [BepInDependency(AllavoPlugin.MODUID)]
     [BepInPlugin("com.Quanenia.CoreTests", "CoreTests", "1.0.0")]
     public class CorePairPlugin : BaseUnityPlugin
@@ -34,35 +33,19 @@ namespace DravaRio.Tests
         void Awake()
         {
             var pack = new ContentPack { identifier = "com.Quanenia.CoreTests" };
-            var cast = ScriptableObject.CreateInstance<SkillDef>();
-            cast.skillName = "CoreCast";
-            cast.activationState = new SerializableEntityStateType(typeof(CoreCast));
-            cast.baseRechargeInterval = 100f;
-            Character(pack, Allavo.Haku, cast);
-            Character(pack, Allavo.Zabuza, cast);
+            Character(pack, Allavo.Haku);
+            Character(pack, Allavo.Zabuza);
             var combo = AllavoCombos.For(Allavo.Haku, Allavo.Zabuza);
             Allavo.RegisterPart<CoreHalfA>(combo.id, combo.a);
             Allavo.RegisterPart<CoreHalfB>(combo.id, combo.b);
-            pack.entityStateTypes.Add(new[] { typeof(CoreHalfA), typeof(CoreHalfB), typeof(CoreCast) });
+            pack.entityStateTypes.Add(new[] { typeof(CoreHalfA), typeof(CoreHalfB) });
             ContentManager.collectContentPackProviders += add => add(new ExamplePlugin.Content(pack));
         }
 
-        static void Character(ContentPack pack, string id, SkillDef cast)
+        static void Character(ContentPack pack, string id)
         {
             string name = Allavo.OwnNamePrefix + id;
-            var body = ExamplePlugin.Prefab(name);
-            body.AddComponent<CharacterBody>().baseNameToken = name.ToUpperInvariant() + "_NAME";
-            body.AddComponent<HealthComponent>();
-            body.AddComponent<TeamComponent>();
-            body.AddComponent<InputBankTest>();
-            body.AddComponent<CharacterDirection>();
-            body.AddComponent<SetStateOnHurt>();
-            body.AddComponent<EntityStateMachine>().customName = "Body";
-            body.AddComponent<EntityStateMachine>().customName = "Weapon";
-            var skills = body.AddComponent<SkillLocator>();
-            GenericSkill Skill() { var s = body.AddComponent<GenericSkill>(); s.skillDef = cast; return s; }
-            skills.primary = Skill(); skills.secondary = Skill(); skills.utility = Skill(); skills.special = Skill();
-
+            var body = ExamplePlugin.Body(id);
             var master = ExamplePlugin.Prefab(name.Replace("Body", "MonsterMaster"));
             master.AddComponent<CharacterMaster>().bodyPrefab = body;
             master.AddComponent<BaseAI>();
@@ -77,29 +60,20 @@ namespace DravaRio.Tests
     public class CoreHalfA : CoreHalf { }
     public class CoreHalfB : CoreHalf { }
 
-    // The pair's skill state: kept while it runs a moment, so a test can see which skill slot started it.
-    public class CoreCast : BaseSkillState
-    {
-        public override void FixedUpdate()
-        {
-            base.FixedUpdate();
-            if (fixedAge > 0.5f) outer.SetNextStateToMain();
-        }
-    }
-
-    // A run on the valley stage with the local player playing Zabuza, and what the tests share.
+    // A run on the valley stage with the local player playing the character (the example's Naruto unless said),
+    // and what the tests share.
     static class CoreRun
     {
         static readonly Assembly mod = typeof(AllavoPlugin).Assembly;
         static readonly FieldInfo combos = mod.GetType("DravaRio.AllavoDirector").GetField("combosEnabled");
         public static bool CombosEnabled { get => (bool)combos.GetValue(null); set => combos.SetValue(null, value); }
 
-        public static CharacterBody Start()
+        public static CharacterBody Start(string character = Allavo.NarutoSixPaths)
         {
             TheGame.Run("run_end");
             TheGame.Scene("zfinalvalley");
             var master = StandIn.Game.user.cachedMaster;
-            master.bodyPrefab = Allavo.OwnBodyPrefab(Allavo.Zabuza);
+            master.bodyPrefab = Allavo.OwnBodyPrefab(character);
             master.Respawn(Vector3.zero, Quaternion.identity);
             TheGame.Frames(2);
             return master.GetBody();
@@ -171,9 +145,9 @@ namespace DravaRio.Tests
             var player = CoreRun.Start();
             try
             {
-                var ally = CoreRun.Ally("haku");
+                var ally = CoreRun.Ally("rinnegan");
                 Assert.NotNull(ally);
-                Assert.Equal(Allavo.Haku, Allavo.CharacterOf(ally));
+                Assert.Equal(Allavo.SasukeRinnegan, Allavo.CharacterOf(ally));
                 Assert.Same(player.master, ally.master.GetComponent<AllavoTestAlly>().owner);
                 Assert.Equal(TeamIndex.Player, ally.teamComponent.teamIndex);
                 // 3 ahead and 2 to the right of the sender
@@ -206,13 +180,13 @@ namespace DravaRio.Tests
             CoreRun.Start();
             try
             {
-                var ally = CoreRun.Ally("haku");
-                var printed = TheGame.Printed(() => { TheGame.Run("allavo_ally_cast secondary here"); TheGame.Frames(10); });
-                Assert.Contains("allavo_ally_cast: 1 ally(s) cast their Secondary", printed);
-                Assert.Contains("allavo_ally_cast: HakuBody Secondary cast", printed);
-                var state = EntityStateMachine.FindByCustomName(ally.gameObject, "Weapon").state as CoreCast;
+                var ally = CoreRun.Ally("rinnegan");
+                var printed = TheGame.Printed(() => { TheGame.Run("allavo_ally_cast primary here"); TheGame.Frames(10); });
+                Assert.Contains("allavo_ally_cast: 1 ally(s) cast their Primary", printed);
+                Assert.Contains("allavo_ally_cast: SasukeRinneganBody Primary cast", printed);
+                var state = EntityStateMachine.FindByCustomName(ally.gameObject, "Weapon").state as ExamplePlugin.Cast;
                 Assert.NotNull(state);
-                Assert.Same(ally.skillLocator.secondary, state.activatorSkillSlot);
+                Assert.Same(ally.skillLocator.primary, state.activatorSkillSlot);
                 // "here": aimed at the sender's feet
                 Assert.True(((Vector3.zero - ally.inputBank.aimOrigin).normalized - ally.inputBank.aimDirection).sqrMagnitude < 1e-6f);
                 // a slot word it doesn't know: the usage line, nobody casts
@@ -232,7 +206,7 @@ namespace DravaRio.Tests
                 printed += TheGame.Printed(() => TheGame.Wait(1.5f));
                 Assert.DoesNotContain("[NetWatch]", printed);
                 printed = TheGame.Printed(() => TheGame.Wait(1f));
-                Assert.Contains("[NetWatch] Player's NetWatchTest (QuaneniaZabuzaBody) was activated, but the server's Weapon machine never entered AllavoNetWatch in 2 s", printed);
+                Assert.Contains("[NetWatch] Player's NetWatchTest (QuaneniaNarutoSixPathsBody) was activated, but the server's Weapon machine never entered AllavoNetWatch in 2 s", printed);
             }
             finally { CoreRun.End(); }
         }
@@ -276,7 +250,7 @@ namespace DravaRio.Tests
         [Fact]
         public void ComboKeyAndTheAllysAnswerWithinTheWindowStartBothHalves()
         {
-            var player = CoreRun.Start();
+            var player = CoreRun.Start(Allavo.Zabuza);
             CoreRun.CombosEnabled = true;
             try
             {
@@ -294,7 +268,7 @@ namespace DravaRio.Tests
         [Fact]
         public void APairThatCombinedWaitsForTheNextStage()
         {
-            var player = CoreRun.Start();
+            var player = CoreRun.Start(Allavo.Zabuza);
             CoreRun.CombosEnabled = true;
             try
             {
@@ -320,7 +294,7 @@ namespace DravaRio.Tests
         [Fact]
         public void DPadDownPressesLikeTheComboKey()
         {
-            var player = CoreRun.Start();
+            var player = CoreRun.Start(Allavo.Zabuza);
             var controllers = StandIn.Game.user.inputPlayer.controllers;
             var joysticks = controllers.Joysticks.ToList();
             CoreRun.CombosEnabled = true;
@@ -343,7 +317,7 @@ namespace DravaRio.Tests
         [Fact]
         public void ComboKeyDoesNothingWhileCombosAreOff()
         {
-            var player = CoreRun.Start();
+            var player = CoreRun.Start(Allavo.Zabuza);
             try
             {
                 CoreRun.Ally("haku");
@@ -357,7 +331,7 @@ namespace DravaRio.Tests
         [Fact]
         public void LoneOrLatePressesStartNothingUntilAllavoResetClearsTheWait()
         {
-            var player = CoreRun.Start();
+            var player = CoreRun.Start(Allavo.Zabuza);
             CoreRun.CombosEnabled = true;
             try
             {
@@ -395,7 +369,7 @@ namespace DravaRio.Tests
             {
                 // the run's start sends the choice
                 var player = CoreRun.Start();
-                var ally = CoreRun.Ally("haku");
+                var ally = CoreRun.Ally("rinnegan");
                 Assert.False(AllavoGifts.Receives(ally, player));
                 Assert.True(AllavoGifts.Receives(player, ally));
                 Assert.DoesNotContain(player, AllavoGifts.Receivers(ally));
@@ -416,20 +390,20 @@ namespace DravaRio.Tests
             var player = CoreRun.Start();
             try
             {
-                var ally = CoreRun.Ally("haku");
-                var buff = AllavoGifts.BuffOf(Allavo.Zabuza);
+                var ally = CoreRun.Ally("rinnegan");
+                var buff = AllavoGifts.BuffOf(Allavo.NarutoSixPaths);
                 Assert.NotEqual(BuffIndex.None, buff.buffIndex);
                 AllavoGifts.Give(player, ally, 5f);
                 Assert.True(ally.HasBuff(buff));
-                Assert.False(player.HasBuff(AllavoGifts.BuffOf(Allavo.Haku)));
+                Assert.False(player.HasBuff(AllavoGifts.BuffOf(Allavo.SasukeRinnegan)));
                 Assert.Single(CoreRun.Seen("AllavoThread", 0.2f));
                 // again: one mark, its timer renewed
                 TheGame.Wait(3f);
                 AllavoGifts.Give(player, ally, 5f);
                 TheGame.Wait(3f);
                 Assert.Equal(1, ally.GetBuffCount(buff));
-                AllavoGifts.Mark(ally, Allavo.Haku, 0f);
-                Assert.False(ally.HasBuff(AllavoGifts.BuffOf(Allavo.Haku)));
+                AllavoGifts.Mark(ally, Allavo.SasukeRinnegan, 0f);
+                Assert.False(ally.HasBuff(AllavoGifts.BuffOf(Allavo.SasukeRinnegan)));
             }
             finally { CoreRun.End(); }
         }
@@ -445,7 +419,7 @@ namespace DravaRio.Tests
             try
             {
                 var player = CoreRun.Start();
-                var ally = CoreRun.Ally("haku");
+                var ally = CoreRun.Ally("rinnegan");
                 var threads = CoreRun.Seen("AllavoThread", 0.6f);
                 Assert.Equal(2, threads.Count);
                 // met: no more this stage
@@ -465,7 +439,7 @@ namespace DravaRio.Tests
             CoreRun.Start();
             try
             {
-                CoreRun.Ally("haku");
+                CoreRun.Ally("rinnegan");
                 Assert.Empty(CoreRun.Seen("AllavoThread", 1f));
             }
             finally { CoreRun.End(); }
@@ -481,7 +455,7 @@ namespace DravaRio.Tests
         [Fact]
         public void TouchOnABondedPartnersMarkIsApprovedAndRunsTheHandlers()
         {
-            var player = CoreRun.Start();
+            var player = CoreRun.Start(Allavo.Zabuza);
             var hud = new GameObject("HUDSimple").AddComponent<HUD>();
             var mirror = new GameObject("Mirror");
             try
@@ -513,7 +487,7 @@ namespace DravaRio.Tests
         [Fact]
         public void AClientsRequestIsApprovedOnceByTheServerForTheRightRoles()
         {
-            var player = CoreRun.Start();
+            var player = CoreRun.Start(Allavo.Zabuza);
             try
             {
                 var ally = CoreRun.Ally("haku");
@@ -531,7 +505,7 @@ namespace DravaRio.Tests
         [Fact]
         public void HudQueuesOneCardPerTeamUpARun()
         {
-            CoreRun.Start();
+            CoreRun.Start(Allavo.Zabuza);
             var hud = new GameObject("HUDSimple").AddComponent<HUD>();
             try
             {
@@ -545,7 +519,7 @@ namespace DravaRio.Tests
                 Assert.Single(cards);
                 Assert.False(cards.Single());
                 // a new run tells it again
-                CoreRun.Start();
+                CoreRun.Start(Allavo.Zabuza);
                 hud = new GameObject("HUDSimple").AddComponent<HUD>();
                 CoreRun.Ally("haku");
                 Assert.Single(CoreRun.Seen("AllavoTeamUpCard", 3.5f));
@@ -578,13 +552,13 @@ namespace DravaRio.Tests
             var player = CoreRun.Start();
             try
             {
-                var ally = CoreRun.Ally("haku");
+                var ally = CoreRun.Ally("rinnegan");
                 Assert.Null(StunAfter(ally, Hit(player, 1f, false)));
                 Assert.Equal(AllavoMarks.longStunDuration, StunAfter(ally, Hit(player, 1f, true)).stunDuration);
                 TheGame.Frames(2);
                 Assert.IsType<StunState>(CoreRun.BodyState(ally));
                 // a blow that kills stuns nobody
-                Assert.Null(StunAfter(CoreRun.Ally("zabuza"), Hit(player, 100000f, true)));
+                Assert.Null(StunAfter(CoreRun.Ally("sixpaths"), Hit(player, 100000f, true)));
             }
             finally { CoreRun.End(); }
         }
@@ -595,12 +569,14 @@ namespace DravaRio.Tests
             var player = CoreRun.Start();
             try
             {
-                var skill = player.skillLocator.special;
+                var skill = player.skillLocator.primary;
                 Assert.True(skill.ExecuteIfReady());
                 Assert.Equal(0, skill.stock);
+                // another slot's recharge doesn't reach it
                 AllavoKit.Recharge(player, SkillSlot.Special, 100f);
+                Assert.Equal(0, skill.stock);
+                AllavoKit.Recharge(player, SkillSlot.Primary, 100f);
                 Assert.Equal(1, skill.stock);
-                Assert.Equal(1, player.skillLocator.primary.stock);
             }
             finally { CoreRun.End(); }
         }

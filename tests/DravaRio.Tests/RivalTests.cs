@@ -36,15 +36,13 @@ namespace DravaRio.Tests
             }
         }
 
-        // A run as NarutoSixPaths (the example body gets the hands a survivor has: an interactor), on the plains.
+        // A run as NarutoSixPaths, on the plains.
         public static CharacterBody Start(RuleBook book = null)
         {
             TheGame.Run("run_end");
             Run.Begin(Allavo.OwnBodyPrefab(Allavo.NarutoSixPaths), ruleBook: book);
             TheGame.Scene("golemplains");
-            var body = Player.GetBody();
-            body.gameObject.AddComponent<Interactor>();
-            return body;
+            return Player.GetBody();
         }
 
         public static CharacterMaster Player => PlayerCharacterMasterController.instances[0].master;
@@ -257,16 +255,18 @@ namespace DravaRio.Tests
         [Fact]
         public void ItIsPutBackWhereItLastStoodWhenItFallsOutOfTheArena()
         {
-            RivalPlay.WithMoonRival(true, (m, n) => n, () =>
+            RivalPlay.Start();
+            try
             {
-                RivalPlay.MoonDuel();
+                // The Sun's rival: the example's Naruto, standing on ground.
+                TheGame.Run("fv_valley sun");
+                TheGame.Run("fv_duel");
+                TheGame.Wait(4f);
                 var body = RivalPlay.Boss.body;
-                // The game's monster stands on ground (a motor of its own, grounded there).
-                var motor = body.gameObject.AddComponent<CharacterMotor>();
+                var motor = body.characterMotor;
                 var ground = new GameObject("Ground") { layer = LayerIndex.world.intVal };
                 ground.transform.position = body.footPosition + Vector3.down;
                 ground.AddComponent<BoxCollider>().size = new Vector3(20f, 2f, 20f);
-                motor.isGrounded = true;
                 var stood = body.footPosition;
                 TheGame.Frames(3);
                 // Thrown far off and down, with nothing under it.
@@ -279,7 +279,8 @@ namespace DravaRio.Tests
                 Assert.Equal(stood + Vector3.up * 0.5f, body.footPosition);
                 Assert.Equal(Vector3.zero, motor.velocity);
                 Object.Destroy(ground);
-            });
+            }
+            finally { TheGame.Run("run_end"); }
         }
     }
 

@@ -239,14 +239,12 @@ namespace DravaRio.Tests
             }
         }
 
-        // A run as the example's Naruto, with both heroes' entrances registered (as their mods would: a "Body"
-        // machine on each body and an intro state each); the registry and the bodies put back after.
+        // A run as the example's Naruto, with both heroes' entrances registered (as their mods would: an intro
+        // state each); the registry put back after.
         static void WithEntrances(Action test)
         {
             var members = (IDictionary)typeof(AllavoEntrance).GetField("members", Hidden).GetValue(null);
             var saved = members.Keys.Cast<object>().ToDictionary(k => k, k => members[k]);
-            var machines = new[] { Allavo.NarutoSixPaths, Allavo.SasukeRinnegan }.Select(id => Allavo.OwnBodyPrefab(id).AddComponent<EntityStateMachine>()).ToList();
-            machines.ForEach(m => m.customName = "Body");
             AllavoEntrance.Register(AllavoEntrance.Naruto, typeof(TitleNarutoIntro), () => new TitleEntranceActor());
             AllavoEntrance.Register(AllavoEntrance.Sasuke, typeof(TitleSasukeIntro), () => new TitleEntranceActor());
             TitleEntranceActor.log.Clear();
@@ -259,7 +257,6 @@ namespace DravaRio.Tests
             finally
             {
                 TheGame.Run("run_end");
-                machines.ForEach(UnityEngine.Object.DestroyImmediate);
                 members.Clear();
                 foreach (var member in saved) members[member.Key] = member.Value;
             }

@@ -22,13 +22,6 @@ namespace DravaRio.Tests
         static object Call(string type, string name, params object[] args) => ((MethodInfo)M(type, name)).Invoke(null, args);
         static GameObject[] Named(string prefix) => UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name.StartsWith(prefix) && g.activeInHierarchy).ToArray();
         static CharacterBody Player => PlayerCharacterMasterController.instances[0].master.GetBody();
-        // The example's bodies come without a motor: the player's gets the one a survivor has.
-        static CharacterBody Survivor()
-        {
-            var body = Player;
-            if (!body.characterMotor) body.gameObject.AddComponent<CharacterMotor>();
-            return body;
-        }
 
         // The valley's level (its scene bundle is empty here): a FinalValley root with ground round the pillar, there
         // while the line runs (so only this file's valleys have it).
@@ -75,11 +68,7 @@ namespace DravaRio.Tests
             return printed;
         }
 
-        static Interactor Hands()
-        {
-            var body = Player;
-            return body.GetComponent<Interactor>() ?? body.gameObject.AddComponent<Interactor>();
-        }
+        static Interactor Hands() => Player.GetComponent<Interactor>();
 
         [Fact]
         public void ContentPutsBothStagesTheirLogsAndTextsInTheCatalogs()
@@ -353,7 +342,7 @@ namespace DravaRio.Tests
             {
                 StartRun();
                 TheGame.Scene("golemplains");
-                var body = Survivor();
+                var body = Player;
                 body.transform.position = Vector3.zero;
                 body.transform.rotation = Quaternion.identity;
                 Assert.Contains("portal to the valley at (0.00, 0.00, 8.00)", TheGame.Run("fv_portal moon"));
@@ -420,7 +409,7 @@ namespace DravaRio.Tests
             try
             {
                 ToValley();
-                var body = Survivor();
+                var body = Player;
                 var routes = (Array)Get("ValleyRoutes", "routes");
                 Assert.Equal(20, routes.Length);
                 var route = routes.GetValue(3);
