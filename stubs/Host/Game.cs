@@ -20,11 +20,10 @@ namespace StandIn
 
         public static LocalUser user => LocalUserManager.GetFirstLocalUser();
 
-        // The game's start-up, after the loader woke the plug-ins: a signed-in profile, the content providers and
-        // catalogs, the language, RoR2Application.onLoad (with the console's commands), then the title scene.
+        // The game's start-up, after the loader woke the plug-ins: the content providers and catalogs, a signed-in
+        // profile, the language, RoR2Application.onLoad (with the console's commands), then the title scene.
         public static void Boot()
         {
-            if (user == null) LocalUserManager.AddUser(new UserProfile { name = "Player" });
             // The game's own deferred standard shader, which mods load by its resource path.
             LegacyResourcesAPI.Register("Shaders/Deferred/HGStandard", Shader.Define("Hopoo Games/Deferred/Standard",
                 ("_Color", ShaderPropertyType.Color), ("_MainTex", ShaderPropertyType.Texture), ("_NormalTex", ShaderPropertyType.Texture),
@@ -33,6 +32,12 @@ namespace StandIn
             // The game's own Rewired actions (its ids) that the UI and mods read by id or name.
             foreach (var (id, action) in new[] { (4, "Jump"), (6, "Equipment"), (15, "UICancel"), (31, "UISubmitAlt") }) Rewired.ReInput.mapping.AddAction(id, action);
             ContentManager.Load();
+            // The saved profiles beside the game (UserProfiles/*.xml), read as the game reads them once its catalogs are up; the first signs in, else a fresh one.
+            string saves = Path.Combine(Path.GetDirectoryName(BepInEx.Paths.BepInExRootPath), "UserProfiles");
+            var files = Directory.Exists(saves) ? Directory.GetFiles(saves, "*.xml") : new string[0];
+            Array.Sort(files, StringComparer.Ordinal);
+            var profiles = Array.ConvertAll(files, f => XmlUtility.FromXml(System.Xml.Linq.XDocument.Load(f)));
+            if (user == null) LocalUserManager.AddUser(profiles.Length > 0 && profiles[0] != null ? profiles[0] : new UserProfile { name = "Player" });
             Language.SetCurrentLanguage("en");
             RoR2Application.Boot();
             SetScene("title");

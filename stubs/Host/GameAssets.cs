@@ -1,4 +1,4 @@
-// Stand-in for the game's own content (RoR2): its stages (levels with ground, nodes, a Director and a teleporter), monsters, chests, portals and effects under their addresses.
+// Stand-in for the game's own content (RoR2): its stages (levels with ground, nodes, a Director and a teleporter), monsters, chests, portals, effects and item art under their addresses, the HUD and the music.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections;
@@ -100,15 +100,19 @@ namespace StandIn
             plains.AddSettings<UnityEngine.Rendering.PostProcessing.ColorGrading>();
             plains.AddSettings<RampFog>();
             Addressables.Register(Paths.RoR2_Base_title_PostProcessing.ppSceneGolemplains_asset, plains);
-            var newt = Prefab("NewtStatue", typeof(PurchaseInteraction), typeof(PortalStatueBehavior), typeof(UnlockableGranter));
+            var newt = Prefab("NewtStatue", typeof(PurchaseInteraction), typeof(PortalStatueBehavior), typeof(UnlockableGranter), typeof(GenericInspectInfoProvider));
             var altar = newt.GetComponent<PurchaseInteraction>();
             altar.costType = CostTypeIndex.LunarCoin; altar.cost = 1;
+            var inspect = ScriptableObject.CreateInstance<InspectDef>();
+            inspect.name = "idNewtStatue";
+            newt.GetComponent<GenericInspectInfoProvider>().InspectInfo = inspect;
             new GameObject("InfectionMesh").transform.SetParent(newt.transform, false);
             Addressables.Register(Paths.RoR2_Base_NewtStatue.NewtStatue_prefab, newt);
             var chests = new[] { Chest("Chest1", 25, 15), Chest("Chest2", 50, 30), Chest("GoldChest", 400, 50), null };
             var shop = Prefab("TripleShopLarge", typeof(MultiShopController));
             shop.GetComponent<MultiShopController>().baseCost = 50;
             chests[3] = Card<InteractableSpawnCard>("iscTripleShopLarge", shop, HullClassification.Golem, 40);
+            foreach (var chest in chests) chest.forbiddenFlags = NodeFlags.NoChestSpawn;
             Addressables.Register(Paths.RoR2_Base_Chest1.iscChest1_asset, chests[0]);
             Addressables.Register(Paths.RoR2_Base_Chest2.iscChest2_asset, chests[1]);
             Addressables.Register(Paths.RoR2_Base_GoldChest.iscGoldChest_asset, chests[2]);
@@ -125,6 +129,25 @@ namespace StandIn
             Addressables.Register(Paths.RoR2_Base_Bandit2.Bandit2SmokeBomb_prefab, Prefab("Bandit2SmokeBomb"));
             LegacyResourcesAPI.Register("Prefabs/Effects/ShrineUseEffect", Prefab("ShrineUseEffect"));
             LegacyResourcesAPI.Register("Prefabs/Effects/HippoRezEffect", Prefab("HippoRezEffect"));
+            LegacyResourcesAPI.Register("Prefabs/TemporaryVisualEffects/TeamWarCryAura", Prefab("TeamWarCryAura", typeof(TemporaryVisualEffect)));
+            // The boss tier with its art (icon background, highlight, droplet of particles, a trail and a light), and the scrap's icon and model.
+            var bossTier = ScriptableObject.CreateInstance<ItemTierDef>();
+            bossTier.name = "BossTierDef";
+            bossTier.tier = ItemTier.Boss;
+            bossTier.bgIconTexture = Plain("texBossBGIcon", Color.white);
+            bossTier.highlightPrefab = Prefab("HighlightBossItem", typeof(RoR2.UI.HighlightRect));
+            bossTier.highlightPrefab.GetComponent<RoR2.UI.HighlightRect>().highlightColor = Color.yellow;
+            bossTier.dropletDisplayPrefab = Prefab("BossOrb", typeof(ParticleSystem), typeof(TrailRenderer), typeof(Light));
+            new GameObject("Sparks", typeof(ParticleSystem)).transform.SetParent(bossTier.dropletDisplayPrefab.transform, false);
+            Addressables.Register(Paths.RoR2_Base_Common.texBossBGIcon_png, bossTier.bgIconTexture);
+            Addressables.Register(Paths.RoR2_Base_Common.BossTierDef_asset, bossTier);
+            Addressables.Register(Paths.RoR2_Base_Common.BossOrb_prefab, bossTier.dropletDisplayPrefab);
+            Addressables.Register(Paths.RoR2_Base_Scrap.texScrapYellowIcon_png, Plain("texScrapYellowIcon", Color.yellow));
+            var scrap = Prefab("PickupScrap", typeof(MeshFilter), typeof(MeshRenderer));
+            scrap.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "matScrap" };
+            Addressables.Register(Paths.RoR2_Base_Scrap.PickupScrap_prefab, scrap);
+            // The music controller the game keeps playing in every scene.
+            Object.DontDestroyOnLoad(new GameObject("MusicController", typeof(MusicController)));
             var tp = Prefab("Teleporter1", typeof(TeleporterInteraction));
             teleporter = Card<InteractableSpawnCard>("iscTeleporter", tp, HullClassification.Golem, 0);
             teleporter.requiredFlags = NodeFlags.TeleporterOK;
@@ -133,11 +156,32 @@ namespace StandIn
             // Every stage shows the local player's HUD, and has its Director on the server (a vanilla stage's holds the teleporter's card).
             Stage.onStageStartGlobal += stage =>
             {
-                if (RoR2.UI.HUD.readOnlyInstanceList.Count == 0) new GameObject("HUDSimple(Clone)").AddComponent<RoR2.UI.HUD>();
+                if (RoR2.UI.HUD.readOnlyInstanceList.Count == 0) Hud();
                 if (!NetworkServer.active || DirectorCore.instance) return;
                 var director = Director(false);
                 if (stage.sceneDef && stages.Any(s => s.scene == stage.sceneDef.cachedName)) director.GetComponent<SceneDirector>().teleporterSpawnCard = teleporter;
             };
+        }
+
+        // The HUD with its boss health bar: a container (shown while a boss is) holding the fill image.
+        static void Hud()
+        {
+            var hud = new GameObject("HUDSimple(Clone)").AddComponent<RoR2.UI.HUD>();
+            var bar = new GameObject("BossHealthBar", typeof(RectTransform)).AddComponent<RoR2.UI.HUDBossHealthBarController>();
+            bar.transform.SetParent(hud.transform, false);
+            bar.container = new GameObject("Container", typeof(RectTransform));
+            bar.container.transform.SetParent(bar.transform, false);
+            bar.container.SetActive(false);
+            bar.fillRectImage = new GameObject("FillRect", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
+            bar.fillRectImage.transform.SetParent(bar.container.transform, false);
+        }
+
+        // A readable texture of one colour.
+        static Texture2D Plain(string name, Color colour)
+        {
+            var texture = new Texture2D(16, 16, TextureFormat.RGBA32, false) { name = name };
+            texture.SetPixels(Enumerable.Repeat(colour, 16 * 16).ToArray());
+            return texture;
         }
 
         static MusicTrackDef Track(string name)
@@ -232,7 +276,8 @@ namespace StandIn
             master.GetComponent<CharacterMaster>().bodyPrefab = body;
             var card = Card<CharacterSpawnCard>(cardName, master, category == 0 ? HullClassification.BeetleQueen : HullClassification.Human, category == 0 ? 300 : category == 1 ? 40 : 10);
             card.occupyPosition = false;
-            var key = typeof(Paths).GetNestedTypes().Select(t => t.GetField(cardName + "_asset")).FirstOrDefault(f => f != null)?.GetValue(null) as string;
+            var key = typeof(Paths.RoR2_Base_Common).Assembly.GetTypes().Where(t => t.Namespace == typeof(Paths.RoR2_Base_Common).Namespace)
+                .Select(t => t.GetField(cardName + "_asset")).FirstOrDefault(f => f != null)?.GetValue(null) as string;
             if (key != null) Addressables.Register(key, card);
             return monsters[cardName] = card;
         }

@@ -75,7 +75,8 @@ namespace UnityEngine
         // A missing shader falls back to the error shader, as in Unity.
         public Shader shader { get => shaderValue; set => shaderValue = value ? value : Shader.Find("Hidden/InternalErrorShader"); }
 
-        public bool HasProperty(string name) => values.ContainsKey(name) || shaderValue && shaderValue.FindPropertyIndex(name) >= 0;
+        // As in Unity, the shader alone answers: a value set on a property it lacks doesn't count.
+        public bool HasProperty(string name) => shaderValue && shaderValue.FindPropertyIndex(name) >= 0;
         public bool HasProperty(int id) => HasProperty(Shader.NameOfID(id) ?? "");
 
         T Get<T>(string name, T fallback) => values.TryGetValue(name, out var v) && v is T t ? t : fallback;

@@ -35,6 +35,9 @@ namespace DravaRio.Tests
             Console.SetOut(TextWriter.Synchronized(printed));
             Root = Path.Combine(AppContext.BaseDirectory, "game");
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
+            // The player's saved profile, kept under an old body name (StartTests).
+            Directory.CreateDirectory(Path.Combine(Root, "UserProfiles"));
+            File.WriteAllText(Path.Combine(Root, "UserProfiles", "Player.xml"), "<UserProfile><name>Player</name><loadout>HakuBody:1</loadout></UserProfile>");
             // The plug-in dlls as this process binds them, so the loader finds these same copies.
             _ = typeof(AllavoPlugin).Assembly;
             _ = typeof(Sibling.ExamplePlugin).Assembly;

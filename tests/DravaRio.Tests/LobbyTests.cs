@@ -449,11 +449,7 @@ namespace DravaRio.Tests
             TheGame.Run("run_end");
             TheGame.Scene("zfinalvalley");
             // The HUD's boss bar, and a rival fighting as the boss group's member.
-            var bar = new GameObject("BossHealthBar", typeof(RectTransform)).AddComponent<HUDBossHealthBarController>();
-            bar.container = new GameObject("Container", typeof(RectTransform));
-            bar.container.transform.SetParent(bar.transform, false);
-            bar.fillRectImage = new GameObject("FillRect", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
-            bar.fillRectImage.transform.SetParent(bar.container.transform, false);
+            var bar = HUD.readOnlyInstanceList[0].GetComponentInChildren<HUDBossHealthBarController>(true);
             var master = Object.Instantiate(Allavo.OwnMasterPrefab(Allavo.NarutoSixPaths)).GetComponent<CharacterMaster>();
             var group = new GameObject("BossGroup", typeof(CombatSquad), typeof(BossGroup));
             try
@@ -480,7 +476,6 @@ namespace DravaRio.Tests
             finally
             {
                 Object.Destroy(group);
-                Object.Destroy(bar.gameObject);
                 TheGame.Run("run_end");
             }
         }

@@ -284,6 +284,29 @@ namespace DravaRio.Tests
     }
 
     [Collection("Game")]
+    public class RivalDuelTests
+    {
+        [Fact]
+        public void ThePillarsSealShowsItsPageAndTheRivalFightsToTheValleysBossTrack()
+        {
+            try
+            {
+                RivalPlay.Start();
+                TheGame.Run("fv_valley sun");
+                var page = Object.FindObjectsOfType<GenericInspectInfoProvider>().Single().InspectInfo.Info;
+                Assert.Equal(("QUANENIA_FINALVALLEY_DUEL_NAME", "QUANENIA_FINALVALLEY_LORE"), (page.TitleToken, page.FlavorToken));
+                Assert.NotNull(page.Visual);
+                var valley = SceneCatalog.mostRecentSceneDef;
+                Assert.Same(valley.mainTrack, MusicController.instance.currentTrack);
+                TheGame.Run("fv_duel");
+                TheGame.Wait(4f);
+                Assert.Same(valley.bossTrack, MusicController.instance.currentTrack);
+            }
+            finally { TheGame.Run("run_end"); }
+        }
+    }
+
+    [Collection("Game")]
     public class RivalTierTests
     {
         [Fact]
@@ -303,8 +326,17 @@ namespace DravaRio.Tests
             Assert.Equal(new Color32(104, 62, 170, 255), ColorCatalog.GetColor(tier.darkColorIndex));
             Assert.Equal("BA80FF", ColorCatalog.GetColorHexString(tier.colorIndex));
             Assert.Equal("683EAA", ColorCatalog.GetColorHexString(tier.darkColorIndex));
-            Assert.Equal(new Color32(255, 255, 255, 255), ColorCatalog.GetColor(ColorCatalog.ColorIndex.Tier1Item));
-            Assert.Equal("ffffff", ColorCatalog.GetColorHexString(ColorCatalog.ColorIndex.Tier1Item).ToLowerInvariant());
+            // The game's boss art and scrap in the tier's colours: the icons' gradient (halfway from orange to violet at
+            // their bottom left), the highlight and the scrap's model in the text colour, the droplet's particles violet
+            // then orange and its light violet.
+            Assert.Equal("RGBA(0.794, 0.447, 0.571, 1.000)", ((Texture2D)tier.bgIconTexture).GetPixel(0, 0).ToString());
+            Assert.Equal("RGBA(0.794, 0.447, 0.571, 1.000)", scrap.pickupIconSprite.texture.GetPixel(0, 0).ToString());
+            Assert.Equal(new Color32(186, 128, 255, 255), (Color32)tier.highlightPrefab.GetComponent<RoR2.UI.HighlightRect>().highlightColor);
+            Assert.Equal(new Color32(186, 128, 255, 255), (Color32)scrap.pickupModelPrefab.GetComponent<Renderer>().sharedMaterial.color);
+            var violet = new Color32(150, 92, 255, 255);
+            Assert.Equal(new[] { violet, new Color32(255, 136, 36, 255) },
+                tier.dropletDisplayPrefab.GetComponentsInChildren<ParticleSystem>(true).Select(p => (Color32)p.main.startColor.color));
+            Assert.Equal(violet, (Color32)tier.dropletDisplayPrefab.GetComponent<Light>().color);
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// The start (issue 9): the loader wakes DravaRio beside the example, settings, console commands, Update (the title valley: TitleTests).
+// The start (issue 9): the loader wakes DravaRio beside the example, the saved profile, settings, console commands, Update (the title valley: TitleTests).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -44,6 +44,13 @@ namespace DravaRio.Tests
             Assert.Equal("muSong13", valley["Stage.Music"]);
             Assert.Equal("muSong16", valley["Stage.Boss music"]);
             Assert.Equal("1.15", valley["Look.Sun intensity"]);
+        }
+
+        [Fact]
+        public void TheSavedProfileSignsInWithItsOldBodyNamesRenamed()
+        {
+            var profile = StandIn.Game.user.userProfile;
+            Assert.Equal(("Player", "QuaneniaHakuBody:1"), (profile.name, profile.values["loadout"]));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using StandIn;
 
 namespace RoR2
 {
+    [RequireComponent(typeof(Inventory))]
     public class CharacterMaster : NetworkBehaviour
     {
         public struct RespawnArgs

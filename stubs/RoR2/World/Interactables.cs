@@ -1,4 +1,4 @@
-// Stand-in for RoR2's interactables (the game): Interactor/IInteractable, purchase, prompts, portals, scene exits and the teleporter.
+// Stand-in for RoR2's interactables (the game): Interactor/IInteractable, purchase, prompts, inspect pages, portals, scene exits and the teleporter.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,6 +62,25 @@ namespace RoR2
     {
         public string displayToken;
         public string GetDisplayName() => Language.GetString(displayToken);
+    }
+
+    // What an interactable's inspect page shows: its title (in its colour), description, flavour text and picture.
+    public struct InspectInfo
+    {
+        public string TitleToken, DescriptionToken, FlavorToken;
+        public Color TitleColor;
+        public Sprite Visual;
+    }
+
+    public class InspectDef : ScriptableObject
+    {
+        public InspectInfo Info;
+    }
+
+    // The inspect page an interactable gives.
+    public class GenericInspectInfoProvider : MonoBehaviour
+    {
+        public InspectDef InspectInfo;
     }
 
     // A plain interactable: using it raises onActivation.

@@ -184,7 +184,7 @@ namespace RoR2
 
         public static GenericPickupController CreatePickup(UniquePickup pickup, Vector3 position)
         {
-            var go = new GameObject("GenericPickup");
+            var go = new GameObject("GenericPickup", typeof(NetworkIdentity));
             go.transform.position = position;
             var c = go.AddComponent<GenericPickupController>();
             c.pickupIndex = pickup.pickupIndex;
