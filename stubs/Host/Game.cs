@@ -2,12 +2,14 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using RoR2;
 using RoR2.ContentManagement;
 using RoR2.UI;
 using RoR2.UI.MainMenu;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 
@@ -47,24 +49,29 @@ namespace StandIn
                 if (!RunLine(line)) break;
         }
 
-        // One console line: a host verb, the game's set_scene/run_end, or the console's own commands. False at `quit`.
+        // One console line: a host verb, the game's set_scene/run_end/give_money, or the console's own commands. False at `quit`.
         public static bool RunLine(string line)
         {
             var words = (line ?? "").Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || words[0].StartsWith("#")) return true;
             System.Console.Out.WriteLine("> " + line.Trim());
             string verb = words[0].ToLowerInvariant(), arg = words.Length > 1 ? words[1] : null;
+            // The rest of the line, for the verbs that take an object's name (which may hold spaces).
+            string name = line.Trim().Substring(words[0].Length).Trim();
             try
             {
                 switch (verb)
                 {
                     case "quit": return false;
                     case "wait": Engine.Run(float.Parse(arg ?? "1", CultureInfo.InvariantCulture)); return true;
-                    case "press": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); Engine.Step(); return true;
+                    case "press": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); InputFrom(MPEventSystem.InputSource.MouseAndKeyboard); Engine.Step(); return true;
                     case "pad": Pad(arg, words.Length > 2 ? words[2] : null); Engine.Step(); return true;
                     case "choose": Choose(arg); break;
+                    case "click": Click(name); break;
+                    case "use": Use(name); break;
                     case "set_scene" when RoR2.Console.Find(verb) == null: SetScene(arg); break;
                     case "run_end" when RoR2.Console.Find(verb) == null: Run.EndRun(); SetScene("title"); break;
+                    case "give_money" when RoR2.Console.Find(verb) == null: GiveMoney(arg); break;
                     default: RoR2.Console.Run(line); break;
                 }
             }
@@ -151,8 +158,10 @@ namespace StandIn
         }
 
         // `pad <element id>` presses a gamepad template button (D-pad etc.); `pad action <id|name>` a Rewired action, for one frame.
+        // The pad becomes the input source, as the game switches to it when a pad is used.
         static void Pad(string what, string action)
         {
+            InputFrom(MPEventSystem.InputSource.Gamepad);
             var player = user.inputPlayer;
             if (what == "action")
             {
@@ -162,6 +171,57 @@ namespace StandIn
             if (player.controllers.Joysticks.Count == 0) player.controllers.AddController(Rewired.ReInput.controllers.AddJoystick("Gamepad"), true);
             int element = int.Parse(what, CultureInfo.InvariantCulture);
             foreach (var joystick in player.controllers.Joysticks) joystick.PressElement(element);
+        }
+
+        // The device the local user's menus are driven by: the game switches it to the one last used.
+        static void InputFrom(MPEventSystem.InputSource source)
+        {
+            if (user != null && user.eventSystem) user.eventSystem.currentInputSource = source;
+        }
+
+        // `click <name>`: the mouse's left click on the first active UI object of that name (or path's end, `Parent/Name`),
+        // taken by it or the nearest parent that handles clicks, as a pointer's click is. The mouse becomes the input source.
+        static void Click(string name)
+        {
+            var target = UnityEngine.Object.FindObjectsOfType<RectTransform>().FirstOrDefault(t => Named(t, name));
+            if (!target) { Debug.LogError($"click: no active UI object named \"{name}\""); return; }
+            InputFrom(MPEventSystem.InputSource.MouseAndKeyboard);
+            var click = new PointerEventData(user.eventSystem);
+            for (Transform t = target; t && !ExecuteEvents.Execute(t.gameObject, click, ExecuteEvents.pointerClickHandler); t = t.parent) { }
+        }
+
+        // Whether the object is named so: `Name`, or `Parent/Name` for a path's end.
+        static bool Named(Transform t, string path)
+        {
+            var names = path.Split('/');
+            for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
+                if (!t || t.name != names[i]) return false;
+            return true;
+        }
+
+        // `use <name>`: the player's body goes to the nearest active object of that name (else one whose name begins with
+        // it) and uses it through its Interactor, as walking up to it and pressing the use key does.
+        static void Use(string name)
+        {
+            var body = user.cachedBody;
+            if (!body) { Debug.LogError("use: the player has no body"); return; }
+            var interactor = body.GetComponent<Interactor>();
+            if (!interactor) { Debug.LogError($"use: {body.name} has no Interactor"); return; }
+            var objects = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == name).ToArray();
+            if (objects.Length == 0) objects = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => name != "" && t.name.StartsWith(name)).ToArray();
+            var target = objects.OrderBy(t => (t.position - body.transform.position).sqrMagnitude).FirstOrDefault();
+            if (!target) { Debug.LogError($"use: no active object named \"{name}\""); return; }
+            TeleportHelper.TeleportBody(body, target.position);
+            Debug.Log(interactor.AttemptInteraction(target.gameObject) ? $"used {target.name}" : $"{target.name} can't be used now");
+        }
+
+        // The game's `give_money <amount>`: money for the local player.
+        static void GiveMoney(string amount)
+        {
+            var master = user.cachedMaster;
+            if (!master) { Debug.LogError("give_money: no player in a run"); return; }
+            master.money += uint.Parse(amount ?? "", CultureInfo.InvariantCulture);
+            Debug.Log($"give_money: {master.name} has {master.money}");
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.SceneManagement (the engine): named scenes, LoadScene destroying non-persistent objects, scene events.
+// Stand-in for UnityEngine.SceneManagement (the engine): named scenes, LoadScene destroying non-persistent objects and making
+// what a loaded bundle's scene of that name holds, scene events.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,12 +72,14 @@ namespace UnityEngine.SceneManagement
                 foreach (var s in loaded.ToArray()) Unload(s);
                 loaded.Add(scene);
                 var old = active; active = scene;
+                AssetBundle.OpenScene(scene);
                 activeSceneChanged?.Invoke(old, scene);
                 sceneLoaded?.Invoke(scene, mode);
             }
             else
             {
                 loaded.Add(scene);
+                AssetBundle.OpenScene(scene);
                 sceneLoaded?.Invoke(scene, mode);
             }
         }

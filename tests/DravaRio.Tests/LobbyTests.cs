@@ -17,12 +17,6 @@ namespace DravaRio.Tests
         // The local player's event system, the one the pad drives.
         static MPEventSystem Events => LocalUserManager.GetFirstLocalUser().eventSystem;
 
-        internal static void Click(GameObject target)
-        {
-            Assert.True(ExecuteEvents.Execute(target, new PointerEventData(Events), ExecuteEvents.pointerClickHandler));
-            TheGame.Frames(2);
-        }
-
         // The object of that name under root (inactive ones included), else null.
         internal static Transform Part(Transform root, string name) =>
             root.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == name);
@@ -55,7 +49,7 @@ namespace DravaRio.Tests
             Assert.Equal(ready.anchoredPosition.x + ready.rect.width + 10f, rect.anchoredPosition.x, 3);
             Assert.Contains("ALLAVO", button.GetComponentsInChildren<TMP_Text>(true).Select(t => t.text));
 
-            Click(button);
+            TheGame.Run("click AllavoButton");
             var panel = Panel();
             Assert.NotNull(panel);
             try
@@ -72,7 +66,7 @@ namespace DravaRio.Tests
                 TheGame.Frames(1);
                 Assert.Equal(GiftName(other), TextOf(panel, "GiftName"));
             }
-            finally { Click(button); }
+            finally { TheGame.Run("click AllavoButton"); }
             Assert.Null(Panel());
         }
 
@@ -80,7 +74,7 @@ namespace DravaRio.Tests
         public void WithoutASurvivorTheButtonHidesAndThePanelCloses()
         {
             var (select, button) = Lobby();
-            Click(button);
+            TheGame.Run("click AllavoButton");
             Assert.NotNull(Panel());
             select.currentSurvivorDef = null;
             TheGame.Frames(2);
@@ -103,36 +97,34 @@ namespace DravaRio.Tests
         [Fact]
         public void TheGiftSwitchAndShowTutorialAct()
         {
-            var (_, button) = Lobby();
-            Click(button);
-            var panel = Panel();
+            Lobby();
+            TheGame.Run("click AllavoButton");
             bool before = AllavoPlugin.receiveGifts.Value;
             try
             {
                 // The switch flips the setting, and the host (this machine) notes the choice.
-                string printed = TheGame.Printed(() => Click(Part(panel, "GiftSwitch").gameObject));
+                string printed = TheGame.Run("click GiftSwitch");
                 Assert.Equal(!before, AllavoPlugin.receiveGifts.Value);
                 Assert.Equal((!before).ToString().ToLowerInvariant(), Cfg("Allavo.Receive gifts"));
                 Assert.Contains(before ? "refuses the gifts" : "takes the gifts", printed);
                 Assert.Equal(before ? "NO GIFTS" : "RECEIVING GIFTS", TextOf(Panel(), "SwitchText"));
                 // SHOW TUTORIAL marks the character's scroll as unseen, so it unrolls at the next run.
-                Click(Part(Panel(), "Tutorial").gameObject);
+                TheGame.Run("click Tutorial");
                 Assert.Contains(Allavo.NarutoSixPaths + "=0", Cfg("Tutorial.Scrolls seen"));
                 Assert.Equal("SHOWS AT RUN START", TextOf(Panel(), "TutorialText"));
             }
             finally
             {
-                if (AllavoPlugin.receiveGifts.Value != before) Click(Part(Panel(), "GiftSwitch").gameObject);
-                Click(button);
+                if (AllavoPlugin.receiveGifts.Value != before) TheGame.Run("click GiftSwitch");
+                TheGame.Run("click AllavoButton");
             }
         }
 
         [Fact]
         public void ThePadOpensAndClosesThePanelAndGetsItsInputBack()
         {
-            var (select, button) = Lobby();
+            var (select, _) = Lobby();
             var stageEvent = new GameObject("StageEvent").AddComponent<HGGamepadInputEvent>();
-            Events.currentInputSource = MPEventSystem.InputSource.Gamepad;
             try
             {
                 Events.SetSelectedGameObject(select.readyButton.gameObject);
@@ -150,7 +142,7 @@ namespace DravaRio.Tests
             {
                 Events.currentInputSource = MPEventSystem.InputSource.MouseAndKeyboard;
                 Events.SetSelectedGameObject(null);
-                if (Panel()) Click(button);
+                if (Panel()) TheGame.Run("click AllavoButton");
             }
         }
     }
@@ -306,9 +298,9 @@ namespace DravaRio.Tests
         public void AnOlderPageUnrollsByItselfOncePerRun()
         {
             // SHOW TUTORIAL in the lobby makes the saved revision older than the page.
-            var (_, button) = LobbyPanelTests.Lobby();
-            LobbyPanelTests.Click(button);
-            LobbyPanelTests.Click(LobbyPanelTests.Part(LobbyPanelTests.Panel(), "Tutorial").gameObject);
+            LobbyPanelTests.Lobby();
+            TheGame.Run("click AllavoButton");
+            TheGame.Run("click Tutorial");
             var hud = Run();
             try
             {

@@ -16,54 +16,11 @@ namespace DravaRio.Tests
     [Collection("Game")]
     public class ValleyLookTests
     {
-        // What the blank "finalvalley" bundle's scene would hold, made as the scene becomes active (before its
-        // sceneLoaded, where the plug-in builds on it): the root with its Sun, the ripple templates, a ground, a sky
-        // and a river (colliders under "Water") at the ways' height.
-        static void ValleyContent(Scene old, Scene scene)
-        {
-            if (scene.name != "zfinalvalley") return;
-            var root = new GameObject("FinalValley");
-            new GameObject("Sun", typeof(Light)).transform.SetParent(root.transform, false);
-            var templates = new GameObject("Templates").transform;
-            templates.SetParent(root.transform, false);
-            Renderer(Part(templates, "Ripple"), "matValley_ripple", "Quanenia/ValleyRipple");
-            var splash = Part(templates, "Splash");
-            splash.AddComponent<ParticleSystem>();
-            splash.GetComponent<ParticleSystemRenderer>().sharedMaterial = Mat("matValley_drop", "Quanenia/ValleyRipple", ("_MainTex", ShaderPropertyType.Texture), ("_Light", ShaderPropertyType.Float));
-            Renderer(Part(root.transform, "Ground"), "matValley_ground", "Quanenia/ValleyGround", ("_Detail", ShaderPropertyType.Float), ("_GrassTint", ShaderPropertyType.Color));
-            Renderer(Part(root.transform, "Sky"), "matValley_sky_storm", "Quanenia/ValleySky", ("_Night", ShaderPropertyType.Float), ("_Overcast", ShaderPropertyType.Float));
-            var river = Part(Part(root.transform, "Water").transform, "River");
-            river.transform.position = new Vector3(0f, -126.5f, -50f);
-            river.AddComponent<BoxCollider>().size = new Vector3(400f, 1f, 600f);
-            Renderer(river, "matValley_river", "Quanenia/ValleyWater", ("_Foam", ShaderPropertyType.Float));
-        }
-
-        static GameObject Part(Transform parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            return go;
-        }
-
-        static Material Mat(string name, string shader, params (string, ShaderPropertyType)[] properties) =>
-            new Material(Shader.Find(shader) ?? Shader.Define(shader, properties.Prepend(("_Color", ShaderPropertyType.Color)).ToArray())) { name = name };
-
-        static void Renderer(GameObject go, string material, string shader, params (string, ShaderPropertyType)[] properties)
-        {
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>().sharedMaterial = Mat(material, shader, properties);
-        }
-
-        // Into the valley through the seal's way (fv_valley) with the seal's mark, a run going with the example's player.
+        // Into the valley (its placeholder scene) through the seal's way (fv_valley) with the seal's mark, a run going with the example's player.
         static string Enter(string mark)
         {
-            SceneManager.activeSceneChanged += ValleyContent;
-            try
-            {
-                string printed = Run.instance ? "" : TheGame.Run("choose NarutoSixPathsBody") + TheGame.Scene("golemplains");
-                return printed + TheGame.Run("fv_valley " + mark);
-            }
-            finally { SceneManager.activeSceneChanged -= ValleyContent; }
+            string printed = Run.instance ? "" : TheGame.Run("choose NarutoSixPathsBody") + TheGame.Scene("golemplains");
+            return printed + TheGame.Run("fv_valley " + mark);
         }
 
         static GameObject Root => SceneManager.GetActiveScene().GetRootGameObjects().First(g => g.name == "FinalValley");
@@ -355,7 +312,7 @@ namespace DravaRio.Tests
                 TheGame.Run("fv_heights 20 -10 30 0 10");
                 var rows = Dump.Split('\n');
                 Assert.Equal(new[] { "z\\x", "20", "30" }, rows[0].Split(' ', StringSplitOptions.RemoveEmptyEntries));
-                Assert.Equal(new[] { "-10", "-126w", "-126w" }, rows[1].Split(' ', StringSplitOptions.RemoveEmptyEntries));
+                Assert.Equal(new[] { "-10", "0/-126w", "0/-126w" }, rows[1].Split(' ', StringSplitOptions.RemoveEmptyEntries));
                 TheGame.Run("fv_heights 1000 1000 1000 1000 1");
                 Assert.Equal(".", Dump.Split('\n')[1].Split(' ', StringSplitOptions.RemoveEmptyEntries)[1]);
             }
@@ -414,8 +371,8 @@ namespace DravaRio.Tests
                 Assert.Contains("no prefab Nothing_prefab", TheGame.Run("fv_dumpprefab Nothing_prefab"));
 
                 Enter("sun");
-                Assert.Contains("the blue portal at (0.00, -126.00, 8.00)", TheGame.Run("fv_shopportal"));
-                Assert.Contains(UnityEngine.Object.FindObjectsOfType<SceneExitController>(), e => e.name.StartsWith("PortalShop") && e.transform.position == new Vector3(0f, -126f, 8f));
+                Assert.Contains("the blue portal at (0.00, 0.00, 8.00)", TheGame.Run("fv_shopportal"));
+                Assert.Contains(UnityEngine.Object.FindObjectsOfType<SceneExitController>(), e => e.name.StartsWith("PortalShop") && e.transform.position == new Vector3(0f, 0f, 8f));
             }
             finally { TheGame.Run("run_end"); }
         }

@@ -30,25 +30,6 @@ namespace DravaRio.Tests
             return body;
         }
 
-        // The valley's level (its scene bundle is empty here): a FinalValley root with ground round the pillar, there
-        // while the line runs (so only this file's valleys have it).
-        static void Level(Scene old, Scene now)
-        {
-            if (now.name != Valley) return;
-            var root = new GameObject("FinalValley");
-            var ground = new GameObject("Ground");
-            ground.transform.SetParent(root.transform, false);
-            ground.transform.position = new Vector3(0f, -1f, -40f);
-            ground.AddComponent<BoxCollider>().size = new Vector3(120f, 2f, 120f);
-        }
-
-        static string OnLevel(string line)
-        {
-            SceneManager.activeSceneChanged += Level;
-            try { return TheGame.Run(line); }
-            finally { SceneManager.activeSceneChanged -= Level; }
-        }
-
         // A run with the Allavo expansion on (the seal needs it), seeded.
         static void StartRun(ulong seed = 7)
         {
@@ -68,7 +49,7 @@ namespace DravaRio.Tests
             StartRun();
             TheGame.Scene(from);
             if (!baked) TheGame.Run("fv_bake");
-            string printed = OnLevel("fv_valley " + mark);
+            string printed = TheGame.Run("fv_valley " + mark);
             if (!baked) File.Delete(NodesFile);
             baked = true;
             TheGame.Wait(1f);
@@ -214,7 +195,7 @@ namespace DravaRio.Tests
                 TheGame.Scene("golemplains");
                 TheGame.Run("fv_leave");
                 Assert.Equal(1, Run.instance.stageClearCount);
-                OnLevel("fv_valley");
+                TheGame.Run("fv_valley");
                 // going in counts nothing, so the valley is the seal stage's place in the loop
                 Assert.Equal(1, Run.instance.stageClearCount);
                 Assert.False(Stage.instance.usePod);
@@ -225,7 +206,7 @@ namespace DravaRio.Tests
                 Assert.Equal(3, Run.instance.stageClearCount);
 
                 empty.Value = true;
-                OnLevel("fv_valley");
+                TheGame.Run("fv_valley");
                 Assert.Single(Named("FinalValleyPortalExit"));
                 Assert.Empty(Named("FinalValleyDuelSeal"));
                 Assert.Empty(Named("Chest"));
@@ -317,7 +298,7 @@ namespace DravaRio.Tests
             {
                 StartRun();
                 Assert.Contains("bake the next time", TheGame.Run("fv_bake"));
-                string printed = OnLevel("fv_valley");
+                string printed = TheGame.Run("fv_valley");
                 baked = true;
                 Assert.Contains("saved " + file, printed);
                 var ground = (NodeGraph)Get("ValleyNodes", "ground");
@@ -370,7 +351,7 @@ namespace DravaRio.Tests
                 Assert.True(seal.GetComponent<PurchaseInteraction>().cost > 0);
 
                 // fv_valley keeps the forced mark: night
-                OnLevel("fv_valley");
+                TheGame.Run("fv_valley");
                 Assert.Equal(Valley, SceneManager.GetActiveScene().name);
                 Assert.True((bool)Get("ValleyLook", "Night"));
                 var next = Run.instance.nextStageScene;
