@@ -114,7 +114,7 @@ namespace DravaRio
             this.font      = font;
 
             // A 40% blend toward black of the character's color; it tints the watermark spiral,
-            // the header rule and the Move row marks.
+            // the header rule and the Tip row marks.
             Color deep = Color.Lerp(AllavoLobby.ColorOf(character), Color.black, 0.4f);
 
             var canvas = gameObject.AddComponent<Canvas>();
@@ -245,7 +245,7 @@ namespace DravaRio
             AllavoLobby.Place(block, 0f, headerHeight + index * rowHeight, sheetWidth, rowHeight);
             row.group = block.GetComponent<CanvasGroup>();
 
-            // Move rows get a spiral mark and no key cap or seal. That leaves row.key and row.seal
+            // Tip rows get a spiral mark and no key cap or seal. That leaves row.key and row.seal
             // null, so RefreshKeys skips them and Update counts them as done.
             if (line.kind == TutorialRow.Tip)
             {
@@ -591,7 +591,7 @@ namespace DravaRio
         }
 
         /// <summary>
-        /// Per-row references: key and seal are null on Move rows. stampAge is −1 until stamped,
+        /// Per-row references: key and seal are null on Tip rows. stampAge is −1 until stamped,
         /// runs 0 to 1 while animating, and stays above 1 once settled.
         /// </summary>
         private class Row

@@ -148,7 +148,7 @@ namespace DravaRio
         public static void Register(string pair, bool naruto, Func<AllavoValleyActor> make)
         {
             if (!pairs.TryGetValue(pair, out var halves)) pairs[pair] = halves = new Half[2];
-            halves[naruto ? 0 : 1] = new Half { make = make };
+            halves[naruto ? 0 : 1] = make == null ? null : new Half { make = make };
         }
 
         /// <summary>A new actor for that half of the pair; null when the half isn't registered.</summary>
