@@ -18,7 +18,6 @@ namespace BepInEx.Bootstrap
         public static readonly Dictionary<string, PluginInfo> PluginInfos = new Dictionary<string, PluginInfo>();
         static readonly Dictionary<Assembly, string> locations = new Dictionary<Assembly, string>();
         static ManualLogSource log;
-        static Chainloader() { StandIn.Engine.onReset += () => { PluginInfos.Clear(); locations.Clear(); }; }
 
         // Config and logs go under <root>/BepInEx; every dll in pluginsFolder that holds [BepInPlugin] classes is a plug-in assembly.
         public static void Start(string pluginsFolder, string root)

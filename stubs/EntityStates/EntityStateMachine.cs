@@ -106,6 +106,5 @@ namespace RoR2
             => type != null && typeof(EntityState).IsAssignableFrom(type) && !type.IsAbstract ? (EntityState)Activator.CreateInstance(type) : null;
         public static EntityState InstantiateState(ref SerializableEntityStateType type) => InstantiateState(type.stateType);
 
-        static EntityStateCatalog() => Engine.onReset += () => SetStateTypes(null);
     }
 }

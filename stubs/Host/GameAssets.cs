@@ -19,7 +19,6 @@ namespace StandIn
     {
         static bool registered;
         static InteractableSpawnCard teleporter;
-        static GameAssets() => Engine.onReset += () => registered = false;
 
         // The stages by order, each with its monster pool's address and monsters by category (champions first).
         static readonly (string scene, int order, string pool, string dccs, string[] champions, string[] minibosses, string[] basic)[] stages =
@@ -36,7 +35,7 @@ namespace StandIn
             ("skymeadow", 5, null, Paths.RoR2_Base_skymeadow.dccsSkyMeadowMonsters_asset, new[] { "cscTitanGolemPlains" }, new[] { "cscGolem" }, new[] { "cscLesserWisp" }),
         };
 
-        // The game's assets, there before the loader wakes the plug-ins (once until a reset).
+        // The game's assets, there before the loader wakes the plug-ins (once).
         public static void Register()
         {
             if (registered) return;

@@ -15,7 +15,6 @@ namespace On.RoR2
         static readonly List<hook_GetColorHexString> getColorHexString = new List<hook_GetColorHexString>();
         public static event hook_GetColor GetColor { add => getColor.Add(value); remove => getColor.Remove(value); }
         public static event hook_GetColorHexString GetColorHexString { add => getColorHexString.Add(value); remove => getColorHexString.Remove(value); }
-        static ColorCatalog() => StandIn.Engine.onReset += () => { getColor.Clear(); getColorHexString.Clear(); };
 
         internal static UnityEngine.Color32 CallGetColor(orig_GetColor body, R.ColorCatalog.ColorIndex index)
         {

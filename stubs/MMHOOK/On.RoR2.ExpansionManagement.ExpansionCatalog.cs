@@ -11,7 +11,6 @@ namespace On.RoR2.ExpansionManagement
 
         static readonly List<hook_SetExpansions> setExpansions = new List<hook_SetExpansions>();
         public static event hook_SetExpansions SetExpansions { add => setExpansions.Add(value); remove => setExpansions.Remove(value); }
-        static ExpansionCatalog() => StandIn.Engine.onReset += () => setExpansions.Clear();
 
         internal static void CallSetExpansions(orig_SetExpansions body, E.ExpansionDef[] defs)
         {

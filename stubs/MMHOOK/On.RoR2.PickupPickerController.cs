@@ -15,7 +15,6 @@ namespace On.RoR2
         static readonly List<hook_OnInteractionBegin> onInteractionBegin = new List<hook_OnInteractionBegin>();
         public static event hook_GetInteractability GetInteractability { add => getInteractability.Add(value); remove => getInteractability.Remove(value); }
         public static event hook_OnInteractionBegin OnInteractionBegin { add => onInteractionBegin.Add(value); remove => onInteractionBegin.Remove(value); }
-        static PickupPickerController() => StandIn.Engine.onReset += () => { getInteractability.Clear(); onInteractionBegin.Clear(); };
 
         internal static R.Interactability CallGetInteractability(orig_GetInteractability body, R.PickupPickerController self, R.Interactor activator)
         {

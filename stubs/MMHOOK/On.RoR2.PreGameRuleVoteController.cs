@@ -15,7 +15,6 @@ namespace On.RoR2
         static readonly List<hook_SetVote> setVote = new List<hook_SetVote>();
         public static event hook_Start Start { add => start.Add(value); remove => start.Remove(value); }
         public static event hook_SetVote SetVote { add => setVote.Add(value); remove => setVote.Remove(value); }
-        static PreGameRuleVoteController() => StandIn.Engine.onReset += () => { start.Clear(); setVote.Clear(); };
 
         internal static void CallStart(orig_Start body, R.PreGameRuleVoteController self)
         {

@@ -11,7 +11,6 @@ namespace On.RoR2
 
         static readonly List<hook_FromExpansion> fromExpansion = new List<hook_FromExpansion>();
         public static event hook_FromExpansion FromExpansion { add => fromExpansion.Add(value); remove => fromExpansion.Remove(value); }
-        static RuleDef() => StandIn.Engine.onReset += () => fromExpansion.Clear();
 
         internal static R.RuleDef CallFromExpansion(orig_FromExpansion body, R.ExpansionManagement.ExpansionDef def)
         {

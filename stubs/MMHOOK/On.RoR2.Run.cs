@@ -19,7 +19,6 @@ namespace On.RoR2
         public static event hook_AdvanceStage AdvanceStage { add => advanceStage.Add(value); remove => advanceStage.Remove(value); }
         public static event hook_OnServerSceneChanged OnServerSceneChanged { add => onServerSceneChanged.Add(value); remove => onServerSceneChanged.Remove(value); }
         public static event hook_OnRuleBookUpdated OnRuleBookUpdated { add => onRuleBookUpdated.Add(value); remove => onRuleBookUpdated.Remove(value); }
-        static Run() { StandIn.Engine.onReset += () => { advanceStage.Clear(); onServerSceneChanged.Clear(); onRuleBookUpdated.Clear(); }; }
 
         internal static void CallAdvanceStage(orig_AdvanceStage body, R.Run self, R.SceneDef next)
         {

@@ -9,7 +9,6 @@ namespace On.RoR2
         public delegate void hook_OnEnable(orig_OnEnable orig, global::RoR2.Stage self);
         static readonly List<hook_OnEnable> onEnable = new List<hook_OnEnable>();
         public static event hook_OnEnable OnEnable { add => onEnable.Add(value); remove => onEnable.Remove(value); }
-        static Stage() { StandIn.Engine.onReset += onEnable.Clear; }
 
         internal static void Call(orig_OnEnable body, global::RoR2.Stage self)
         {

@@ -14,7 +14,6 @@ namespace On.RoR2.UI
         static readonly List<hook_RebuildLocal> rebuildLocal = new List<hook_RebuildLocal>();
         public static event hook_Awake Awake { add => awake.Add(value); remove => awake.Remove(value); }
         public static event hook_RebuildLocal RebuildLocal { add => rebuildLocal.Add(value); remove => rebuildLocal.Remove(value); }
-        static CharacterSelectController() { StandIn.Engine.onReset += () => { awake.Clear(); rebuildLocal.Clear(); }; }
 
         internal static void CallAwake(orig_Awake body, Self self)
         {

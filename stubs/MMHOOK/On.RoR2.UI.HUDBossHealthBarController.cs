@@ -10,7 +10,6 @@ namespace On.RoR2.UI
         public delegate void hook_LateUpdate(orig_LateUpdate orig, Self self);
         static readonly List<hook_LateUpdate> hooks = new List<hook_LateUpdate>();
         public static event hook_LateUpdate LateUpdate { add => hooks.Add(value); remove => hooks.Remove(value); }
-        static HUDBossHealthBarController() { StandIn.Engine.onReset += hooks.Clear; }
 
         internal static void CallLateUpdate(orig_LateUpdate body, Self self)
         {

@@ -10,7 +10,6 @@ namespace On.RoR2.UI.MainMenu
         public delegate void hook_Start(orig_Start orig, Self self);
         static readonly List<hook_Start> hooks = new List<hook_Start>();
         public static event hook_Start Start { add => hooks.Add(value); remove => hooks.Remove(value); }
-        static MainMenuController() { StandIn.Engine.onReset += hooks.Clear; }
 
         internal static void CallStart(orig_Start body, Self self)
         {

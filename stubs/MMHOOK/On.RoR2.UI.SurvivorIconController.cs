@@ -10,7 +10,6 @@ namespace On.RoR2.UI
         public delegate void hook_Rebuild(orig_Rebuild orig, Self self);
         static readonly List<hook_Rebuild> hooks = new List<hook_Rebuild>();
         public static event hook_Rebuild Rebuild { add => hooks.Add(value); remove => hooks.Remove(value); }
-        static SurvivorIconController() { StandIn.Engine.onReset += hooks.Clear; }
 
         internal static void CallRebuild(orig_Rebuild body, Self self)
         {

@@ -10,7 +10,6 @@ namespace On.RoR2
         public delegate global::RoR2.UserProfile hook_FromXml(orig_FromXml orig, XDocument doc);
         static readonly List<hook_FromXml> fromXml = new List<hook_FromXml>();
         public static event hook_FromXml FromXml { add => fromXml.Add(value); remove => fromXml.Remove(value); }
-        static XmlUtility() { StandIn.Engine.onReset += fromXml.Clear; }
 
         internal static global::RoR2.UserProfile Call(orig_FromXml body, XDocument doc)
         {

@@ -93,7 +93,6 @@ namespace Rewired
     {
         static readonly List<Player> playerList = new List<Player>();
         static readonly List<Joystick> joystickList = new List<Joystick>();
-        static ReInput() { StandIn.Engine.onReset += () => { playerList.Clear(); joystickList.Clear(); mapping.Clear(); }; }
 
         public static bool isReady => true;
         public static PlayerHelper players => new PlayerHelper();

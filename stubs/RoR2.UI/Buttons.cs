@@ -54,7 +54,6 @@ namespace RoR2.UI
     public static class Glyphs
     {
         static readonly Dictionary<(MPEventSystem.InputSource, string, AxisRange), string> bindings = new Dictionary<(MPEventSystem.InputSource, string, AxisRange), string>();
-        static Glyphs() { StandIn.Engine.onReset += bindings.Clear; }
 
         // Host/game side: which glyph (sprite name) an action shows for a source.
         public static void SetBinding(MPEventSystem.InputSource source, string actionName, AxisRange axisRange, string glyphName) => bindings[(source, actionName, axisRange)] = glyphName;

@@ -60,7 +60,6 @@ namespace RoR2.UI
         }
 
         public static event Action<CharacterMaster, List<ObjectiveSourceDescriptor>> collectObjectiveSources;
-        static ObjectivePanelController() { StandIn.Engine.onReset += () => collectObjectiveSources = null; }
 
         public CharacterMaster currentMaster;
         public readonly List<ObjectiveTracker> objectiveTrackers = new List<ObjectiveTracker>();
@@ -164,7 +163,6 @@ namespace RoR2
     public static class PauseManager
     {
         public static bool isPaused;
-        static PauseManager() { StandIn.Engine.onReset += () => isPaused = false; }
         public static bool PauseScreenIsOpen() => isPaused;
     }
 }

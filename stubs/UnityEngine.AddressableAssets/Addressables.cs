@@ -27,7 +27,6 @@ namespace UnityEngine.AddressableAssets
     public static class Addressables
     {
         static readonly Dictionary<string, object> assets = new Dictionary<string, object>();
-        static Addressables() { StandIn.Engine.onReset += assets.Clear; }
 
         // The game side (or the host/a test) puts an asset under its address; null removes it.
         public static void Register(object key, object asset)

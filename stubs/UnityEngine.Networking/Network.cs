@@ -87,14 +87,6 @@ namespace UnityEngine.Networking
         static uint nextId;
         internal static readonly Dictionary<NetworkInstanceId, NetworkIdentity> spawned = new Dictionary<NetworkInstanceId, NetworkIdentity>();
 
-        static NetworkServer() => StandIn.Engine.onReset += () =>
-        {
-            spawned.Clear();
-            nextId = 0;
-            active = false;
-            NetworkClient.active = false;
-        };
-
         // Set by the game side (a run starting makes this machine the host).
         public static bool active { get; set; }
         public static Dictionary<NetworkInstanceId, NetworkIdentity> objects => spawned;

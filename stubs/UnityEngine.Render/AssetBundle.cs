@@ -14,7 +14,6 @@ namespace UnityEngine
         string path;
 
         AssetBundle() { }
-        static AssetBundle() { StandIn.Engine.onReset += loaded.Clear; }
 
         // Null for a missing file, or for a file whose bundle is already loaded (as Unity refuses a second load).
         public static AssetBundle LoadFromFile(string path)

@@ -13,7 +13,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         static readonly List<Camera> all = new List<Camera>();
-        static Camera() { StandIn.Engine.onReset += () => { all.Clear(); onPreCull = onPreRender = onPostRender = null; }; }
         public Camera() { all.Add(this); }
         internal override void DestroyComponent(bool wasActive) { all.Remove(this); base.DestroyComponent(wasActive); }
 
@@ -59,7 +58,7 @@ namespace UnityEngine
 
     public static class RenderSettings
     {
-        static RenderSettings() { Defaults(); StandIn.Engine.onReset += Defaults; }
+        static RenderSettings() { Defaults(); }
         static void Defaults()
         {
             sun = null; skybox = null; fog = false; ambientIntensity = 1f; ambientMode = AmbientMode.Skybox;

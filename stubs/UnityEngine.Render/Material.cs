@@ -54,7 +54,6 @@ namespace UnityEngine
         public string GetPropertyDescription(int index) => properties[index].description;
         public int FindPropertyIndex(string name) => properties.FindIndex(p => p.name == name);
 
-        static Shader() { StandIn.Engine.onReset += () => known.Clear(); }
     }
 
     public class Material : Object

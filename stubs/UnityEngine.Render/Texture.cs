@@ -82,7 +82,6 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public static RenderTexture active { get; set; }
-        static RenderTexture() { StandIn.Engine.onReset += () => active = null; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         bool created;

@@ -14,8 +14,6 @@ namespace StandIn
         static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
         static float fixedAccumulator;
 
-        public static event Action onReset;
-
         internal static void Register(MonoBehaviour mb) => behaviours.Add(mb);
         internal static void Unregister(MonoBehaviour mb) => behaviours.Remove(mb);
         internal static void ScheduleDestroy(Object obj, float delay)
@@ -83,22 +81,6 @@ namespace StandIn
             var due = pendingDestroy.Where(p => p.at <= Time.time).ToList();
             pendingDestroy.RemoveAll(p => p.at <= Time.time);
             foreach (var p in due) if (p.obj) p.obj.DestroyNow();
-        }
-
-        // Destroys every object (scene and DontDestroyOnLoad), resets time and input, and lets stand-ins clear their statics.
-        public static void Reset()
-        {
-            foreach (var go in GameObject.all.ToArray()) if (go.transform.parent == null) go.DestroyNow();
-            foreach (var go in GameObject.all.ToArray()) go.DestroyNow();
-            behaviours.Clear();
-            pendingDestroy.Clear();
-            fixedAccumulator = 0f;
-            Time.ResetClock();
-            Input.EndFrame();
-            Input.ReleaseAll();
-            SceneManager.Reset();
-            Object.assets.Clear();
-            onReset?.Invoke();
         }
     }
 }

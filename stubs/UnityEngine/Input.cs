@@ -36,7 +36,6 @@ namespace UnityEngine
             if (pressed && held.Add(key)) down.Add(key);
             else if (!pressed && held.Remove(key)) up.Add(key);
         }
-        internal static void ReleaseAll() { held.Clear(); down.Clear(); up.Clear(); tapped.Clear(); }
         internal static void EndFrame()
         {
             down.Clear(); up.Clear();

@@ -39,12 +39,6 @@ namespace UnityEngine.SceneManagement
 
         static SceneManager() => ResetScenes();
 
-        // Back to one unnamed scene; handlers added by the game side are dropped.
-        internal static void Reset()
-        {
-            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
-            ResetScenes();
-        }
         static Scene NewScene(string name) => new Scene { handle = ++nextHandle, sceneName = name };
 
         internal static void ResetScenes()

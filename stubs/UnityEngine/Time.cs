@@ -12,11 +12,5 @@ namespace UnityEngine
         public static float realtimeSinceStartup { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-
-        internal static void ResetClock()
-        {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = realtimeSinceStartup = 0f;
-            frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f;
-        }
     }
 }

@@ -22,8 +22,6 @@ public static class AkSoundEngine
     // Every event posted, in order (for the host and tests to read).
     public static readonly List<string> posted = new List<string>();
 
-    static AkSoundEngine() { StandIn.Engine.onReset += () => { playing.Clear(); posted.Clear(); }; }
-
     // A fresh playing id, or 0 with no event name or no live object to post on.
     public static uint PostEvent(string eventName, GameObject gameObject)
     {
@@ -46,7 +44,6 @@ public static class AkSoundEngine
 public static class AkBankManager
 {
     static readonly Dictionary<string, int> banks = new Dictionary<string, int>();
-    static AkBankManager() { StandIn.Engine.onReset += banks.Clear; }
 
     // Banks are counted: each load needs an unload before the bank goes.
     public static void LoadBank(string name, bool decodeBank, bool saveDecodedBank)

@@ -41,7 +41,6 @@ namespace RoR2
 
         public static BuffDef GetBuffDef(BuffIndex index) => index >= 0 && (int)index < Defs.Length ? defs[(int)index] : null;
 
-        static BuffCatalog() => Engine.onReset += () => SetBuffDefs(null);
     }
 
     // The game's own buffs, made on first use and remade if an Engine reset destroyed them.

@@ -36,7 +36,6 @@ namespace RoR2
         public static GameObject GetBodyPrefab(BodyIndex index) => index >= 0 && (int)index < prefabs.Length ? prefabs[(int)index] : null;
         public static string GetBodyName(BodyIndex index) { var p = GetBodyPrefab(index); return p ? p.name : null; }
 
-        static BodyCatalog() => Engine.onReset += () => SetBodyPrefabs(null);
     }
 
     public static class MasterCatalog
@@ -78,7 +77,6 @@ namespace RoR2
         public static GameObject GetMasterPrefab(MasterIndex index) => index.i >= 0 && index.i < prefabs.Length ? prefabs[index.i] : null;
         public static GameObject FindMasterPrefab(string name) => GetMasterPrefab(FindMasterIndex(name));
 
-        static MasterCatalog() => Engine.onReset += () => SetMasterPrefabs(null);
     }
 
     public class SurvivorDef : ScriptableObject
@@ -110,6 +108,5 @@ namespace RoR2
         public static SurvivorDef FindSurvivorDef(string name) => Array.Find(defs, d => d && d.cachedName == name);
         public static SurvivorDef FindSurvivorDefFromBody(GameObject body) => body ? Array.Find(defs, d => d && d.bodyPrefab == body) : null;
 
-        static SurvivorCatalog() => Engine.onReset += () => SetSurvivorDefs(null);
     }
 }

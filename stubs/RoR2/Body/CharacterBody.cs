@@ -164,6 +164,5 @@ namespace RoR2
         public void OnSkillActivated(GenericSkill skill) => global::On.RoR2.CharacterBody.Run(this, skill);
         internal void OnSkillActivated_Orig(GenericSkill skill) { }
 
-        static CharacterBody() => Engine.onReset += () => instances.Clear();
     }
 }

@@ -93,7 +93,6 @@ namespace RoR2
             if (body) body.MarkAllStatsDirty();
         }
 
-        static CharacterMaster() => Engine.onReset += () => instances.Clear();
     }
 
     public class MasterSummon

@@ -11,8 +11,6 @@ namespace RoR2
         public static event Action onLoad;
         public static event Action onFixedUpdate;
 
-        static RoR2Application() { StandIn.Engine.onReset += () => { instance = null; loadFinished = false; onLoad = null; onFixedUpdate = null; }; }
-
         // The game finishing its start-up: makes the persistent application object, registers the
         // console commands of opted-in assemblies and raises onLoad (once).
         public static RoR2Application Boot()
@@ -43,8 +41,6 @@ namespace RoR2
         public static int fadeCount;
         static float alpha;
         public const float fadeSpeed = 4f;
-
-        static FadeToBlackManager() { StandIn.Engine.onReset += () => { fadeCount = 0; alpha = 0f; }; }
 
         public static void ForceFullBlack() => alpha = 1f;
         public static void Tick(float dt) => alpha = Mathf.MoveTowards(alpha, fadeCount > 0 ? 1f : 0f, fadeSpeed * dt);

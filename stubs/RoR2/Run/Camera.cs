@@ -31,7 +31,6 @@ namespace RoR2
     {
         static readonly List<CameraRigController> instancesList = new List<CameraRigController>();
         public static readonly ReadOnlyCollection<CameraRigController> readOnlyInstancesList = instancesList.AsReadOnly();
-        static CameraRigController() { StandIn.Engine.onReset += () => instancesList.Clear(); }
 
         public Camera sceneCam;
         public GameObject target;

@@ -52,8 +52,6 @@ namespace RoR2
         static readonly List<string> log = new List<string>();
         public static readonly ReadOnlyCollection<string> readOnlyLog = log.AsReadOnly();
 
-        static Chat() { StandIn.Engine.onReset += () => log.Clear(); }
-
         public static void AddMessage(string message)
         {
             log.Add(message);

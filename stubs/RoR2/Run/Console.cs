@@ -57,8 +57,6 @@ namespace RoR2
         static readonly Dictionary<string, ConCommand> commands = new Dictionary<string, ConCommand>(StringComparer.OrdinalIgnoreCase);
         static readonly HashSet<Assembly> scanned = new HashSet<Assembly>();
 
-        static Console() { StandIn.Engine.onReset += () => { commands.Clear(); scanned.Clear(); }; }
-
         // Registers the [ConCommand] static methods of every loaded assembly marked SearchableAttribute.OptIn.
         public static void RegisterAll()
         {

@@ -15,8 +15,6 @@ namespace RoR2
 
         public Language(string name) { this.name = name; }
 
-        static Language() { StandIn.Engine.onReset += () => { languages.Clear(); current = null; onCurrentLanguageChanged = null; }; }
-
         public static Language english => FindLanguageByName("en") ?? Register("en");
         public static Language currentLanguage => current ?? english;
         public static string currentLanguageName => currentLanguage.name;

@@ -14,7 +14,6 @@ namespace RoR2
         public static Run instance;
         public static event Action<Run> onRunStartGlobal;
         public static event Action<Run> onRunDestroyGlobal;
-        static Run() { StandIn.Engine.onReset += () => { instance = null; onRunStartGlobal = null; onRunDestroyGlobal = null; }; }
 
         public ulong seed;
         public Xoroshiro128Plus stageRng, treasureRng;
@@ -210,7 +209,6 @@ namespace RoR2
     {
         public static RunArtifactManager instance;
         readonly HashSet<ArtifactDef> enabled = new HashSet<ArtifactDef>();
-        static RunArtifactManager() { StandIn.Engine.onReset += () => instance = null; }
 
         void OnEnable() => instance = this;
         void OnDisable() { if (instance == this) instance = null; }

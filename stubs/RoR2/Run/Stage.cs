@@ -11,7 +11,6 @@ namespace RoR2
         public static Stage instance;
         public static event Action<Stage> onStageStartGlobal;
         public static event Action<Stage> onServerStageBegin;
-        static Stage() { StandIn.Engine.onReset += () => { instance = null; onStageStartGlobal = null; onServerStageBegin = null; }; }
 
         public SceneDef sceneDef;
         public bool usePod;
@@ -77,7 +76,6 @@ namespace RoR2
     public class SceneInfo : MonoBehaviour
     {
         public static SceneInfo instance;
-        static SceneInfo() { StandIn.Engine.onReset += () => instance = null; }
 
         [SerializeField] Navigation.NodeGraph groundNodesAsset;
         [SerializeField] Navigation.NodeGraph airNodesAsset;
@@ -104,7 +102,6 @@ namespace RoR2
         }
 
         public static ClassicStageInfo instance;
-        static ClassicStageInfo() { StandIn.Engine.onReset += () => instance = null; }
 
         [SerializeField] DccsPool monsterDccsPool;
         [SerializeField] DccsPool interactableDccsPool;

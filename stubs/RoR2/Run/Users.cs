@@ -12,7 +12,6 @@ namespace RoR2
     {
         static readonly List<NetworkUser> instancesList = new List<NetworkUser>();
         public static readonly ReadOnlyCollection<NetworkUser> readOnlyInstancesList = instancesList.AsReadOnly();
-        static NetworkUser() { StandIn.Engine.onReset += () => instancesList.Clear(); }
 
         public LocalUser localUser;
         public CharacterMaster master;
@@ -41,7 +40,6 @@ namespace RoR2
     {
         static readonly List<LocalUser> localUsersList = new List<LocalUser>();
         public static readonly ReadOnlyCollection<LocalUser> readOnlyLocalUsersList = localUsersList.AsReadOnly();
-        static LocalUserManager() { StandIn.Engine.onReset += () => localUsersList.Clear(); }
 
         public static LocalUser GetFirstLocalUser() => localUsersList.Count > 0 ? localUsersList[0] : null;
 
@@ -81,7 +79,6 @@ namespace RoR2
     {
         static readonly List<PlayerCharacterMasterController> list = new List<PlayerCharacterMasterController>();
         public static readonly ReadOnlyCollection<PlayerCharacterMasterController> instances = list.AsReadOnly();
-        static PlayerCharacterMasterController() { StandIn.Engine.onReset += () => list.Clear(); }
 
         public NetworkUser networkUser;
         CharacterMaster cachedMaster;

@@ -11,7 +11,6 @@ namespace RoR2
     public static class InstanceTracker
     {
         static readonly Dictionary<Type, System.Collections.IList> lists = new Dictionary<Type, System.Collections.IList>();
-        static InstanceTracker() => StandIn.Engine.onReset += () => { foreach (var l in lists.Values) l.Clear(); };
 
         static List<T> ListOf<T>()
         {

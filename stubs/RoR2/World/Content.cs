@@ -85,8 +85,6 @@ namespace RoR2.ContentManagement
         public static IEnumerable<ReadOnlyContentPack> allLoadedContentPacks => loaded.Select(p => new ReadOnlyContentPack(p));
         public static bool loadFinished { get; private set; }
 
-        static ContentManager() => StandIn.Engine.onReset += () => { collectContentPackProviders = null; loadFinished = false; loaded.Clear(); };
-
         // The game's content load (once until a reset): collects the providers, runs each one's three steps
         // in turn to the end, then fills every catalog from the packs.
         public static void Load()

@@ -314,7 +314,6 @@ namespace RoR2
     public class SceneDirector : MonoBehaviour
     {
         public static event Action<SceneDirector> onPrePopulateSceneServer, onPostPopulateSceneServer;
-        static SceneDirector() => StandIn.Engine.onReset += () => { onPrePopulateSceneServer = null; onPostPopulateSceneServer = null; };
 
         public SpawnCard teleporterSpawnCard;
         public float expRewardCoefficient = 0.06666f, eliteBias = 2f, spawnDistanceMultiplier = 1f;
@@ -375,7 +374,6 @@ namespace RoR2
     {
         static readonly List<CombatDirector> instances = new List<CombatDirector>();
         public static List<CombatDirector> instancesList => instances;
-        static CombatDirector() => StandIn.Engine.onReset += () => instances.Clear();
 
         public string customName;
         public float monsterCredit, creditMultiplier = 1f, expRewardCoefficient = 0.2f, goldRewardCoefficient = 1f, eliteBias = 1f;

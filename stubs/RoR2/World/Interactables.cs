@@ -249,7 +249,6 @@ namespace RoR2
     {
         static readonly List<PortalSpawner> instances = new List<PortalSpawner>();
         public static IReadOnlyList<PortalSpawner> instancesList => instances;
-        static PortalSpawner() => StandIn.Engine.onReset += () => instances.Clear();
 
         [SerializeField] InteractableSpawnCard portalSpawnCard;
         [SerializeField] float spawnChance = 1f;
@@ -299,7 +298,6 @@ namespace RoR2
         public enum ActivationState { Idle, IdleToCharging, Charging, Charged, Finished }
 
         public static TeleporterInteraction instance { get; private set; }
-        static TeleporterInteraction() => StandIn.Engine.onReset += () => instance = null;
 
         public float chargeDuration = 90f;
         public string beginContextString = "TELEPORTER_BEGIN_CONTEXT", exitContextString = "TELEPORTER_END_CONTEXT";

@@ -52,7 +52,6 @@ namespace RoR2
         static ItemTierDef[] defs = new ItemTierDef[0];
         public static void SetItemTierDefs(ItemTierDef[] tiers) => defs = (tiers ?? new ItemTierDef[0]).Where(d => d).ToArray();
         public static ItemTierDef GetItemTierDef(ItemTier tier) => Array.Find(defs, d => d && d.tier == tier);
-        static ItemTierCatalog() => StandIn.Engine.onReset += () => defs = new ItemTierDef[0];
     }
 
     // The game's own items (RoR2Content.Items.all) keep the first indexes; the content packs' follow.
@@ -84,7 +83,6 @@ namespace RoR2
         public static IEnumerable<ItemDef> allItemDefs => Defs;
         public static ItemDef GetItemDef(ItemIndex index) => index >= 0 && (int)index < Defs.Length ? defs[(int)index] : null;
 
-        static ItemCatalog() => StandIn.Engine.onReset += () => { added = new ItemDef[0]; defs = new ItemDef[0]; };
     }
 
     public class EquipmentDef : ScriptableObject
@@ -112,7 +110,6 @@ namespace RoR2
         }
 
         public static EquipmentDef GetEquipmentDef(EquipmentIndex index) => index >= 0 && (int)index < defs.Length ? defs[(int)index] : null;
-        static EquipmentCatalog() => StandIn.Engine.onReset += () => defs = new EquipmentDef[0];
     }
 
     // Item stacks (permanent ones; no temporary items here) and the equipment held.
@@ -122,8 +119,6 @@ namespace RoR2
         public EquipmentIndex currentEquipmentIndex = EquipmentIndex.None;
         public event Action onInventoryChanged;
         public static event Action<Inventory, ItemIndex, int> onServerItemGiven;
-
-        static Inventory() => StandIn.Engine.onReset += () => onServerItemGiven = null;
 
         public int GetItemCountPermanent(ItemIndex index) => stacks.TryGetValue(index, out int n) ? n : 0;
         public int GetItemCountPermanent(ItemDef item) => item ? GetItemCountPermanent(item.itemIndex) : 0;

@@ -38,7 +38,6 @@ namespace RoR2.ExpansionManagement
 
         public static ExpansionDef GetExpansionDef(ExpansionIndex index) => index >= 0 && (int)index < defs.Length ? defs[(int)index] : null;
 
-        static ExpansionCatalog() => StandIn.Engine.onReset += () => defs = new ExpansionDef[0];
     }
 }
 
@@ -119,7 +118,6 @@ namespace RoR2
 
         public static RuleDef GetRuleDef(int ruleIndex) => ruleIndex >= 0 && ruleIndex < rules.Count ? rules[ruleIndex] : null;
 
-        static RuleCatalog() => StandIn.Engine.onReset += () => { rules.Clear(); choices.Clear(); };
     }
 
     // One chosen choice per rule (each rule starts at its default).
@@ -149,8 +147,6 @@ namespace RoR2
 
         public NetworkIdentity networkUserNetworkIdentity;
         int[] votes = new int[0];
-
-        static PreGameRuleVoteController() => StandIn.Engine.onReset += () => instances.Clear();
 
         void Awake() { instances.Add(this); Fit(); }
         void OnDestroy() => instances.Remove(this);

@@ -61,7 +61,6 @@ namespace RoR2
         public static SceneDef FindSceneDef(string name) => name == null ? null : Array.Find(defs, d => d && d.cachedName == name);
         public static SceneDef GetSceneDefFromSceneName(string sceneName) => FindSceneDef(sceneName);
 
-        static SceneCatalog() => StandIn.Engine.onReset += () => { SetSceneDefs(null); lastKnown = null; };
     }
 
     public class MusicTrackDef : ScriptableObject
@@ -86,7 +85,6 @@ namespace RoR2
 
         public static MusicTrackDef FindMusicTrackDef(string name) => name == null ? null : Array.Find(musicTrackDefs, t => t && t.cachedName == name);
 
-        static MusicTrackCatalog() => StandIn.Engine.onReset += () => SetMusicTrackDefs(null);
     }
 
     // Chooses the track to play each frame: the stage's, its boss track while a boss bar is up, then whatever pickTrackHook says.
@@ -96,8 +94,6 @@ namespace RoR2
         public static event PickTrackDelegate pickTrackHook;
         public static MusicController instance;
         public MusicTrackDef currentTrack { get; private set; }
-
-        static MusicController() => StandIn.Engine.onReset += () => { pickTrackHook = null; instance = null; };
 
         void OnEnable() => instance = this;
         void OnDisable() { if (instance == this) instance = null; }
@@ -144,7 +140,6 @@ namespace RoR2
 
         public static UnlockableDef GetUnlockableDef(string name) => name == null ? null : Array.Find(defs, d => d && d.cachedName == name);
 
-        static UnlockableCatalog() => StandIn.Engine.onReset += () => SetUnlockableDefs(null);
     }
 
     // A logbook card lying in the world: whoever takes it unlocks its unlockable.
@@ -153,8 +148,6 @@ namespace RoR2
         public UnlockableDef unlockableDef;
         public static event Action<UnlockableDef, CharacterBody> onUnlockGranted;
         bool consumed;
-
-        static UnlockPickup() => StandIn.Engine.onReset += () => onUnlockGranted = null;
 
         // Taken by a body: the unlock is granted once and the card goes away.
         public void GrantPickup(CharacterBody body)
