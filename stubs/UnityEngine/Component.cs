@@ -12,28 +12,18 @@ namespace UnityEngine
         public GameObject gameObject => gameObjectValue;
         public Transform transform => gameObjectValue?.transform;
         public override string name { get => gameObjectValue?.name; set { if (gameObjectValue != null) gameObjectValue.name = value; } }
-        public string tag { get => gameObjectValue.tag; set => gameObjectValue.tag = value; }
         public bool CompareTag(string t) => gameObjectValue.tag == t;
 
         public T GetComponent<T>() => gameObjectValue.GetComponent<T>();
         public Component GetComponent(Type type) => gameObjectValue.GetComponent(type);
         public Component GetComponent(string type) => gameObjectValue.GetComponent(type);
         public T[] GetComponents<T>() => gameObjectValue.GetComponents<T>();
-        public Component[] GetComponents(Type type) => gameObjectValue.GetComponents(type);
-        public void GetComponents<T>(List<T> results) => gameObjectValue.GetComponents(results);
         public T GetComponentInChildren<T>() => gameObjectValue.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => gameObjectValue.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type) => gameObjectValue.GetComponentInChildren(type);
-        public Component GetComponentInChildren(Type type, bool includeInactive) => gameObjectValue.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObjectValue.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObjectValue.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(List<T> results) => gameObjectValue.GetComponentsInChildren(results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObjectValue.GetComponentsInChildren(includeInactive, results);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => gameObjectValue.GetComponentsInChildren(type, includeInactive);
         public T GetComponentInParent<T>() => gameObjectValue.GetComponentInParent<T>();
         public T GetComponentInParent<T>(bool includeInactive) => gameObjectValue.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type type) => gameObjectValue.GetComponentInParent(type);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObjectValue.GetComponentsInParent<T>(includeInactive);
 
         // Hooks the GameObject calls when this component becomes active / inactive in the hierarchy or is destroyed.
         internal virtual void OnActivated() { }
@@ -97,7 +87,6 @@ namespace UnityEngine
 
         // --- reflection-found messages ---
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        internal static bool Has(object target, string name) => FindMessage(target.GetType(), name, 0) != null;
         // The most derived instance method of that name; one taking `args` parameters is preferred.
         static MethodInfo FindMessage(Type type, string name, int args)
         {
@@ -142,10 +131,6 @@ namespace UnityEngine
             return co;
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.Stop(); coroutines.Remove(routine); } }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in coroutines.ToArray()) if (c.root == routine) StopCoroutine(c);
-        }
         public void StopAllCoroutines()
         {
             foreach (var c in coroutines.ToArray()) c.Stop();

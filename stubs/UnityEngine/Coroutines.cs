@@ -42,7 +42,6 @@ namespace UnityEngine
     {
         internal enum Phase { Update, EndOfFrame }
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator root;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         internal Phase phase;
@@ -51,7 +50,7 @@ namespace UnityEngine
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            this.owner = owner; root = routine; stack.Push(routine);
+            this.owner = owner; stack.Push(routine);
         }
         internal void Stop() { done = true; stack.Clear(); }
 

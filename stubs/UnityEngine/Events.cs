@@ -18,7 +18,6 @@ namespace UnityEngine.Events
         [SerializeField] List<Object> targets = new List<Object>();
         [SerializeField] List<string> methods = new List<string>();
         [SerializeField] List<UnityEventCallState> states = new List<UnityEventCallState>();
-        internal void AddPersistentCall(Object target, string methodName) { targets.Add(target); methods.Add(methodName); states.Add(UnityEventCallState.RuntimeOnly); }
         public void SetPersistentListenerState(int index, UnityEventCallState state) => states[index] = state;
         public int GetPersistentEventCount() => targets.Count;
         public Object GetPersistentTarget(int index) => targets[index];
@@ -57,9 +56,5 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase
     {
-        [NonSerialized] List<UnityAction<T0, T1>> list;
-        List<UnityAction<T0, T1>> calls => list ??= new List<UnityAction<T0, T1>>();
-        public void AddListener(UnityAction<T0, T1> call) => calls.Add(call);
-        public void Invoke(T0 a, T1 b) { InvokePersistent(new object[] { a, b }); foreach (var c in calls.ToArray()) try { c(a, b); } catch (Exception e) { Debug.LogException(e); } }
     }
 }

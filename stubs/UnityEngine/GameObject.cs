@@ -33,9 +33,7 @@ namespace UnityEngine
         }
 
         public Transform transform => transformValue;
-        public GameObject gameObject => this;
         public Scene scene => sceneValue;
-        public bool CompareTag(string t) => tag == t;
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => !destroyed && activeSelfValue && (transformValue.parent == null || transformValue.parent.gameObject.activeInHierarchy);
 

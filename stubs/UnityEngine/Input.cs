@@ -31,11 +31,6 @@ namespace UnityEngine
 
         // Host/test side: press a key for the next frame only, or hold / release it.
         public static void Press(KeyCode key) { down.Add(key); tapped.Add(key); }
-        public static void Hold(KeyCode key, bool pressed)
-        {
-            if (pressed && held.Add(key)) down.Add(key);
-            else if (!pressed && held.Remove(key)) up.Add(key);
-        }
         internal static void EndFrame()
         {
             down.Clear(); up.Clear();

@@ -65,10 +65,8 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
         public static Object Instantiate(Object original) => Clone(original, null, false, null, default);
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, default);
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Clone(original, parent, instantiateInWorldSpace, null, default);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, true, position, rotation);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, true, position, rotation);
@@ -157,12 +155,9 @@ namespace UnityEngine
 
         // --- Finds ---
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Gather(typeof(T), includeInactive, false).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => Gather(type, false, false).ToArray();
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => Gather(type, includeInactive, false).ToArray();
         internal static IEnumerable<Object> Gather(Type type, bool includeInactive, bool withAssets)
         {
             foreach (var go in GameObject.all.ToArray())

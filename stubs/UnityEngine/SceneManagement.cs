@@ -13,14 +13,11 @@ namespace UnityEngine.SceneManagement
         internal string sceneName;
         public string name => sceneName;
         public bool IsValid() => handle != 0;
-        public bool isLoaded { get { int h = handle; return h != 0 && SceneManager.loaded.Any(s => s.handle == h); } }
         public GameObject[] GetRootGameObjects()
         {
             int h = handle;
             return GameObject.all.Where(g => !g.destroyed && g.transform.parent == null && g.sceneValue.handle == h).ToArray();
         }
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public bool Equals(Scene o) => handle == o.handle;
         public override bool Equals(object o) => o is Scene s && s.handle == handle;
         public override int GetHashCode() => handle;
