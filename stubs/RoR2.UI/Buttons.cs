@@ -49,14 +49,10 @@ namespace RoR2.UI
         }
     }
 
-    // The glyph text (a TMP sprite tag) for an action's binding. Bindings are what the game side / host registers per
-    // input source; an action with no binding gives "".
+    // The glyph text (a TMP sprite tag) for an action's binding per input source; an action with no binding gives "".
     public static class Glyphs
     {
         static readonly Dictionary<(MPEventSystem.InputSource, string, AxisRange), string> bindings = new Dictionary<(MPEventSystem.InputSource, string, AxisRange), string>();
-
-        // Host/game side: which glyph (sprite name) an action shows for a source.
-        public static void SetBinding(MPEventSystem.InputSource source, string actionName, AxisRange axisRange, string glyphName) => bindings[(source, actionName, axisRange)] = glyphName;
 
         public static string GetGlyphString(MPEventSystem eventSystem, string actionName, AxisRange axisRange = AxisRange.Full)
             => GetGlyphString(eventSystem, actionName, axisRange, eventSystem ? eventSystem.currentInputSource : MPEventSystem.InputSource.MouseAndKeyboard, false);

@@ -56,7 +56,6 @@ namespace RoR2.UI
         {
             public ObjectiveSourceDescriptor sourceDescriptor;
             public string baseToken = "";
-            public virtual string GenerateString() => Language.GetString(baseToken);
         }
 
         public static event Action<CharacterMaster, List<ObjectiveSourceDescriptor>> collectObjectiveSources;
@@ -104,8 +103,6 @@ namespace RoR2.UI
         }
         void OnDestroy() => instancesList.Remove(this);
 
-        public string headerText => Text(headerToken);
-        public string descriptionText => Text(descriptionToken);
         static string Text(TokenParamsPair p) => p.token == null ? "" : p.formatParams != null && p.formatParams.Length > 0 ? Language.GetStringFormatted(p.token, p.formatParams) : Language.GetString(p.token);
 
         // A button labelled with the token that just closes the box.

@@ -60,7 +60,6 @@ namespace TMPro
         public VertexGradient colorGradient = new VertexGradient(Color.white);
         public TMP_TextInfo textInfo { get; } = new TMP_TextInfo();
 
-        public void SetText(string sourceText) => text = sourceText;
         public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
 
         // The characters that take room: tags removed, each sprite tag one character ('\uE000').
@@ -100,8 +99,6 @@ namespace TMPro
         public Vector2 GetPreferredValues(string text) => Measure(text, fontSize, 0);
         public Vector2 GetPreferredValues(float width, float height) => Measure(m_text, fontSize, width);
         public Vector2 GetPreferredValues(string text, float width, float height) => Measure(text, fontSize, width);
-        public float preferredWidth => GetPreferredValues().x;
-        public float preferredHeight => GetPreferredValues(rectTransform ? rectTransform.rect.width : 0, 0).y;
 
         // The font size in use: with auto sizing, the largest in [min, max] whose text fits the rect.
         float SizeInUse(Rect r)

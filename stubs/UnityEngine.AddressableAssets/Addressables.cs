@@ -6,17 +6,13 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 {
     public enum AsyncOperationStatus { None, Succeeded, Failed }
 
-    // A load that is already finished: Result is the asset or null, and Completed runs at once for late subscribers.
+    // A load that is already finished: WaitForCompletion gives the asset or null.
     public struct AsyncOperationHandle<TObject>
     {
         readonly TObject result;
         readonly bool found;
         internal AsyncOperationHandle(TObject result, bool found) { this.result = result; this.found = found; }
-        public TObject Result => result;
-        public bool IsDone => true;
-        public AsyncOperationStatus Status => found ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
         public TObject WaitForCompletion() => result;
-        public event Action<AsyncOperationHandle<TObject>> Completed { add => value?.Invoke(this); remove { } }
     }
 }
 
@@ -50,10 +46,7 @@ namespace UnityEngine.AddressableAssets
     public class AssetReference
     {
         [SerializeField] string m_AssetGUID = "";
-        public AssetReference() { }
-        public AssetReference(string guid) { m_AssetGUID = guid ?? ""; }
         public string AssetGUID => m_AssetGUID;
-        public object RuntimeKey => m_AssetGUID;
         // A key is valid when it is a 32-digit hex GUID, as Addressables keys of references are.
         public bool RuntimeKeyIsValid() => m_AssetGUID.Length == 32 && Guid.TryParseExact(m_AssetGUID, "N", out _);
     }

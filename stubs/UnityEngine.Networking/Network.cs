@@ -16,27 +16,23 @@ namespace UnityEngine.Networking
         public bool Equals(NetworkInstanceId other) => m_Value == other.m_Value;
         public override bool Equals(object obj) => obj is NetworkInstanceId o && Equals(o);
         public override int GetHashCode() => (int)m_Value;
-        public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) => a.m_Value == b.m_Value;
-        public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) => a.m_Value != b.m_Value;
         public override string ToString() => m_Value.ToString();
     }
 
     // Marks an object as networked; it gets its netId when NetworkServer.Spawn spawns it.
     public sealed class NetworkIdentity : MonoBehaviour
     {
-        [SerializeField] bool m_ServerOnly;
         [SerializeField] bool m_LocalPlayerAuthority;
         [NonSerialized] NetworkInstanceId id;
 
         public NetworkInstanceId netId => id;
-        public bool serverOnly { get => m_ServerOnly; set => m_ServerOnly = value; }
         public bool localPlayerAuthority { get => m_LocalPlayerAuthority; set => m_LocalPlayerAuthority = value; }
         [field: NonSerialized] public bool isServer { get; private set; }
         [field: NonSerialized] public bool isClient { get; private set; }
         [field: NonSerialized] public bool hasAuthority { get; private set; }
         // Set by the game side for the local player's own objects (e.g. its NetworkUser).
         [field: NonSerialized] public bool isLocalPlayer { get; set; }
-        // The player object whose client owns this one (SpawnWithClientAuthority), if any.
+        // The player object whose client owns this one, if any.
         [field: NonSerialized] public GameObject clientAuthorityOwner { get; private set; }
 
         internal void OnSpawned(NetworkInstanceId newId, GameObject owner)
@@ -65,14 +61,9 @@ namespace UnityEngine.Networking
 
         public NetworkIdentity netIdentity => identity ? identity : identity = GetComponent<NetworkIdentity>();
         public NetworkInstanceId netId => netIdentity ? netIdentity.netId : NetworkInstanceId.Zero;
-        public bool isServer => netIdentity && netIdentity.isServer;
-        public bool isClient => netIdentity && netIdentity.isClient;
-        public bool hasAuthority => netIdentity && netIdentity.hasAuthority;
         public bool isLocalPlayer => netIdentity && netIdentity.isLocalPlayer;
-        public bool localPlayerAuthority => netIdentity && netIdentity.localPlayerAuthority;
 
         public void SetDirtyBit(uint dirtyBit) => syncVarDirtyBits |= dirtyBit;
-        public void ClearAllDirtyBits() => syncVarDirtyBits = 0;
 
         public virtual bool OnSerialize(NetworkWriter writer, bool initialState) => false;
         public virtual void OnDeserialize(NetworkReader reader, bool initialState) { }
@@ -89,10 +80,8 @@ namespace UnityEngine.Networking
 
         // Set by the game side (a run starting makes this machine the host).
         public static bool active { get; set; }
-        public static Dictionary<NetworkInstanceId, NetworkIdentity> objects => spawned;
 
         public static void Spawn(GameObject obj) => SpawnObject(obj, null);
-        public static bool SpawnWithClientAuthority(GameObject obj, GameObject player) => SpawnObject(obj, player);
 
         static bool SpawnObject(GameObject obj, GameObject owner)
         {

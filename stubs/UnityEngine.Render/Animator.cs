@@ -10,9 +10,7 @@ namespace UnityEngine
     public class AnimatorControllerParameter
     {
         public string name = "";
-        public AnimatorControllerParameterType type;
         public float defaultFloat;
-        public int defaultInt;
         public bool defaultBool;
         public int nameHash => Animator.StringToHash(name);
     }
@@ -22,8 +20,6 @@ namespace UnityEngine
     public class AnimationClip : Motion
     {
         public float length { get; set; } = 1f;
-        public float frameRate { get; set; } = 60f;
-        public bool isLooping { get; set; }
         // Curves are not kept, so sampling moves nothing.
         public void SampleAnimation(GameObject go, float time) { }
     }
@@ -40,11 +36,10 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal int layerHash, stateHash;
+        internal int stateHash;
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
         public float speed { get; internal set; }
-        public int shortNameHash => stateHash;
         public int fullPathHash { get; internal set; }
         public bool IsName(string name) { int h = Animator.StringToHash(name); return h == stateHash || h == fullPathHash; }
     }
@@ -87,7 +82,6 @@ namespace UnityEngine
         public int GetLayerIndex(string layerName) => Layers.FindIndex(l => l.name == layerName);
         public string GetLayerName(int layerIndex) => layerIndex >= 0 && layerIndex < layerCount ? Layers[layerIndex].name : null;
         public float GetLayerWeight(int layerIndex) => weights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : layerIndex < layerCount ? Layers[layerIndex].defaultWeight : 0f;
-        public void SetLayerWeight(int layerIndex, float weight) => weights[layerIndex] = weight;
 
         public bool HasState(int layerIndex, int stateID)
         {
@@ -110,11 +104,8 @@ namespace UnityEngine
         T Get<T>(int id, T fallback) => values.TryGetValue(id, out var v) && v is T t ? t : fallback;
         public void SetBool(string name, bool value) => Set(StringToHash(name), value);
         public void SetBool(int id, bool value) => Set(id, value);
-        public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => Get(id, Param(id)?.defaultBool ?? false);
         public void SetFloat(string name, float value) => Set(StringToHash(name), value);
-        public void SetFloat(int id, float value) => Set(id, value);
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => Get(id, Param(id)?.defaultFloat ?? 0f);
 
         // Playing a state records it on its layer from the given point; a fade reaches the state at once.

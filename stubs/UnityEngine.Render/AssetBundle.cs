@@ -27,27 +27,13 @@ namespace UnityEngine
             return bundle;
         }
 
-        // The game side (or a test) puts an asset or a scene path in a loaded bundle.
-        public void Add(string assetName, Object asset) => assets[assetName] = asset;
-        public void AddScene(string scenePath) => scenes.Add(scenePath);
-
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public Object LoadAsset(string name, Type type)
         {
             if (name == null) return null;
             var hit = assets.FirstOrDefault(kv => (kv.Key.Equals(name, StringComparison.OrdinalIgnoreCase) || Path.GetFileNameWithoutExtension(kv.Key).Equals(name, StringComparison.OrdinalIgnoreCase)) && type.IsInstanceOfType(kv.Value) && kv.Value);
             return hit.Value;
         }
-        public T[] LoadAllAssets<T>() where T : Object => assets.Values.OfType<T>().Where(a => a).ToArray();
-        public string[] GetAllAssetNames() => assets.Keys.ToArray();
         public string[] GetAllScenePaths() => scenes.ToArray();
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects) foreach (var a in assets.Values) if (a) DestroyImmediate(a);
-            loaded.Remove(this);
-            DestroyImmediate(this);
-        }
     }
 }

@@ -41,9 +41,6 @@ namespace UnityEngine
             onPreRender?.Invoke(this);
             onPostRender?.Invoke(this);
         }
-
-        // One frame's rendering: every enabled camera renders, lowest depth first (for the engine loop to call after LateUpdate).
-        internal static void RenderFrame() { foreach (var c in allCameras) c.Render(); }
     }
 
     public class Light : Behaviour

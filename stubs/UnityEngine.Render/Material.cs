@@ -46,7 +46,6 @@ namespace UnityEngine
         {
             lock (ids) { if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1; return id; }
         }
-        internal static string NameOfID(int id) { lock (ids) return ids.FirstOrDefault(kv => kv.Value == id).Key; }
 
         public int GetPropertyCount() => properties.Count;
         public string GetPropertyName(int index) => properties[index].name;
@@ -75,29 +74,18 @@ namespace UnityEngine
         public Shader shader { get => shaderValue; set => shaderValue = value ? value : Shader.Find("Hidden/InternalErrorShader"); }
 
         public bool HasProperty(string name) => values.ContainsKey(name) || shaderValue && shaderValue.FindPropertyIndex(name) >= 0;
-        public bool HasProperty(int id) => HasProperty(Shader.NameOfID(id) ?? "");
 
         T Get<T>(string name, T fallback) => values.TryGetValue(name, out var v) && v is T t ? t : fallback;
         public void SetFloat(string name, float value) => values[name] = value;
-        public void SetFloat(int id, float value) => SetFloat(Shader.NameOfID(id), value);
         public float GetFloat(string name) => values.TryGetValue(name, out var v) ? v is float f ? f : v is int i ? i : 0f : 0f;
-        public float GetFloat(int id) => GetFloat(Shader.NameOfID(id) ?? "");
         public void SetInt(string name, int value) => values[name] = (float)value;
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => values[name] = value;
-        public void SetColor(int id, Color value) => SetColor(Shader.NameOfID(id), value);
         public Color GetColor(string name) => values.TryGetValue(name, out var v) && v is Vector4 w ? (Color)w : Get(name, default(Color));
-        public Color GetColor(int id) => GetColor(Shader.NameOfID(id) ?? "");
         public void SetVector(string name, Vector4 value) => values[name] = value;
-        public Vector4 GetVector(string name) => values.TryGetValue(name, out var v) && v is Color c ? (Vector4)c : Get(name, default(Vector4));
         public void SetTexture(string name, Texture value) => values[name] = value;
-        public void SetTexture(int id, Texture value) => SetTexture(Shader.NameOfID(id), value);
-        public Texture GetTexture(string name) => Get<Texture>(name, null);
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 }

@@ -26,7 +26,6 @@ namespace UnityEngine
 
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => SetVertices(value); }
         public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
-        public Vector4[] tangents { get => (Vector4[])tans.Clone(); set => tans = value == null ? new Vector4[0] : (Vector4[])value.Clone(); }
         public Color32[] colors32 { get => (Color32[])cols.Clone(); set => cols = value == null ? new Color32[0] : (Color32[])value.Clone(); }
         public Vector2[] uv { get => uvs[0].ToArray(); set => SetUVs(0, value); }
         public Vector2[] uv2 { get => uvs[1].ToArray(); set => SetUVs(1, value); }

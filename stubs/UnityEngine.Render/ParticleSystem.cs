@@ -17,7 +17,6 @@ namespace UnityEngine
             public float constantMin, constantMax;
             public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; constantMin = constantMax = constant; }
             public MinMaxCurve(float min, float max) { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
-            public float constant { get => constantMax; set => constantMin = constantMax = value; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
@@ -38,7 +37,6 @@ namespace UnityEngine
         {
             public float time;
             public MinMaxCurve count;
-            public Burst(float time, short count) { this.time = time; this.count = count; }
         }
 
         // The modules are views that write straight through to their system, as in Unity.
@@ -48,7 +46,6 @@ namespace UnityEngine
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
             public bool loop { get => ps.loop; set => ps.loop = value; }
             public bool playOnAwake { get => ps.playOnAwake; set => ps.playOnAwake = value; }
-            public float duration { get => ps.duration; set => ps.duration = value; }
             public int maxParticles { get => ps.maxParticles; set => ps.maxParticles = value; }
             public MinMaxCurve startLifetime { get => ps.startLifetime; set => ps.startLifetime = value; }
             public MinMaxCurve startSpeed { get => ps.startSpeed; set => ps.startSpeed = value; }
@@ -63,18 +60,14 @@ namespace UnityEngine
         {
             readonly ParticleSystem ps;
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
-            public bool enabled { get => ps.emissionEnabled; set => ps.emissionEnabled = value; }
             public MinMaxCurve rateOverTime { get => ps.rateOverTime; set => ps.rateOverTime = value; }
-            public int burstCount => ps.bursts.Length;
             public void SetBursts(Burst[] bursts) => ps.bursts = (Burst[])(bursts ?? new Burst[0]).Clone();
-            public void SetBursts(Burst[] bursts, int size) { ps.bursts = new Burst[size]; System.Array.Copy(bursts, ps.bursts, size); }
         }
 
         public struct ShapeModule
         {
             readonly ParticleSystem ps;
             internal ShapeModule(ParticleSystem ps) { this.ps = ps; }
-            public bool enabled { get => ps.shapeEnabled; set => ps.shapeEnabled = value; }
             public ParticleSystemShapeType shapeType { get => ps.shapeType; set => ps.shapeType = value; }
             public float radius { get => ps.shapeRadius; set => ps.shapeRadius = value; }
             public Vector3 rotation { get => ps.shapeRotation; set => ps.shapeRotation = value; }
@@ -88,8 +81,8 @@ namespace UnityEngine
             public MinMaxGradient color { get => ps.colorOverLifetime_; set => ps.colorOverLifetime_ = value; }
         }
 
-        bool loop = true, playOnAwake = true, emissionEnabled = true, shapeEnabled = true, colorEnabled;
-        float duration = 5f, startSpeedMultiplier = 1f, startSizeMultiplier = 1f;
+        bool loop = true, playOnAwake = true, colorEnabled;
+        float startSpeedMultiplier = 1f, startSizeMultiplier = 1f;
         int maxParticles = 1000;
         MinMaxCurve startLifetime = 5f, startSpeed = 5f, startSize = 1f, gravityModifier = 0f, rateOverTime = 10f;
         MinMaxGradient startColor = Color.white, colorOverLifetime_ = Color.white;
@@ -97,7 +90,7 @@ namespace UnityEngine
         ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
         float shapeRadius = 1f;
         Vector3 shapeRotation;
-        bool playing, emitting;
+        bool playing;
         // When each live particle dies, by Time.time.
         readonly List<float> deaths = new List<float>();
 
@@ -106,24 +99,20 @@ namespace UnityEngine
         public ShapeModule shape => new ShapeModule(this);
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
 
-        public bool isPlaying => playing;
-        public bool isEmitting => emitting;
         public int particleCount { get { deaths.RemoveAll(t => t <= Time.time); return deaths.Count; } }
 
         internal override void OnActivated() { if (playOnAwake && !playing) Play(false); }
 
         IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
-        public void Play(bool withChildren = true) { foreach (var ps in Systems(withChildren)) ps.playing = ps.emitting = true; }
+        public void Play(bool withChildren = true) { foreach (var ps in Systems(withChildren)) ps.playing = true; }
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
             foreach (var ps in Systems(withChildren))
             {
-                ps.emitting = false;
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) { ps.deaths.Clear(); ps.playing = false; }
                 else ps.playing = ps.particleCount > 0;
             }
         }
-        public void Clear(bool withChildren = true) { foreach (var ps in Systems(withChildren)) ps.deaths.Clear(); }
 
         // Adds count particles, each living its start lifetime (the longest of the range), up to the cap.
         public void Emit(int count)

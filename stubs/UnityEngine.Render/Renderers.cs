@@ -26,7 +26,6 @@ namespace UnityEngine
 
         // First use gives this renderer its own copies of its materials.
         public Material material { get { Own(); return sharedMaterial; } set => sharedMaterial = value; }
-        public Material[] materials { get { Own(); return sharedMaterials; } set => sharedMaterials = value; }
         void Own()
         {
             if (ownMaterials) return;
@@ -65,9 +64,7 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        Bounds? local;
-        public Bounds localBounds { get => local ?? (sharedMesh ? sharedMesh.bounds : default); set => local = value; }
-        internal override Bounds? LocalBounds => local ?? (sharedMesh ? sharedMesh.bounds : (Bounds?)null);
+        internal override Bounds? LocalBounds => sharedMesh ? sharedMesh.bounds : (Bounds?)null;
     }
 
     public class ParticleSystemRenderer : Renderer { }
@@ -91,14 +88,10 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         readonly Dictionary<int, object> values = new Dictionary<int, object>();
-        public bool isEmpty => values.Count == 0;
         public void Clear() => values.Clear();
         internal void CopyFrom(MaterialPropertyBlock other) { foreach (var kv in other.values) values[kv.Key] = kv.Value; }
-        public void SetFloat(string name, float value) => values[Shader.PropertyToID(name)] = value;
         public void SetFloat(int id, float value) => values[id] = value;
-        public void SetColor(int id, Color value) => values[id] = value;
         public float GetFloat(int id) => values.TryGetValue(id, out var v) && v is float f ? f : 0f;
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public Color GetColor(int id) => values.TryGetValue(id, out var v) && v is Color c ? c : default;
     }
 }

@@ -57,7 +57,6 @@ namespace UnityEngine
 
         void Readable() { if (!isReadable) throw new InvalidOperationException("Texture '" + name + "' is not readable"); }
         public void SetPixel(int x, int y, Color color) { Readable(); if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = color; }
-        public Color GetPixel(int x, int y) { Readable(); return At(x, y); }
         public void SetPixels(Color[] colors) { Readable(); if (colors.Length < pixels.Length) throw new ArgumentException("Array size must be at least width*height"); Array.Copy(colors, pixels, pixels.Length); }
         public Color[] GetPixels() { Readable(); return (Color[])pixels.Clone(); }
         public void SetPixels32(Color32[] colors) => SetPixels(colors.Select(c => (Color)c).ToArray());
@@ -84,16 +83,12 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        bool created;
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             Resize(width, height); this.depth = depth; this.format = format;
         }
-        public bool Create() => created = true;
-        public bool IsCreated() => created;
-        public void Release() { created = false; Resize(w, h); }
+        public void Release() { Resize(w, h); }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default)
             => new RenderTexture(width, height, depthBuffer, format) { name = "TempBuffer " + width + "x" + height };
@@ -120,7 +115,6 @@ namespace UnityEngine
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
         public Vector4 border { get; private set; }
-        public Bounds bounds => new Bounds(new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f), new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
 
         Sprite() { }
         // pivot comes as a fraction of the rect; the sprite keeps it in pixels.
@@ -142,7 +136,6 @@ namespace UnityEngine
             if (markNonReadable) tex.Apply(false, true);
             return true;
         }
-        public static byte[] EncodeToPNG(this Texture2D tex) => Png.Encode(tex);
 
         static bool ImageSize(byte[] d, out int width, out int height)
         {

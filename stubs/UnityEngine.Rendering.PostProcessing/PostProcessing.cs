@@ -12,7 +12,6 @@ namespace UnityEngine.Rendering.PostProcessing
         public bool overrideState;
         public T value;
         public void Override(T x) { overrideState = true; value = x; }
-        public static implicit operator T(ParameterOverride<T> prop) => prop.value;
     }
     [Serializable] public sealed class FloatParameter : ParameterOverride<float> { }
     [Serializable] public sealed class BoolParameter : ParameterOverride<bool> { }
@@ -56,7 +55,6 @@ namespace UnityEngine.Rendering.PostProcessing
             return outSetting;
         }
         public bool HasSettings<T>() where T : PostProcessEffectSettings => TryGetSettings<T>(out _);
-        public T GetSetting<T>() where T : PostProcessEffectSettings => TryGetSettings<T>(out T s) ? s : null;
         public T AddSettings<T>() where T : PostProcessEffectSettings
         {
             if (HasSettings<T>()) throw new InvalidOperationException("Effect already exists in the stack");
@@ -65,31 +63,14 @@ namespace UnityEngine.Rendering.PostProcessing
             settings.Add(s);
             return s;
         }
-        public void RemoveSettings<T>() where T : PostProcessEffectSettings => settings.RemoveAll(s => s is T);
     }
 
     public sealed class PostProcessVolume : MonoBehaviour
     {
         public PostProcessProfile sharedProfile;
         public bool isGlobal;
-        public float blendDistance;
         public float weight = 1f;
         public float priority;
-        PostProcessProfile own;
-        // First use gives this volume its own copy of the shared profile.
-        public PostProcessProfile profile
-        {
-            get
-            {
-                if (!own && sharedProfile)
-                {
-                    own = Instantiate(sharedProfile);
-                    for (int i = 0; i < own.settings.Count; i++) if (own.settings[i]) own.settings[i] = Instantiate(own.settings[i]);
-                }
-                return own;
-            }
-            set => own = value;
-        }
     }
 }
 
