@@ -17,9 +17,7 @@ namespace EntityStates
         public string _typeName;
 
         public SerializableEntityStateType(Type type) { _typeName = type != null && typeof(EntityState).IsAssignableFrom(type) ? type.AssemblyQualifiedName : ""; }
-        public SerializableEntityStateType(string typeName) { _typeName = typeName ?? ""; }
 
-        public string typeName => _typeName;
         public Type stateType
         {
             get
@@ -42,9 +40,6 @@ namespace EntityStates
         protected CharacterBody characterBody => Get<CharacterBody>();
         protected CharacterMotor characterMotor => Get<CharacterMotor>();
         protected CharacterDirection characterDirection => Get<CharacterDirection>();
-        protected InputBankTest inputBank => Get<InputBankTest>();
-        protected HealthComponent healthComponent => Get<HealthComponent>();
-        protected SkillLocator skillLocator => Get<SkillLocator>();
         protected ModelLocator modelLocator => Get<ModelLocator>();
         protected TeamComponent teamComponent => Get<TeamComponent>();
         protected bool isAuthority => characterBody ? characterBody.hasEffectiveAuthority : NetworkServer.active || !NetworkClient.active;

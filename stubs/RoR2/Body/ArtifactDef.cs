@@ -5,6 +5,5 @@ namespace RoR2
 {
     public class ArtifactDef : ScriptableObject
     {
-        public string cachedName, nameToken;
     }
 }

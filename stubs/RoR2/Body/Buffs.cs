@@ -12,7 +12,7 @@ namespace RoR2
     public class BuffDef : ScriptableObject
     {
         public BuffIndex buffIndex = BuffIndex.None;
-        public bool canStack, isDebuff, isHidden, isCooldown, isElite;
+        public bool canStack, isDebuff, isHidden, isElite;
         public Color buffColor = Color.white;
         public Sprite iconSprite;
     }

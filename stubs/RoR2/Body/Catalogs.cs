@@ -34,7 +34,6 @@ namespace RoR2
         public static BodyIndex FindBodyIndex(string name) => name != null && byName.TryGetValue(name, out var i) ? i : BodyIndex.None;
         public static BodyIndex FindBodyIndex(GameObject prefab) => prefab ? FindBodyIndex(prefab.name) : BodyIndex.None;
         public static GameObject GetBodyPrefab(BodyIndex index) => index >= 0 && (int)index < prefabs.Length ? prefabs[(int)index] : null;
-        public static string GetBodyName(BodyIndex index) { var p = GetBodyPrefab(index); return p ? p.name : null; }
 
     }
 
@@ -45,13 +44,11 @@ namespace RoR2
             public readonly int i;
             public MasterIndex(int i) { this.i = i; }
             public static readonly MasterIndex none = new MasterIndex(-1);
-            public bool isValid => i >= 0;
             public bool Equals(MasterIndex o) => o.i == i;
             public override bool Equals(object o) => o is MasterIndex m && m.i == i;
             public override int GetHashCode() => i;
             public static bool operator ==(MasterIndex a, MasterIndex b) => a.i == b.i;
             public static bool operator !=(MasterIndex a, MasterIndex b) => a.i != b.i;
-            public static explicit operator int(MasterIndex m) => m.i;
         }
 
         static GameObject[] prefabs = new GameObject[0];
@@ -82,10 +79,8 @@ namespace RoR2
     public class SurvivorDef : ScriptableObject
     {
         public string cachedName;
-        public GameObject bodyPrefab, displayPrefab;
-        public string displayNameToken, descriptionToken;
-        public Color primaryColor;
-        public float desiredSortPosition;
+        public GameObject bodyPrefab;
+        public string displayNameToken;
         public bool hidden;
         public SurvivorIndex survivorIndex = SurvivorIndex.None;
     }

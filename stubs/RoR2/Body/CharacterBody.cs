@@ -89,7 +89,6 @@ namespace RoR2
 
         public int GetBuffCount(BuffIndex index) => index >= 0 && (int)index < buffs.Length ? buffs[(int)index] : 0;
         public int GetBuffCount(BuffDef def) => def ? GetBuffCount(def.buffIndex) : 0;
-        public bool HasBuff(BuffIndex index) => GetBuffCount(index) > 0;
         public bool HasBuff(BuffDef def) => GetBuffCount(def) > 0;
 
         public void AddBuff(BuffIndex index)
@@ -126,7 +125,6 @@ namespace RoR2
             AddBuff(def.buffIndex);
             timedBuffs.Add(new TimedBuff { buffIndex = def.buffIndex, timer = duration });
         }
-        public void AddTimedBuff(BuffIndex index, float duration) => AddTimedBuff(BuffCatalog.GetBuffDef(index), duration);
 
         public void MarkAllStatsDirty() => statsDirty = true;
 

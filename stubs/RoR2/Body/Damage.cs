@@ -21,7 +21,7 @@ namespace RoR2
         public static DamageTypeCombo operator |(DamageTypeCombo c, DamageType t) { c.damageType |= t; return c; }
     }
 
-    public struct ProcChainMask { public uint mask; }
+    public struct ProcChainMask { }
 
     public class DamageInfo
     {

@@ -82,7 +82,7 @@ namespace RoR2
         public enum SortMode { None, Distance, Angle, DistanceAndAngle }
 
         public TeamMask teamMaskFilter = TeamMask.all;
-        public bool filterByLoS = true, filterByDistinctEntity;
+        public bool filterByLoS = true;
         public Vector3 searchOrigin, searchDirection;
         public SortMode sortMode = SortMode.Distance;
         public float minDistanceFilter, maxDistanceFilter = float.PositiveInfinity, minAngleFilter, maxAngleFilter = 180f;

@@ -35,8 +35,6 @@ namespace RoR2
         {
             public bool down, wasDown;
             public bool justPressed => down && !wasDown;
-            // Called once per tick by whoever reads the controls.
-            public void PushState(bool newState) { wasDown = down; down = newState; }
         }
 
         Vector3 _aimDirection = Vector3.forward;

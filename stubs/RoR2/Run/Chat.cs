@@ -50,7 +50,6 @@ namespace RoR2
         }
 
         static readonly List<string> log = new List<string>();
-        public static readonly ReadOnlyCollection<string> readOnlyLog = log.AsReadOnly();
 
         public static void AddMessage(string message)
         {

@@ -92,7 +92,6 @@ namespace RoR2
     public class UserProfile
     {
         public string name = "";
-        public string fileName;
         public string survivorPreference;
         // Every other saved value, by element name.
         public readonly Dictionary<string, string> values = new Dictionary<string, string>();
@@ -115,14 +114,6 @@ namespace RoR2
                 else profile.values[key] = element.Value;
             }
             return profile;
-        }
-
-        public static XDocument ToXml(UserProfile profile)
-        {
-            var root = new XElement("UserProfile", new XElement("name", profile.name));
-            if (profile.survivorPreference != null) root.Add(new XElement("survivorPreference", profile.survivorPreference));
-            foreach (var pair in profile.values) root.Add(new XElement(pair.Key, pair.Value));
-            return new XDocument(root);
         }
     }
 }

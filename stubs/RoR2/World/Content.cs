@@ -31,7 +31,6 @@ namespace RoR2.ContentManagement
         readonly List<T> items = new List<T>();
         public void Add(T[] assets) { foreach (var a in assets ?? new T[0]) if (a != null && !items.Contains(a)) items.Add(a); }
         public void CopyFrom(NamedAssetCollection<T> other) { items.Clear(); items.AddRange(other.items); }
-        public T[] ToArray() => items.ToArray();
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
@@ -71,7 +70,6 @@ namespace RoR2.ContentManagement
     {
         readonly ContentPack pack;
         public ReadOnlyContentPack(ContentPack pack) => this.pack = pack;
-        public bool isValid => pack != null;
         public string identifier => pack?.identifier;
         public IEnumerable<GameObject> bodyPrefabs => pack?.bodyPrefabs ?? Enumerable.Empty<GameObject>();
     }

@@ -71,9 +71,7 @@ namespace RoR2
 
     public class InteractableSpawnCard : SpawnCard
     {
-        public bool orientToFloor, slightlyRandomizeOrientation, skipSpawnWhenSacrificeArtifactEnabled, skipSpawnWhenDevotionArtifactEnabled;
-        public float weightScalarWhenSacrificeArtifactEnabled = 1f;
-        public int maxSpawnsPerStage = -1;
+        public bool orientToFloor, slightlyRandomizeOrientation;
 
         public override SpawnResult DoSpawn(Vector3 position, Quaternion rotation, DirectorSpawnRequest request)
         {
@@ -85,8 +83,6 @@ namespace RoR2
     // Spawns a master (prefab) whose body stands at the spot.
     public class CharacterSpawnCard : SpawnCard
     {
-        public bool noElites, forbiddenAsBoss;
-
         public override SpawnResult DoSpawn(Vector3 position, Quaternion rotation, DirectorSpawnRequest request)
         {
             var master = prefab ? new MasterSummon
@@ -103,9 +99,7 @@ namespace RoR2
         public SpawnCard spawnCard;
         public int selectionWeight = 1;
         public DirectorCore.MonsterSpawnDistance spawnDistance;
-        public bool preventOverhead;
         public int minimumStageCompletions;
-        public string requiredUnlockable, forbiddenUnlockable;
 
         public SpawnCard GetSpawnCard() => spawnCard;
         public int cost => spawnCard ? spawnCard.directorCreditCost : 0;
@@ -151,8 +145,6 @@ namespace RoR2
 
     public class FamilyDirectorCardCategorySelection : DirectorCardCategorySelection
     {
-        public int minimumStageCompletion, maximumStageCompletion = 99;
-        public string selectionChatString;
     }
 
     // Categories of decks; a stage draws one category, then one deck from it.
@@ -202,7 +194,6 @@ namespace RoR2
         public Vector3 position;
         public Transform spawnOnTarget;
         public float minDistance, maxDistance;
-        public bool preventOverhead;
         public Vector3 targetPosition => spawnOnTarget ? spawnOnTarget.position : position;
     }
 

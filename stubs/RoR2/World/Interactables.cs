@@ -22,7 +22,7 @@ namespace RoR2
         bool ShouldSpawnLesserInteractionRewards(Interactor activator);
     }
 
-    public interface IDisplayNameProvider { string GetDisplayName(); }
+    public interface IDisplayNameProvider { }
 
     // Points a collider's object at the entity it belongs to.
     public class EntityLocator : MonoBehaviour
@@ -33,8 +33,6 @@ namespace RoR2
     // What a body uses to interact (the host/test calls AttemptInteraction with the object to use).
     public class Interactor : MonoBehaviour
     {
-        public float maxInteractionDistance = 3f;
-
         // The interactable on an object, on its entity (EntityLocator), or on a parent.
         public static IInteractable FindInteractable(GameObject target, out GameObject entity)
         {
@@ -61,7 +59,6 @@ namespace RoR2
     public class GenericDisplayNameProvider : MonoBehaviour, IDisplayNameProvider
     {
         public string displayToken;
-        public string GetDisplayName() => Language.GetString(displayToken);
     }
 
     // A plain interactable: using it raises onActivation.
@@ -74,8 +71,6 @@ namespace RoR2
         public bool shouldIgnoreSpherecastForInteractibility, shouldShowOnScanner = true;
         public InteractorUnityEvent onActivation = new InteractorUnityEvent();
 
-        public void SetInteractabilityAvailable() => interactability = Interactability.Available;
-        public void SetInteractabilityDisabled() => interactability = Interactability.Disabled;
         public string GetContextString(Interactor activator) => Language.GetString(contextToken);
         public Interactability GetInteractability(Interactor activator) => enabled ? interactability : Interactability.Disabled;
         public void OnInteractionBegin(Interactor activator) => onActivation?.Invoke(activator);
@@ -95,7 +90,7 @@ namespace RoR2
         public CostTypeIndex costType = CostTypeIndex.Money;
         public int cost;
         public bool available = true;
-        public bool automaticallyScaleCostWithDifficulty, setUnavailableOnTeleporterActivated, isShrine, isGoldShrine;
+        public bool automaticallyScaleCostWithDifficulty, setUnavailableOnTeleporterActivated;
         public PurchaseEvent onPurchase = new PurchaseEvent();
 
         public int Networkcost { get => cost; set { cost = value; SetDirtyBit(1u); } }
@@ -125,7 +120,6 @@ namespace RoR2
         }
 
         public string GetContextString(Interactor activator) => Language.GetString(contextToken);
-        public string GetDisplayName() => Language.GetString(displayNameToken);
 
         public Interactability GetInteractability(Interactor activator)
         {
@@ -188,8 +182,7 @@ namespace RoR2
     public class BarrelInteraction : NetworkBehaviour, IInteractable
     {
         public int goldReward;
-        public uint expReward;
-        public string displayNameToken, contextToken;
+        public string contextToken;
         public bool opened { get; private set; }
 
         public string GetContextString(Interactor activator) => Language.GetString(contextToken);
@@ -218,8 +211,6 @@ namespace RoR2
     public class PortalStatueBehavior : MonoBehaviour { }
     public class UnlockableGranter : MonoBehaviour
     {
-        public string unlockableString;
-        public UnlockableDef unlockableDef;
     }
 
     // Leaving the stage: to its destination, or the run's next stage.
@@ -304,8 +295,6 @@ namespace RoR2
         public ActivationState activationState { get; private set; }
         public float chargeFraction { get; private set; }
         public bool isIdle => activationState == ActivationState.Idle;
-        public bool isCharging => activationState == ActivationState.Charging;
-        public bool isCharged => activationState >= ActivationState.Charged;
         public BossGroup bossGroup => GetComponent<BossGroup>();
 
         void OnEnable() => instance = this;

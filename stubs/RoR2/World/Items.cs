@@ -43,7 +43,6 @@ namespace RoR2
             get => _itemTierDef ? _itemTierDef.tier : deprecatedTier;
             set { deprecatedTier = value; _itemTierDef = ItemTierCatalog.GetItemTierDef(value); }
         }
-        public ItemTierDef itemTierDef => _itemTierDef;
         public bool ContainsTag(ItemTag tag) => tags != null && Array.IndexOf(tags, tag) >= 0;
     }
 
@@ -88,11 +87,10 @@ namespace RoR2
     public class EquipmentDef : ScriptableObject
     {
         public EquipmentIndex equipmentIndex = EquipmentIndex.None;
-        public string nameToken, pickupToken, descriptionToken;
+        public string nameToken;
         public BuffDef passiveBuffDef;
         public Sprite pickupIconSprite;
         public GameObject pickupModelPrefab;
-        public ExpansionDef requiredExpansion;
     }
 
     public static class EquipmentCatalog
@@ -123,8 +121,6 @@ namespace RoR2
         public int GetItemCountPermanent(ItemIndex index) => stacks.TryGetValue(index, out int n) ? n : 0;
         public int GetItemCountPermanent(ItemDef item) => item ? GetItemCountPermanent(item.itemIndex) : 0;
         public int GetItemCount(ItemIndex index) => GetItemCountPermanent(index);
-        public int GetItemCount(ItemDef item) => GetItemCountPermanent(item);
-        public IEnumerable<ItemIndex> itemAcquisitionOrder => stacks.Where(p => p.Value > 0).Select(p => p.Key);
 
         public void GiveItemPermanent(ItemIndex index, int count = 1)
         {

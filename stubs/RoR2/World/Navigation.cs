@@ -43,8 +43,6 @@ namespace RoR2.Navigation
     public class MapNodeGroup : MonoBehaviour
     {
         public enum GraphType { Ground, Air, Rail }
-        public NodeGraph nodeGraph;
-        public GraphType graphType;
     }
 
     // A navigation point in a scene; its links are to other MapNodes.
@@ -174,8 +172,6 @@ namespace RoR2.Navigation
             public bool Equals(NodeIndex o) => nodeIndex == o.nodeIndex;
             public override bool Equals(object o) => o is NodeIndex n && Equals(n);
             public override int GetHashCode() => nodeIndex;
-            public static bool operator ==(NodeIndex a, NodeIndex b) => a.nodeIndex == b.nodeIndex;
-            public static bool operator !=(NodeIndex a, NodeIndex b) => a.nodeIndex != b.nodeIndex;
         }
 
         public struct LinkListIndex { public int index; public uint size; }
@@ -201,12 +197,8 @@ namespace RoR2.Navigation
         // The flag values, also reachable as NodeGraph.NodeFlags.X (as some callers name them).
         public static class NodeFlags
         {
-            public const global::RoR2.Navigation.NodeFlags None = global::RoR2.Navigation.NodeFlags.None;
             public const global::RoR2.Navigation.NodeFlags NoCeiling = global::RoR2.Navigation.NodeFlags.NoCeiling;
             public const global::RoR2.Navigation.NodeFlags TeleporterOK = global::RoR2.Navigation.NodeFlags.TeleporterOK;
-            public const global::RoR2.Navigation.NodeFlags NoCharacterSpawn = global::RoR2.Navigation.NodeFlags.NoCharacterSpawn;
-            public const global::RoR2.Navigation.NodeFlags NoChestSpawn = global::RoR2.Navigation.NodeFlags.NoChestSpawn;
-            public const global::RoR2.Navigation.NodeFlags NoShrineSpawn = global::RoR2.Navigation.NodeFlags.NoShrineSpawn;
         }
 
         [SerializeField] Node[] nodes = new Node[0];

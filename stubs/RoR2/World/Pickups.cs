@@ -29,7 +29,6 @@ namespace RoR2
         public ItemIndex itemIndex = ItemIndex.None;
         public EquipmentIndex equipmentIndex = EquipmentIndex.None;
         public ItemTier itemTier = ItemTier.NoTier;
-        public Color baseColor = Color.white;
         public GameObject displayPrefab;
         public Sprite iconSprite;
     }
@@ -81,7 +80,6 @@ namespace RoR2
         public float decayValue;
         public UniquePickup(PickupIndex pickupIndex) { this.pickupIndex = pickupIndex; decayValue = 0f; }
         public static readonly UniquePickup none = new UniquePickup(PickupIndex.none);
-        public bool isValid => pickupIndex.isValid;
         public bool Equals(UniquePickup o) => pickupIndex == o.pickupIndex && decayValue == o.decayValue;
         public override bool Equals(object o) => o is UniquePickup u && Equals(u);
         public override int GetHashCode() => pickupIndex.GetHashCode();
@@ -89,7 +87,6 @@ namespace RoR2
 
     public abstract class PickupDropTable : ScriptableObject
     {
-        public bool canDropBeReplaced = true;
         public abstract void RegenerateDropTable(Run run);
         protected abstract UniquePickup GeneratePickupPreReplacement(Xoroshiro128Plus rng);
         public UniquePickup GeneratePickup(Xoroshiro128Plus rng) => rng == null ? UniquePickup.none : GeneratePickupPreReplacement(rng);
@@ -179,7 +176,6 @@ namespace RoR2
     public class GenericPickupController : MonoBehaviour
     {
         public PickupIndex pickupIndex = PickupIndex.none;
-        public UniquePickup pickup { get => new UniquePickup(pickupIndex); set => pickupIndex = value.pickupIndex; }
         public bool consumed { get; private set; }
 
         public static GenericPickupController CreatePickup(UniquePickup pickup, Vector3 position)
@@ -190,19 +186,6 @@ namespace RoR2
             c.pickupIndex = pickup.pickupIndex;
             if (NetworkServer.active) NetworkServer.Spawn(go);
             return c;
-        }
-
-        // The body's master gets the item (or equipment), the pickup message goes out and the pickup is gone.
-        public void AttemptGrant(CharacterBody body)
-        {
-            var def = PickupCatalog.GetPickupDef(pickupIndex);
-            var master = body ? body.master : null;
-            if (consumed || def == null || !master || !master.inventory) return;
-            consumed = true;
-            if (def.itemIndex != ItemIndex.None) master.inventory.GiveItemPermanent(def.itemIndex, 1);
-            else if (def.equipmentIndex != EquipmentIndex.None) master.inventory.SetEquipmentIndex(def.equipmentIndex);
-            SendPickupMessage(master, new UniquePickup(pickupIndex));
-            Destroy(gameObject);
         }
 
         // Tells everyone who picked up what (a chat line).

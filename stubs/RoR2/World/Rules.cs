@@ -36,8 +36,6 @@ namespace RoR2.ExpansionManagement
             for (int i = 0; i < defs.Length; i++) defs[i].expansionIndex = (ExpansionIndex)i;
         }
 
-        public static ExpansionDef GetExpansionDef(ExpansionIndex index) => index >= 0 && (int)index < defs.Length ? defs[(int)index] : null;
-
     }
 }
 
@@ -98,9 +96,7 @@ namespace RoR2
         static readonly List<RuleDef> rules = new List<RuleDef>();
         static readonly List<RuleChoiceDef> choices = new List<RuleChoiceDef>();
         public static IReadOnlyList<RuleDef> allRuleDefs => rules;
-        public static IReadOnlyList<RuleChoiceDef> allChoicesDefs => choices;
         public static int ruleCount => rules.Count;
-        public static int choiceCount => choices.Count;
 
         public static void Build()
         {

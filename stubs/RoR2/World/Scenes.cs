@@ -66,7 +66,7 @@ namespace RoR2
     public class MusicTrackDef : ScriptableObject
     {
         // A Wwise state the track sets when it plays.
-        public class State { public string Name; public State(string name = null) => Name = name; }
+        public class State { public string Name; }
 
         public string cachedName;
         public State[] states = new State[0];
@@ -120,7 +120,6 @@ namespace RoR2
     {
         public UnlockableIndex index = UnlockableIndex.None;
         public string cachedName, nameToken;
-        public bool hidden;
     }
 
     public static class UnlockableCatalog

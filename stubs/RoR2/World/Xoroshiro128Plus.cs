@@ -36,8 +36,6 @@ namespace RoR2
             }
         }
 
-        public uint nextUint => (uint)(nextUlong >> 32);
-        public bool nextBool => (nextUlong >> 63) != 0;
         // 53 random bits give a double in [0, 1); the float is clamped below 1.
         public double nextNormalizedDouble => (nextUlong >> 11) * (1.0 / (1ul << 53));
         public float nextNormalizedFloat { get { float f = (float)nextNormalizedDouble; return f < 1f ? f : 0.99999994f; } }
