@@ -37,7 +37,6 @@ namespace BepInEx.Configuration
         public Type ValueType { get; }
         protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
     }
 
@@ -56,7 +55,6 @@ namespace BepInEx.Configuration
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
         }
-        public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
         public override string ToDescriptionString() => "# Acceptable value range: From " + ConfigFile.Write(MinValue, typeof(T)) + " to " + ConfigFile.Write(MaxValue, typeof(T));
     }
 
@@ -155,9 +153,6 @@ namespace BepInEx.Configuration
             else if (saveOnInit) Save();
         }
 
-        public IEnumerable<ConfigDefinition> Keys => entries.Keys;
-
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry) => TryGetEntry(new ConfigDefinition(section, key), out entry);
         public bool TryGetEntry<T>(ConfigDefinition definition, out ConfigEntry<T> entry)
         {
             entry = entries.TryGetValue(definition, out var e) ? e as ConfigEntry<T> : null;
@@ -299,8 +294,6 @@ namespace BepInEx.Configuration
 
         bool ModifiersHeld() => Modifiers.All(Input.GetKey);
         public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && ModifiersHeld();
-        public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && ModifiersHeld();
-        public bool IsUp() => MainKey != KeyCode.None && Input.GetKeyUp(MainKey) && ModifiersHeld();
 
         public string Serialize() => allKeys == null || allKeys.Length == 0 ? "None" : string.Join(" + ", Modifiers.Concat(new[] { MainKey }).Select(k => k.ToString()));
         public static KeyboardShortcut Deserialize(string text)

@@ -28,7 +28,6 @@ namespace BepInEx.Logging
             Logger.Write(e);
             LogEvent?.Invoke(this, e);
         }
-        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
         public void LogError(object data) => Log(LogLevel.Error, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
         public void LogMessage(object data) => Log(LogLevel.Message, data);

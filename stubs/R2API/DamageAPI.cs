@@ -30,11 +30,5 @@ namespace R2API
         public static void AddModdedDamageType(this OverlapAttack overlapAttack, ModdedDamageType moddedDamageType) => Add(overlapAttack, moddedDamageType);
 
         public static bool HasModdedDamageType(this DamageInfo damageInfo, ModdedDamageType moddedDamageType) => Has(damageInfo, moddedDamageType);
-        public static bool HasModdedDamageType(this BlastAttack blastAttack, ModdedDamageType moddedDamageType) => Has(blastAttack, moddedDamageType);
-        public static bool HasModdedDamageType(this OverlapAttack overlapAttack, ModdedDamageType moddedDamageType) => Has(overlapAttack, moddedDamageType);
-
-        public static bool RemoveModdedDamageType(this DamageInfo damageInfo, ModdedDamageType moddedDamageType) => Remove(damageInfo, moddedDamageType);
-        public static bool RemoveModdedDamageType(this BlastAttack blastAttack, ModdedDamageType moddedDamageType) => Remove(blastAttack, moddedDamageType);
-        public static bool RemoveModdedDamageType(this OverlapAttack overlapAttack, ModdedDamageType moddedDamageType) => Remove(overlapAttack, moddedDamageType);
     }
 }

@@ -33,7 +33,5 @@ namespace R2API
             }
             return clone;
         }
-
-        public static bool IsPrefabHashed(GameObject prefabToCheck) => networkPrefabs.Contains(prefabToCheck);
     }
 }

@@ -59,10 +59,9 @@ namespace Rewired
         T GetElement<T>(int elementId) where T : IControllerTemplateElement;
     }
     public interface IGamepadTemplate : IControllerTemplate { }
-    public interface IControllerTemplateElement { int id { get; } }
+    public interface IControllerTemplateElement { }
     public interface IControllerTemplateButton : IControllerTemplateElement
     {
-        bool value { get; }
         bool justPressed { get; }
     }
 
@@ -84,7 +83,6 @@ namespace Rewired
             readonly Pad pad;
             public Button(Pad pad, int id) { this.pad = pad; this.id = id; }
             public int id { get; }
-            public bool value => justPressed;
             public bool justPressed => pad.presses.Down(id);
         }
     }
@@ -101,14 +99,12 @@ namespace Rewired
 
         public class PlayerHelper
         {
-            public IList<Player> Players => playerList.AsReadOnly();
             // Host/test side: a new player with the next id.
             public Player AddPlayer(string name) { var p = new Player(playerList.Count, name); playerList.Add(p); return p; }
         }
 
         public class ControllerHelper
         {
-            public IList<Joystick> Joysticks => joystickList.AsReadOnly();
             // Host/test side: plug in a joystick.
             public Joystick AddJoystick(string name, bool gamepad = true) { var j = new Joystick(joystickList.Count, name, gamepad); joystickList.Add(j); return j; }
         }

@@ -22,7 +22,6 @@ namespace Survariants
     public static class SurvivorVariantCatalog
     {
         static readonly List<SurvivorVariantDef> variants = new List<SurvivorVariantDef>();
-        public static IReadOnlyList<SurvivorVariantDef> SurvivorVariantDefs => variants;
 
         public static void AddSurvivorVariant(SurvivorVariantDef def)
         {
@@ -40,7 +39,6 @@ namespace Survariants
     public static class SurvivorVariantManager
     {
         // Raised when a row is chosen: the survivor to play (the base or one of its variants).
-        public static event Action<SurvivorDef> onSurvivorChosen;
 
         // The variant picker: Open(base) lays out a "Default" row then one row per variant.
         public class SurvivorVariantUIMenuController : MonoBehaviour
@@ -92,14 +90,6 @@ namespace Survariants
                 var description = cell.Find("Inner/SkillDescriptionPanel/SkillDescription")?.GetComponent<TMP_Text>();
                 if (name) name.text = SurvivorVariant ? SurvivorVariant.DisplayName : "Default";
                 if (description) description.text = SurvivorVariant ? SurvivorVariant.Description : "";
-            }
-
-            // Picks the survivor of row `element`.
-            public void Choose(int element)
-            {
-                if (element < 0 || element >= shown.Count || !survivor) return;
-                chosenSurvivor = shown[element] ? shown[element].VariantSurvivor : survivor;
-                onSurvivorChosen?.Invoke(chosenSurvivor);
             }
         }
     }

@@ -34,8 +34,6 @@ public static class AkSoundEngine
 
     public static void StopPlayingID(uint playingId) => playing.RemoveAll(p => p.id == playingId);
     public static void StopPlayingID(uint playingId, int transitionDuration, AkCurveInterpolation fadeCurve) => StopPlayingID(playingId);
-    public static void StopAll(GameObject gameObject) => playing.RemoveAll(p => p.gameObject == gameObject);
-    public static void StopAll() => playing.Clear();
 
     // The events still playing; those whose object is gone have stopped.
     public static Playing[] Current { get { playing.RemoveAll(p => !p.gameObject); return playing.ToArray(); } }
@@ -57,5 +55,4 @@ public static class AkBankManager
         if (n <= 1) banks.Remove(name); else banks[name] = n - 1;
     }
     public static bool IsLoaded(string name) => banks.ContainsKey(name);
-    public static string[] Loaded => banks.Keys.ToArray();
 }
