@@ -56,11 +56,9 @@ namespace RoR2.UI
         {
             public ObjectiveSourceDescriptor sourceDescriptor;
             public string baseToken = "";
-            public virtual string GenerateString() => Language.GetString(baseToken);
         }
 
         public static event Action<CharacterMaster, List<ObjectiveSourceDescriptor>> collectObjectiveSources;
-        static ObjectivePanelController() { StandIn.Engine.onReset += () => collectObjectiveSources = null; }
 
         public CharacterMaster currentMaster;
         public readonly List<ObjectiveTracker> objectiveTrackers = new List<ObjectiveTracker>();
@@ -105,8 +103,6 @@ namespace RoR2.UI
         }
         void OnDestroy() => instancesList.Remove(this);
 
-        public string headerText => Text(headerToken);
-        public string descriptionText => Text(descriptionToken);
         static string Text(TokenParamsPair p) => p.token == null ? "" : p.formatParams != null && p.formatParams.Length > 0 ? Language.GetStringFormatted(p.token, p.formatParams) : Language.GetString(p.token);
 
         // A button labelled with the token that just closes the box.
@@ -164,7 +160,6 @@ namespace RoR2
     public static class PauseManager
     {
         public static bool isPaused;
-        static PauseManager() { StandIn.Engine.onReset += () => isPaused = false; }
         public static bool PauseScreenIsOpen() => isPaused;
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         static readonly List<Camera> all = new List<Camera>();
-        static Camera() { StandIn.Engine.onReset += () => { all.Clear(); onPreCull = onPreRender = onPostRender = null; }; }
         public Camera() { all.Add(this); }
         internal override void DestroyComponent(bool wasActive) { all.Remove(this); base.DestroyComponent(wasActive); }
 
@@ -42,9 +41,6 @@ namespace UnityEngine
             onPreRender?.Invoke(this);
             onPostRender?.Invoke(this);
         }
-
-        // One frame's rendering: every enabled camera renders, lowest depth first (for the engine loop to call after LateUpdate).
-        internal static void RenderFrame() { foreach (var c in allCameras) c.Render(); }
     }
 
     public class Light : Behaviour
@@ -59,7 +55,7 @@ namespace UnityEngine
 
     public static class RenderSettings
     {
-        static RenderSettings() { Defaults(); StandIn.Engine.onReset += Defaults; }
+        static RenderSettings() { Defaults(); }
         static void Defaults()
         {
             sun = null; skybox = null; fog = false; ambientIntensity = 1f; ambientMode = AmbientMode.Skybox;

@@ -22,8 +22,6 @@ public static class AkSoundEngine
     // Every event posted, in order (for the host and tests to read).
     public static readonly List<string> posted = new List<string>();
 
-    static AkSoundEngine() { StandIn.Engine.onReset += () => { playing.Clear(); posted.Clear(); }; }
-
     // A fresh playing id, or 0 with no event name or no live object to post on.
     public static uint PostEvent(string eventName, GameObject gameObject)
     {
@@ -36,8 +34,6 @@ public static class AkSoundEngine
 
     public static void StopPlayingID(uint playingId) => playing.RemoveAll(p => p.id == playingId);
     public static void StopPlayingID(uint playingId, int transitionDuration, AkCurveInterpolation fadeCurve) => StopPlayingID(playingId);
-    public static void StopAll(GameObject gameObject) => playing.RemoveAll(p => p.gameObject == gameObject);
-    public static void StopAll() => playing.Clear();
 
     // The events still playing; those whose object is gone have stopped.
     public static Playing[] Current { get { playing.RemoveAll(p => !p.gameObject); return playing.ToArray(); } }
@@ -46,7 +42,6 @@ public static class AkSoundEngine
 public static class AkBankManager
 {
     static readonly Dictionary<string, int> banks = new Dictionary<string, int>();
-    static AkBankManager() { StandIn.Engine.onReset += banks.Clear; }
 
     // Banks are counted: each load needs an unload before the bank goes.
     public static void LoadBank(string name, bool decodeBank, bool saveDecodedBank)
@@ -60,5 +55,4 @@ public static class AkBankManager
         if (n <= 1) banks.Remove(name); else banks[name] = n - 1;
     }
     public static bool IsLoaded(string name) => banks.ContainsKey(name);
-    public static string[] Loaded => banks.Keys.ToArray();
 }

@@ -234,10 +234,11 @@ namespace DravaRio.Tests
 
                 ToValley("dampcave");
                 Assert.Equal(new[] { 0, 2, 1, 1 }, new[] { Count("Chest1"), Count("Chest2"), Count("TripleShopLarge"), Count("GoldChest") });
-                // the legendary stands on a free node next to the nearest one to its spot (the lower river)
+                // the legendary stands on a free node next to the nearest chest node to its spot (the lower river)
                 var graph = SceneInfo.instance.groundNodes;
                 var spot = new Vector3(0f, -129.69f, -199f);
-                float nearest = Enumerable.Range(0, graph.nodeCount).Select(n => graph.GetNodePosition(new NodeGraph.NodeIndex(n), out var p) ? Vector3.Distance(p, spot) : 1e9f).Min();
+                float nearest = Enumerable.Range(0, graph.nodeCount).Select(n => new NodeGraph.NodeIndex(n))
+                    .Select(n => (graph.GetNodeFlags(n) & NodeFlags.NoChestSpawn) == 0 && graph.GetNodePosition(n, out var p) ? Vector3.Distance(p, spot) : 1e9f).Min();
                 Assert.InRange(Vector3.Distance(Named("GoldChest(Clone)")[0].transform.position, spot), nearest, nearest + 10f);
                 TheGame.Wait(3f);
                 float price = (float)Call("ValleyChests", "GoldForChests");

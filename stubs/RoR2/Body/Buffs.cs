@@ -12,7 +12,7 @@ namespace RoR2
     public class BuffDef : ScriptableObject
     {
         public BuffIndex buffIndex = BuffIndex.None;
-        public bool canStack, isDebuff, isHidden, isCooldown, isElite;
+        public bool canStack, isDebuff, isHidden, isElite;
         public Color buffColor = Color.white;
         public Sprite iconSprite;
     }
@@ -41,7 +41,6 @@ namespace RoR2
 
         public static BuffDef GetBuffDef(BuffIndex index) => index >= 0 && (int)index < Defs.Length ? defs[(int)index] : null;
 
-        static BuffCatalog() => Engine.onReset += () => SetBuffDefs(null);
     }
 
     // The game's own buffs, made on first use and remade if an Engine reset destroyed them.

@@ -94,7 +94,6 @@ namespace RoR2
             if (body) body.MarkAllStatsDirty();
         }
 
-        static CharacterMaster() => Engine.onReset += () => instances.Clear();
     }
 
     public class MasterSummon

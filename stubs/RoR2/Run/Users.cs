@@ -12,7 +12,6 @@ namespace RoR2
     {
         static readonly List<NetworkUser> instancesList = new List<NetworkUser>();
         public static readonly ReadOnlyCollection<NetworkUser> readOnlyInstancesList = instancesList.AsReadOnly();
-        static NetworkUser() { StandIn.Engine.onReset += () => instancesList.Clear(); }
 
         public LocalUser localUser;
         public CharacterMaster master;
@@ -41,7 +40,6 @@ namespace RoR2
     {
         static readonly List<LocalUser> localUsersList = new List<LocalUser>();
         public static readonly ReadOnlyCollection<LocalUser> readOnlyLocalUsersList = localUsersList.AsReadOnly();
-        static LocalUserManager() { StandIn.Engine.onReset += () => localUsersList.Clear(); }
 
         public static LocalUser GetFirstLocalUser() => localUsersList.Count > 0 ? localUsersList[0] : null;
 
@@ -81,7 +79,6 @@ namespace RoR2
     {
         static readonly List<PlayerCharacterMasterController> list = new List<PlayerCharacterMasterController>();
         public static readonly ReadOnlyCollection<PlayerCharacterMasterController> instances = list.AsReadOnly();
-        static PlayerCharacterMasterController() { StandIn.Engine.onReset += () => list.Clear(); }
 
         public NetworkUser networkUser;
         CharacterMaster cachedMaster;
@@ -95,7 +92,6 @@ namespace RoR2
     public class UserProfile
     {
         public string name = "";
-        public string fileName;
         public string survivorPreference;
         // Every other saved value, by element name.
         public readonly Dictionary<string, string> values = new Dictionary<string, string>();
@@ -118,14 +114,6 @@ namespace RoR2
                 else profile.values[key] = element.Value;
             }
             return profile;
-        }
-
-        public static XDocument ToXml(UserProfile profile)
-        {
-            var root = new XElement("UserProfile", new XElement("name", profile.name));
-            if (profile.survivorPreference != null) root.Add(new XElement("survivorPreference", profile.survivorPreference));
-            foreach (var pair in profile.values) root.Add(new XElement(pair.Key, pair.Value));
-            return new XDocument(root);
         }
     }
 }

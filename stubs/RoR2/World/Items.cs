@@ -43,7 +43,6 @@ namespace RoR2
             get => _itemTierDef ? _itemTierDef.tier : deprecatedTier;
             set { deprecatedTier = value; _itemTierDef = ItemTierCatalog.GetItemTierDef(value); }
         }
-        public ItemTierDef itemTierDef => _itemTierDef;
         public bool ContainsTag(ItemTag tag) => tags != null && Array.IndexOf(tags, tag) >= 0;
     }
 
@@ -52,7 +51,6 @@ namespace RoR2
         static ItemTierDef[] defs = new ItemTierDef[0];
         public static void SetItemTierDefs(ItemTierDef[] tiers) => defs = (tiers ?? new ItemTierDef[0]).Where(d => d).ToArray();
         public static ItemTierDef GetItemTierDef(ItemTier tier) => Array.Find(defs, d => d && d.tier == tier);
-        static ItemTierCatalog() => StandIn.Engine.onReset += () => defs = new ItemTierDef[0];
     }
 
     // The game's own items (RoR2Content.Items.all) keep the first indexes; the content packs' follow.
@@ -84,17 +82,15 @@ namespace RoR2
         public static IEnumerable<ItemDef> allItemDefs => Defs;
         public static ItemDef GetItemDef(ItemIndex index) => index >= 0 && (int)index < Defs.Length ? defs[(int)index] : null;
 
-        static ItemCatalog() => StandIn.Engine.onReset += () => { added = new ItemDef[0]; defs = new ItemDef[0]; };
     }
 
     public class EquipmentDef : ScriptableObject
     {
         public EquipmentIndex equipmentIndex = EquipmentIndex.None;
-        public string nameToken, pickupToken, descriptionToken;
+        public string nameToken;
         public BuffDef passiveBuffDef;
         public Sprite pickupIconSprite;
         public GameObject pickupModelPrefab;
-        public ExpansionDef requiredExpansion;
     }
 
     public static class EquipmentCatalog
@@ -112,7 +108,6 @@ namespace RoR2
         }
 
         public static EquipmentDef GetEquipmentDef(EquipmentIndex index) => index >= 0 && (int)index < defs.Length ? defs[(int)index] : null;
-        static EquipmentCatalog() => StandIn.Engine.onReset += () => defs = new EquipmentDef[0];
     }
 
     // Item stacks (permanent ones; no temporary items here) and the equipment held.
@@ -123,13 +118,9 @@ namespace RoR2
         public event Action onInventoryChanged;
         public static event Action<Inventory, ItemIndex, int> onServerItemGiven;
 
-        static Inventory() => StandIn.Engine.onReset += () => onServerItemGiven = null;
-
         public int GetItemCountPermanent(ItemIndex index) => stacks.TryGetValue(index, out int n) ? n : 0;
         public int GetItemCountPermanent(ItemDef item) => item ? GetItemCountPermanent(item.itemIndex) : 0;
         public int GetItemCount(ItemIndex index) => GetItemCountPermanent(index);
-        public int GetItemCount(ItemDef item) => GetItemCountPermanent(item);
-        public IEnumerable<ItemIndex> itemAcquisitionOrder => stacks.Where(p => p.Value > 0).Select(p => p.Key);
 
         public void GiveItemPermanent(ItemIndex index, int count = 1)
         {

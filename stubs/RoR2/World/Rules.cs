@@ -36,9 +36,6 @@ namespace RoR2.ExpansionManagement
             for (int i = 0; i < defs.Length; i++) defs[i].expansionIndex = (ExpansionIndex)i;
         }
 
-        public static ExpansionDef GetExpansionDef(ExpansionIndex index) => index >= 0 && (int)index < defs.Length ? defs[(int)index] : null;
-
-        static ExpansionCatalog() => StandIn.Engine.onReset += () => defs = new ExpansionDef[0];
     }
 }
 
@@ -99,9 +96,7 @@ namespace RoR2
         static readonly List<RuleDef> rules = new List<RuleDef>();
         static readonly List<RuleChoiceDef> choices = new List<RuleChoiceDef>();
         public static IReadOnlyList<RuleDef> allRuleDefs => rules;
-        public static IReadOnlyList<RuleChoiceDef> allChoicesDefs => choices;
         public static int ruleCount => rules.Count;
-        public static int choiceCount => choices.Count;
 
         public static void Build()
         {
@@ -119,7 +114,6 @@ namespace RoR2
 
         public static RuleDef GetRuleDef(int ruleIndex) => ruleIndex >= 0 && ruleIndex < rules.Count ? rules[ruleIndex] : null;
 
-        static RuleCatalog() => StandIn.Engine.onReset += () => { rules.Clear(); choices.Clear(); };
     }
 
     // One chosen choice per rule (each rule starts at its default).
@@ -149,8 +143,6 @@ namespace RoR2
 
         public NetworkIdentity networkUserNetworkIdentity;
         int[] votes = new int[0];
-
-        static PreGameRuleVoteController() => StandIn.Engine.onReset += () => instances.Clear();
 
         void Awake() { instances.Add(this); Fit(); }
         void OnDestroy() => instances.Remove(this);

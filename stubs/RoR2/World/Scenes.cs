@@ -61,13 +61,12 @@ namespace RoR2
         public static SceneDef FindSceneDef(string name) => name == null ? null : Array.Find(defs, d => d && d.cachedName == name);
         public static SceneDef GetSceneDefFromSceneName(string sceneName) => FindSceneDef(sceneName);
 
-        static SceneCatalog() => StandIn.Engine.onReset += () => { SetSceneDefs(null); lastKnown = null; };
     }
 
     public class MusicTrackDef : ScriptableObject
     {
         // A Wwise state the track sets when it plays.
-        public class State { public string Name; public State(string name = null) => Name = name; }
+        public class State { public string Name; }
 
         public string cachedName;
         public State[] states = new State[0];
@@ -86,7 +85,6 @@ namespace RoR2
 
         public static MusicTrackDef FindMusicTrackDef(string name) => name == null ? null : Array.Find(musicTrackDefs, t => t && t.cachedName == name);
 
-        static MusicTrackCatalog() => StandIn.Engine.onReset += () => SetMusicTrackDefs(null);
     }
 
     // Chooses the track to play each frame: the stage's, its boss track while a boss bar is up, then whatever pickTrackHook says.
@@ -96,8 +94,6 @@ namespace RoR2
         public static event PickTrackDelegate pickTrackHook;
         public static MusicController instance;
         public MusicTrackDef currentTrack { get; private set; }
-
-        static MusicController() => StandIn.Engine.onReset += () => { pickTrackHook = null; instance = null; };
 
         void OnEnable() => instance = this;
         void OnDisable() { if (instance == this) instance = null; }
@@ -124,7 +120,6 @@ namespace RoR2
     {
         public UnlockableIndex index = UnlockableIndex.None;
         public string cachedName, nameToken;
-        public bool hidden;
     }
 
     public static class UnlockableCatalog
@@ -144,7 +139,6 @@ namespace RoR2
 
         public static UnlockableDef GetUnlockableDef(string name) => name == null ? null : Array.Find(defs, d => d && d.cachedName == name);
 
-        static UnlockableCatalog() => StandIn.Engine.onReset += () => SetUnlockableDefs(null);
     }
 
     // A logbook card lying in the world: whoever takes it unlocks its unlockable.
@@ -153,8 +147,6 @@ namespace RoR2
         public UnlockableDef unlockableDef;
         public static event Action<UnlockableDef, CharacterBody> onUnlockGranted;
         bool consumed;
-
-        static UnlockPickup() => StandIn.Engine.onReset += () => onUnlockGranted = null;
 
         // Taken by a body: the unlock is granted once and the card goes away.
         public void GrantPickup(CharacterBody body)
