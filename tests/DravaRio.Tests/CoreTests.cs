@@ -1,4 +1,4 @@
-// The core, the network and the console (issue 3): allavo_test/ally_cast/reset/netwatch_test, combos, gifts,
+// The core, the network and the console: allavo_test/ally_cast/reset/netwatch_test, combos, gifts,
 // feel, team-ups and their HUD, marks, kit recharge and profiles, as the plug-in runs them in a hosted run.
 using System;
 using System.Collections;
@@ -70,8 +70,7 @@ namespace DravaRio.Tests
 
         public static CharacterBody Start(string character = Allavo.NarutoSixPaths)
         {
-            TheGame.Run("run_end");
-            TheGame.Scene("zfinalvalley");
+            TheGame.StartRun("zfinalvalley");
             var master = StandIn.Game.user.cachedMaster;
             master.bodyPrefab = Allavo.OwnBodyPrefab(character);
             master.Respawn(Vector3.zero, Quaternion.identity);

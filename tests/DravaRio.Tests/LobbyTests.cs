@@ -1,4 +1,4 @@
-// Character select and HUD (issue 4): the ALLAVO button and panel, skill rows, the tutorial scroll, Survariants
+// Character select and HUD: the ALLAVO button and panel, skill rows, the tutorial scroll, Survariants
 // variants, the Allavo expansion and the rival's guard bar, through the plug-in as the game runs it.
 using System.Linq;
 using DravaRio;
@@ -84,16 +84,6 @@ namespace DravaRio.Tests
             Assert.True(button.activeSelf);
         }
 
-        // A value of BepInEx/config/com.Quanenia.DravaRio.cfg by "Section.Key".
-        internal static string Cfg(string key)
-        {
-            string section = "";
-            foreach (var line in System.IO.File.ReadAllLines(TheGame.ConfigFile("com.Quanenia.DravaRio.cfg")))
-                if (line.StartsWith("[")) section = line.Trim('[', ']');
-                else if (line.IndexOf(" = ") is int at && at > 0 && section + "." + line.Substring(0, at) == key) return line.Substring(at + 3);
-            return null;
-        }
-
         [Fact]
         public void TheGiftSwitchAndShowTutorialAct()
         {
@@ -105,12 +95,12 @@ namespace DravaRio.Tests
                 // The switch flips the setting, and the host (this machine) notes the choice.
                 string printed = TheGame.Run("click GiftSwitch");
                 Assert.Equal(!before, AllavoPlugin.receiveGifts.Value);
-                Assert.Equal((!before).ToString().ToLowerInvariant(), Cfg("Allavo.Receive gifts"));
+                Assert.Equal((!before).ToString().ToLowerInvariant(), TheGame.Cfg()["Allavo.Receive gifts"]);
                 Assert.Contains(before ? "refuses the gifts" : "takes the gifts", printed);
                 Assert.Equal(before ? "NO GIFTS" : "RECEIVING GIFTS", TextOf(Panel(), "SwitchText"));
                 // SHOW TUTORIAL marks the character's scroll as unseen, so it unrolls at the next run.
                 TheGame.Run("click Tutorial");
-                Assert.Contains(Allavo.NarutoSixPaths + "=0", Cfg("Tutorial.Scrolls seen"));
+                Assert.Contains(Allavo.NarutoSixPaths + "=0", TheGame.Cfg()["Tutorial.Scrolls seen"]);
                 Assert.Equal("SHOWS AT RUN START", TextOf(Panel(), "TutorialText"));
             }
             finally
@@ -157,7 +147,7 @@ namespace DravaRio.Tests
         {
             // A sibling's extra row for NarutoSixPaths, shown while the strips sit in a scroll view (ScrollableLobbyUI).
             AllavoSkillList.Register(Allavo.OwnNamePrefix + Allavo.NarutoSixPaths, () => showing
-                ? new[] { AllavoSkillList.Key(null, "T4_ROW_NAME", "T4_ROW_DESCRIPTION", Color.red, "F") }
+                ? new[] { AllavoSkillList.Key(null, "TEST_ROW_NAME", "TEST_ROW_DESCRIPTION", Color.red, "F") }
                 : new AllavoSkillList.Row[0]);
             showing = true;
             try
@@ -176,9 +166,9 @@ namespace DravaRio.Tests
                 var row = strips[skills];
                 Assert.True(row.gameObject.activeSelf);
                 var name = row.Find("Inner/SkillDescriptionPanel/SkillName").GetComponent<TMP_Text>();
-                Assert.Equal("T4_ROW_NAME <color=#FFFFFF><size=80%>[F]</size></color>", name.text);
+                Assert.Equal("TEST_ROW_NAME <color=#FFFFFF><size=80%>[F]</size></color>", name.text);
                 Assert.Equal(Color.red, name.color);
-                Assert.Equal("T4_ROW_DESCRIPTION", row.Find("Inner/SkillDescriptionPanel/SkillDescription").GetComponent<TMP_Text>().text);
+                Assert.Equal("TEST_ROW_DESCRIPTION", row.Find("Inner/SkillDescriptionPanel/SkillDescription").GetComponent<TMP_Text>().text);
                 // The game's next rebuild gives the same strips, not one more row.
                 select.RebuildLocal();
                 Assert.Equal(skills + 1, select.skillStripAllocator.elements.Count);
@@ -215,7 +205,7 @@ namespace DravaRio.Tests
             try
             {
                 LocalBallot().SetVote(on.ruleDef.globalIndex, on.localIndex);
-                Assert.Equal("true", LobbyPanelTests.Cfg("Allavo.Expansion on"));
+                Assert.Equal("true", TheGame.Cfg()["Allavo.Expansion on"]);
                 Assert.Contains(SimpleDialogBox.instancesList, d => d && d.headerToken.token == "QUANENIA_ALLAVO_EXPANSION_BETA_TITLE");
                 // The next lobby's ballot gets the saved On vote, and the config is not written again.
                 var written = System.IO.File.GetLastWriteTimeUtc(TheGame.ConfigFile("com.Quanenia.DravaRio.cfg"));
@@ -228,10 +218,10 @@ namespace DravaRio.Tests
                 other.networkUserNetworkIdentity = new GameObject("OtherUser").AddComponent<UnityEngine.Networking.NetworkIdentity>();
                 other.networkUserNetworkIdentity.gameObject.AddComponent<NetworkUser>();
                 other.SetVote(off.ruleDef.globalIndex, off.localIndex);
-                Assert.Equal("true", LobbyPanelTests.Cfg("Allavo.Expansion on"));
+                Assert.Equal("true", TheGame.Cfg()["Allavo.Expansion on"]);
                 // Voting Off is saved too.
                 LocalBallot().SetVote(off.ruleDef.globalIndex, off.localIndex);
-                Assert.Equal("false", LobbyPanelTests.Cfg("Allavo.Expansion on"));
+                Assert.Equal("false", TheGame.Cfg()["Allavo.Expansion on"]);
             }
             finally
             {
@@ -251,9 +241,7 @@ namespace DravaRio.Tests
         // A run on the valley as NarutoSixPaths, with the player's HUD.
         static HUD Run()
         {
-            TheGame.Run("run_end");
-            TheGame.Run("choose NarutoSixPathsBody");
-            TheGame.Scene("zfinalvalley");
+            TheGame.StartRun("zfinalvalley");
             return new GameObject("HUDSimple").AddComponent<HUD>();
         }
 
@@ -308,7 +296,7 @@ namespace DravaRio.Tests
                 var scroll = Object.FindObjectOfType<AllavoScroll>();
                 Assert.NotNull(scroll);
                 Assert.True(scroll.IsOpen);
-                Assert.Contains(Allavo.NarutoSixPaths + "=1", LobbyPanelTests.Cfg("Tutorial.Scrolls seen"));
+                Assert.Contains(Allavo.NarutoSixPaths + "=1", TheGame.Cfg()["Tutorial.Scrolls seen"]);
                 // Closed, it stays closed this run; the next run's page is current and doesn't unroll.
                 TheGame.Run("press F1");
                 TheGame.Wait(3f);
@@ -397,13 +385,13 @@ namespace DravaRio.Tests
         static void Spawning()
         {
             hiddenDuringRespawn.Add(Survivor(Allavo.NarutoSixPaths).hidden);
-            if (throwInRespawn) throw new System.InvalidOperationException("t4: respawn fails");
+            if (throwInRespawn) throw new System.InvalidOperationException("respawn fails");
         }
 
         [Fact]
         public void MetamorphosisSeesTheFormsOnlyDuringRespawn()
         {
-            var harmony = new HarmonyLib.Harmony("tests.t4.respawn");
+            var harmony = new HarmonyLib.Harmony("tests.lobby.respawn");
             harmony.Patch(HarmonyLib.AccessTools.Method(typeof(CharacterMaster), nameof(CharacterMaster.SpawnBody)),
                 prefix: new HarmonyLib.HarmonyMethod(typeof(LobbyVariantTests), nameof(Spawning)));
             var artifact = RoR2Content.Artifacts.randomSurvivorOnRespawnArtifactDef;
@@ -426,7 +414,7 @@ namespace DravaRio.Tests
             finally
             {
                 throwInRespawn = false;
-                harmony.UnpatchAll("tests.t4.respawn");
+                harmony.UnpatchAll("tests.lobby.respawn");
                 TheGame.Run("run_end");
             }
         }

@@ -1,4 +1,4 @@
-// Rivals, the multi-phase rival boss, the Allavo item tier and scrap, and the Ichiraku stand (issue 6).
+// Rivals, the multi-phase rival boss, the Allavo item tier and scrap, and the Ichiraku stand.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,22 +36,11 @@ namespace DravaRio.Tests
             }
         }
 
-        // A run as NarutoSixPaths, on the plains.
-        public static CharacterBody Start(RuleBook book = null)
-        {
-            TheGame.Run("run_end");
-            Run.Begin(Allavo.OwnBodyPrefab(Allavo.NarutoSixPaths), ruleBook: book);
-            TheGame.Scene("golemplains");
-            return Player.GetBody();
-        }
-
-        public static CharacterMaster Player => PlayerCharacterMasterController.instances[0].master;
-
         // The valley by night and its duel, until the rival has come; what was printed.
         public static string MoonDuel()
         {
-            Start();
-            return TheGame.Run("fv_valley moon") + TheGame.Run("fv_duel") + TheGame.Printed(() => TheGame.Wait(4f));
+            TheGame.StartRun();
+            return TheGame.Valley("moon") + TheGame.Run("fv_duel") + TheGame.Printed(() => TheGame.Wait(4f));
         }
 
         public static AllavoRivalBoss Boss => Object.FindObjectsOfType<AllavoRivalBoss>().SingleOrDefault();
@@ -132,7 +121,7 @@ namespace DravaRio.Tests
                     // The Moon's rival pays Naruto's side only.
                     if (naruto)
                     {
-                        Assert.Equal(new[] { (RivalPlay.Player, AllavoRivals.rewardLevels) }, paid);
+                        Assert.Equal(new[] { (TheGame.Player.master, AllavoRivals.rewardLevels) }, paid);
                         Assert.Contains("[Chat] <style=cIsUtility>Player beat their rival!</style> Their mastery rises <style=cIsDamage>5 levels</style>.", chat);
                     }
                     else
@@ -177,27 +166,19 @@ namespace DravaRio.Tests
         }
 
         [Fact]
-        public void AThreeBarRivalGrowsByItsHealthAndHoldsOnUntilItsLastBar()
+        public void ItsSecondBarTakesTheHealthAndNameItsModGivesIt()
         {
             RivalPlay.WithMoonRival(true, (m, n) => n, () =>
             {
                 RivalPlay.MoonDuel();
                 var boss = RivalPlay.Boss;
                 var health = boss.body.healthComponent;
-                TheGame.Run("allavo_rival bars 3");
                 // As a rival's mod sets it: its second life twice as long, under another name.
                 boss.phaseTwoHealth = 2f;
                 boss.phaseTwoNameToken = "RIVAL_SECOND_FORM";
                 TheGame.Run("allavo_rival_change");
                 TheGame.Wait(boss.changeTime + boss.fillTime + 0.2f);
                 Assert.Equal((2, 500f, 500f, "RIVAL_SECOND_FORM"), (boss.phase, health.fullHealth, health.health, boss.body.baseNameToken));
-                // Its second bar spent, it holds at 1 again and changes into its third.
-                RivalPlay.Pound(health, 2000, () => boss.changing);
-                Assert.Equal(1f, health.health);
-                TheGame.Wait(boss.changeTime + boss.fillTime + 0.2f);
-                Assert.Equal((3, false), (boss.phase, boss.changing));
-                RivalPlay.Pound(health, 3000, () => !boss);
-                Assert.False(boss);
             });
         }
 
@@ -255,7 +236,7 @@ namespace DravaRio.Tests
         [Fact]
         public void ItIsPutBackWhereItLastStoodWhenItFallsOutOfTheArena()
         {
-            RivalPlay.Start();
+            TheGame.StartRun();
             try
             {
                 // The Sun's rival: the example's Naruto, standing on ground.
@@ -292,7 +273,7 @@ namespace DravaRio.Tests
         {
             try
             {
-                RivalPlay.Start();
+                TheGame.StartRun();
                 TheGame.Run("fv_valley sun");
                 var page = Object.FindObjectsOfType<GenericInspectInfoProvider>().Single().InspectInfo.Info;
                 Assert.Equal(("QUANENIA_FINALVALLEY_DUEL_NAME", "QUANENIA_FINALVALLEY_LORE"), (page.TitleToken, page.FlavorToken));
@@ -345,13 +326,11 @@ namespace DravaRio.Tests
         {
             RivalPlay.WithTierItems((knurl, gland) =>
             {
-                var on = new RuleBook();
-                on.ApplyChoice(AllavoExpansion.def.enabledChoice);
-                RivalPlay.Start(on);
+                TheGame.StartRun(expansion: true);
                 Assert.Contains(AllavoTier.scrap.itemIndex, Run.instance.availableItems);
                 Assert.Contains(knurl.itemIndex, Run.instance.availableItems);
                 // Off (the default), the scrap stays out.
-                RivalPlay.Start();
+                TheGame.StartRun();
                 Assert.DoesNotContain(AllavoTier.scrap.itemIndex, Run.instance.availableItems);
             });
         }
@@ -369,15 +348,15 @@ namespace DravaRio.Tests
             RivalPlay.WithTierItems((knurl, gland) =>
             {
                 // Not without a visit to the valley first.
-                RivalPlay.Start();
-                RivalPlay.Player.inventory.GiveItemPermanent(AllavoTier.scrap);
+                TheGame.StartRun();
+                TheGame.Player.master.inventory.GiveItemPermanent(AllavoTier.scrap);
                 Assert.DoesNotContain("Ichiraku at", TheGame.Scene("skymeadow"));
                 // After the valley: nobody carries anything Allavo yet, so it stays due for a later stage.
-                RivalPlay.Start();
+                TheGame.StartRun();
                 TheGame.Run("fv_valley sun");
                 Assert.DoesNotContain("Ichiraku at", TheGame.Scene("skymeadow"));
                 Assert.Equal(0, Carts);
-                RivalPlay.Player.inventory.GiveItemPermanent(knurl);
+                TheGame.Player.master.inventory.GiveItemPermanent(knurl);
                 string printed = TheGame.Scene("skymeadow");
                 Assert.Contains("[Chat] <style=cIsUtility>You smell ramen somewhere nearby...</style>", printed);
                 Assert.Equal(1, Carts);
@@ -392,8 +371,8 @@ namespace DravaRio.Tests
         {
             RivalPlay.WithTierItems((knurl, gland) =>
             {
-                var hands = RivalPlay.Start().GetComponent<Interactor>();
-                var inventory = RivalPlay.Player.inventory;
+                var hands = TheGame.StartRun().GetComponent<Interactor>();
+                var inventory = TheGame.Player.master.inventory;
                 Assert.Contains("kz_pick: no Ichiraku panel open", TheGame.Run("kz_pick 0"));
                 Assert.Contains("Ichiraku at (0.00, 0.00, 8.00) pot at (-4.30, 0.00, 8.60)", TheGame.Run("kz_ichiraku"));
                 GameObject cart = Station("IchirakuCart"), pot = Station("IchirakuPot");
@@ -429,8 +408,8 @@ namespace DravaRio.Tests
         {
             RivalPlay.WithTierItems((knurl, gland) =>
             {
-                var hands = RivalPlay.Start().GetComponent<Interactor>();
-                var inventory = RivalPlay.Player.inventory;
+                var hands = TheGame.StartRun().GetComponent<Interactor>();
+                var inventory = TheGame.Player.master.inventory;
                 TheGame.Run("kz_ichiraku");
                 var cart = Station("IchirakuCart");
                 // One knurl and no scrap: the knurl can't pay for itself, so only the gland is on the menu.

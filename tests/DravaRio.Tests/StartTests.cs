@@ -1,6 +1,5 @@
-// The start (issue 9): the loader wakes DravaRio beside the example, the saved profile, settings, console commands, Update (the title valley: TitleTests).
+// The start: the loader wakes DravaRio beside the example, the saved profile, settings, console commands, Update (the title valley: TitleTests).
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using HarmonyLib;
@@ -13,23 +12,12 @@ namespace DravaRio.Tests
     [Collection("Game")]
     public class StartTests
     {
-        // A .cfg file's values by "Section.Key".
-        static Dictionary<string, string> Cfg(string file)
-        {
-            var values = new Dictionary<string, string>();
-            string section = "";
-            foreach (var line in File.ReadAllLines(TheGame.ConfigFile(file)))
-                if (line.StartsWith("[")) section = line.Trim('[', ']');
-                else if (!line.StartsWith("#") && line.IndexOf(" = ") is int at && at > 0) values[section + "." + line.Substring(0, at)] = line.Substring(at + 3);
-            return values;
-        }
-
         [Fact]
         public void AwakePassesTheGateAndBindsTheDefaults()
         {
             Assert.NotNull(AllavoPlugin.instance);
             Assert.Equal(KeyCode.C, AllavoPlugin.comboKey.Value.MainKey);
-            var cfg = Cfg("com.Quanenia.DravaRio.cfg");
+            var cfg = TheGame.Cfg();
             Assert.Equal("C", cfg["Allavo.Allavo combo key"]);
             Assert.Equal("true", cfg["Allavo.Receive gifts"]);
             Assert.Equal("false", cfg["Voices.Japanese voices"]);
@@ -38,7 +26,7 @@ namespace DravaRio.Tests
             Assert.Equal("F1", cfg["Tutorial.Tutorial key"]);
             Assert.Equal("true", cfg["Tutorial.Show the scroll the first time"]);
             Assert.Equal("false", cfg["Allavo.Expansion on"]);
-            var valley = Cfg("com.Quanenia.FinalValley.cfg");
+            var valley = TheGame.Cfg("com.Quanenia.FinalValley.cfg");
             Assert.Equal("1", valley["Stage.Seal chance per loop"]);
             Assert.Equal("false", valley["Stage.Empty valley"]);
             Assert.Equal("muSong13", valley["Stage.Music"]);

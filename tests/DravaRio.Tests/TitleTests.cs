@@ -1,4 +1,4 @@
-// The title screen valley, its menu switches, the joint entrance and the boss cinematic (issue 5).
+// The title screen valley, its menu switches, the joint entrance and the boss cinematic.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +10,6 @@ using RoR2.UI;
 using RoR2.UI.MainMenu;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace DravaRio.Tests
@@ -51,9 +50,9 @@ namespace DravaRio.Tests
         static List<GameObject> Models => AllavoValleyStage.current.GetComponentsInChildren<Transform>(true)
             .Where(t => t.parent == AllavoValleyStage.current.transform && t.name.StartsWith("AllavoValley ")).Select(t => t.gameObject).ToList();
 
-        // A fresh session of the valley with only the pairs `register` gives (as sibling mods would), the
-        // boot's registry, session and settings put back after.
-        static void WithPairs(Action register, Action test)
+        // A fresh session of the valley with only the pairs `register` gives (as sibling mods would), or with
+        // the boot's pairs too when `keep`; the boot's registry, session and settings put back after.
+        static void WithPairs(Action register, Action test, bool keep = false)
         {
             var pairs = (IDictionary)typeof(AllavoValley).GetField("pairs", Hidden).GetValue(null);
             var session = typeof(AllavoValley).GetField("onStatues", Hidden);
@@ -61,7 +60,7 @@ namespace DravaRio.Tests
             object onStatues = session.GetValue(null);
             string last = AllavoValley.lastOpening.Value;
             bool clash = AllavoValley.clashOn.Value, shown = AllavoValley.shownOn.Value;
-            pairs.Clear();
+            if (!keep) pairs.Clear();
             TitleWitness.beats.Clear();
             TitleWitness.made.Clear();
             try
@@ -87,9 +86,6 @@ namespace DravaRio.Tests
             if (naruto) AllavoValley.Register(pair, true, () => new TitleWitness(pair));
             if (sasuke) AllavoValley.Register(pair, false, () => new TitleWitness(pair));
         }
-
-        static void Click(GameObject button) =>
-            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 
         [Fact]
         public void TheTitleBuildsTheStatuesAndPutsThePairOnThem()
@@ -126,6 +122,19 @@ namespace DravaRio.Tests
                 Assert.True(TitleScreen.Find("AllavoVoiceSwitch"));
                 Assert.False(TitleScreen.Find("AllavoValleySwitches"));
             });
+        }
+
+        [Fact]
+        public void APairWithANullHalfLeavesTheStatuesToTheExamplesPair()
+        {
+            WithPairs(() => { Pair(AllavoValley.Sage, sasuke: false); AllavoValley.Register(AllavoValley.Sage, false, null); }, () =>
+            {
+                // Sage comes after the saved Shippuden, but its Sasuke was registered null.
+                AllavoValley.lastOpening.Value = AllavoValley.Shippuden;
+                TheGame.Scene("title");
+                Assert.Equal(AllavoValley.SixPaths, AllavoValleyStage.current.PairName);
+                Assert.Equal(2, Models.Count(m => m.activeSelf));
+            }, keep: true);
         }
 
         [Fact]
@@ -202,33 +211,32 @@ namespace DravaRio.Tests
                 Assert.Single(TitleScreen.GetComponentsInChildren<Transform>(true), t => t.name == "AllavoValleySwitches");
                 var voices = TitleScreen.Find("AllavoVoiceSwitch/AllavoValleySwitch0").gameObject;
                 var valley = TitleScreen.Find("AllavoValleySwitches/AllavoValleySwitch0").gameObject;
-                var clashing = TitleScreen.Find("AllavoValleySwitches/AllavoValleySwitch1").gameObject;
                 AllavoVoices.japanese.Value = false;
                 AllavoValley.clashOn.Value = AllavoValley.shownOn.Value = true;
 
-                Click(voices);
+                TheGame.Run("click AllavoVoiceSwitch/AllavoValleySwitch0");
                 Assert.True(AllavoVoices.japanese.Value);
                 Assert.Contains("JAPANESE", voices.GetComponentInChildren<TextMeshProUGUI>().text);
-                Click(voices);
+                TheGame.Run("click AllavoVoiceSwitch/AllavoValleySwitch0");
                 Assert.False(AllavoVoices.japanese.Value);
 
                 // Off, the valley also stops the clash, and the stage hides it all.
-                Click(valley);
+                TheGame.Run("click AllavoValleySwitches/AllavoValleySwitch0");
                 Assert.False(AllavoValley.shownOn.Value);
                 Assert.False(AllavoValley.clashOn.Value);
                 Assert.Contains("OFF", valley.GetComponentInChildren<TextMeshProUGUI>().text);
                 TheGame.Frames(1);
                 Assert.False(Statues.gameObject.activeSelf);
                 Assert.DoesNotContain(Models, m => m.activeSelf);
-                Click(valley);
+                TheGame.Run("click AllavoValleySwitches/AllavoValleySwitch0");
                 TheGame.Frames(1);
                 Assert.True(AllavoValley.shownOn.Value);
                 Assert.True(Statues.gameObject.activeSelf);
                 Assert.Equal(2, Models.Count(m => m.activeSelf));
 
-                Click(clashing);
+                TheGame.Run("click AllavoValleySwitches/AllavoValleySwitch1");
                 Assert.True(AllavoValley.clashOn.Value);
-                Click(clashing);
+                TheGame.Run("click AllavoValleySwitches/AllavoValleySwitch1");
                 Assert.False(AllavoValley.clashOn.Value);
             }
             finally
@@ -250,8 +258,7 @@ namespace DravaRio.Tests
             TitleEntranceActor.log.Clear();
             try
             {
-                TheGame.Run("choose NarutoSixPathsBody");
-                TheGame.Scene("golemplains");
+                TheGame.StartRun();
                 test();
             }
             finally
@@ -325,8 +332,7 @@ namespace DravaRio.Tests
         [Fact]
         public void TheBossCinematicTakesTheRigAndGivesItBackOnStopOrWhenTheBossIsGone()
         {
-            TheGame.Run("choose NarutoSixPathsBody");
-            TheGame.Scene("golemplains");
+            TheGame.StartRun();
             try
             {
                 var rig = StandIn.Game.user.cameraRigController;

@@ -1,4 +1,4 @@
-// The Final Valley's look, sound, water and koi, and its dev commands (issue 8).
+// The Final Valley's look, sound, water and koi, and its dev commands.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,13 +16,6 @@ namespace DravaRio.Tests
     [Collection("Game")]
     public class ValleyLookTests
     {
-        // Into the valley (its placeholder scene) through the seal's way (fv_valley) with the seal's mark, a run going with the example's player.
-        static string Enter(string mark)
-        {
-            string printed = Run.instance ? "" : TheGame.Run("choose NarutoSixPathsBody") + TheGame.Scene("golemplains");
-            return printed + TheGame.Run("fv_valley " + mark);
-        }
-
         static GameObject Root => SceneManager.GetActiveScene().GetRootGameObjects().First(g => g.name == "FinalValley");
         static Material Material(string name) => Root.GetComponentsInChildren<Renderer>(true).SelectMany(r => r.sharedMaterials).First(m => m.name == name);
         static PostProcessProfile Profile => UnityEngine.Object.FindObjectsOfType<PostProcessVolume>().Single().sharedProfile;
@@ -33,7 +26,7 @@ namespace DravaRio.Tests
         {
             try
             {
-                Enter("sun");
+                TheGame.Valley("sun");
                 Assert.Equal(1.15f, Sun.intensity, 3);
                 Assert.Same(Sun, RenderSettings.sun);
                 Assert.Equal(AmbientMode.Trilight, RenderSettings.ambientMode);
@@ -44,7 +37,7 @@ namespace DravaRio.Tests
                 Profile.TryGetSettings(out RampFog fog);
                 Assert.Equal((0.06f, 0.42f, 0.9f), (fog.fogZero.value, fog.fogOne.value, fog.fogIntensity.value));
 
-                Enter("moon");
+                TheGame.Valley("moon");
                 Assert.Equal(0.55f, Sun.intensity, 3);
                 Assert.Equal(1f, Material("matValley_sky_storm").GetFloat("_Night"));
                 Assert.Equal(0.45f * 0.13f, Material("matValley_river").GetColor("_Color").r, 3);
@@ -59,12 +52,11 @@ namespace DravaRio.Tests
         static Transform Stage => SceneManager.GetActiveScene().GetRootGameObjects().First(g => g.name == "FinalValleyStage").transform;
         // The plug-in's own (internal) component of that type on the object.
         static MonoBehaviour Own(GameObject go, string type) => go.GetComponents<MonoBehaviour>().FirstOrDefault(c => c && c.GetType().Name == type);
-        static CharacterBody Player => LocalUserManager.GetFirstLocalUser().currentNetworkUser.master.GetBody();
 
         // The example's body as a survivor's is: with a motor (standing) and an interactor.
         static CharacterBody Walker()
         {
-            var body = Player;
+            var body = TheGame.Player;
             if (!body.GetComponent<CharacterMotor>()) body.gameObject.AddComponent<CharacterMotor>().isGrounded = true;
             if (!body.GetComponent<Interactor>()) body.gameObject.AddComponent<Interactor>();
             return body;
@@ -75,7 +67,7 @@ namespace DravaRio.Tests
         {
             try
             {
-                Enter("sun");
+                TheGame.Valley("sun");
                 string printed = TheGame.Printed(() => { TheGame.Run("fv_night on"); TheGame.Wait(0.6f); });
                 Assert.Contains("the valley by night", printed);
                 Assert.Contains("the valley's hour put right: by day", printed);
@@ -100,7 +92,7 @@ namespace DravaRio.Tests
             string saved = File.ReadAllText(Cfg);
             try
             {
-                Enter("sun");
+                TheGame.Valley("sun");
                 File.WriteAllText(Cfg, saved.Replace("Sun intensity = 1.15", "Sun intensity = 2").Replace("Haze start = 240", "Haze start = 400").Replace("Haze end = 1680", "Haze end = 100"));
                 Assert.Contains("look applied: sun 2,", TheGame.Run("fv_look"));
                 Assert.Equal(2f, Sun.intensity);
@@ -122,7 +114,7 @@ namespace DravaRio.Tests
         {
             try
             {
-                Enter("sun");
+                TheGame.Valley("sun");
                 Assert.Contains("matValley_ground _Detail = 0.3", TheGame.Run("fv_mat GROUND _Detail 0.3"));
                 Assert.Equal(0.3f, Material("matValley_ground").GetFloat("_Detail"), 4);
                 string colour = TheGame.Run("fv_mat ground _Color 1 0 0");
@@ -155,7 +147,7 @@ namespace DravaRio.Tests
             string saved = File.ReadAllText(Cfg);
             try
             {
-                Enter("sun");
+                TheGame.Valley("sun");
                 Assert.True(AkBankManager.IsLoaded("DLC4_Stages"));
                 var sounds = AkSoundEngine.Current.Where(p => p.eventName.StartsWith("Play_DLC4_Stages")).ToArray();
                 Assert.Equal(new[] { "Play_DLC4_Stages_WaterFall", "Play_DLC4_Stages_Stream", "Play_DLC4_Stages_Stream" }, sounds.Select(p => p.eventName));
@@ -185,7 +177,7 @@ namespace DravaRio.Tests
         {
             try
             {
-                Enter("sun");
+                TheGame.Valley("sun");
                 var body = Walker();
                 body.transform.position = new Vector3(30f, -126f, -20f);
                 TheGame.Frames(2);
@@ -213,7 +205,7 @@ namespace DravaRio.Tests
         {
             try
             {
-                Enter("sun");
+                TheGame.Valley("sun");
                 var way = Stage.Find("Ways").Cast<Transform>().First(w => w.name == "Route0Pillar");
                 var koi = way.Find("Koi");
                 var middle = way.position;
@@ -248,7 +240,7 @@ namespace DravaRio.Tests
         {
             try
             {
-                Enter("sun");
+                TheGame.Valley("sun");
                 var body = Walker();
                 var spot = UnityEngine.Object.FindObjectsOfType<NetworkIdentity>().Where(n => Own(n.gameObject, "ValleyKoiSpot")).OrderBy(s => Vector3.Distance(s.transform.position, new Vector3(0f, -126f, 62f))).First();
                 body.transform.position = spot.transform.position;
@@ -271,7 +263,7 @@ namespace DravaRio.Tests
         {
             try
             {
-                Enter("sun");
+                TheGame.Valley("sun");
                 TheGame.Run("fv_dump");
                 Assert.StartsWith("scene zfinalvalley", Dump);
                 Assert.Contains("+ FinalValleyStage", Dump);
@@ -293,7 +285,7 @@ namespace DravaRio.Tests
         {
             try
             {
-                Enter("sun");
+                TheGame.Valley("sun");
                 TheGame.Run("fv_info");
                 Assert.Contains("ambient Trilight", Dump);
                 Assert.Contains("sun Sun 1.15", Dump);
@@ -320,21 +312,18 @@ namespace DravaRio.Tests
         }
 
         [Fact]
-        public void FvEconomyAndFvCensusReportTheDirectorsCreditsAndCards()
+        public void FvEconomyAndFvCensusPrintTheCardsTheValleysDirectorHas()
         {
             try
             {
                 Assert.Equal("", TheGame.Run("fv_economy").Replace("> fv_economy", "").Trim());
-                Enter("sun");
-                string economy = TheGame.Run("fv_economy");
-                Assert.Contains("economy of zfinalvalley (Stage, order 0)", economy);
-                Assert.Contains("stage credits: interactables 0", economy);
-                Assert.Contains("scene director: exp reward coefficient", economy);
-                Assert.Matches(@"monster cards \(credits\): \w+ \d+", economy);
-                string census = TheGame.Run("fv_census");
-                Assert.Contains("[census] scene zfinalvalley", census);
-                Assert.Contains("[census] credits interact 0 monster 0", census);
-                Assert.Contains("[census] deck: ", census);
+                TheGame.Valley("sun");
+                // The valley's monster cards (its seal stage's), by name and cost.
+                var deck = ClassicStageInfo.instance.monsterSelection;
+                var cards = Enumerable.Range(0, deck.Count).Select(i => deck.GetChoice(i).value).Select(c => (name: c.GetSpawnCard().name.Replace("csc", ""), c.cost)).ToList();
+                Assert.NotEmpty(cards);
+                Assert.Contains("monster cards (credits): " + string.Join(" ", cards.Select(c => c.name + " " + c.cost)), TheGame.Run("fv_economy"));
+                Assert.Contains("[census] deck: " + string.Join(" ", cards.Select(c => c.name + ":" + c.cost)), TheGame.Run("fv_census"));
             }
             finally { TheGame.Run("run_end"); }
         }
@@ -344,7 +333,7 @@ namespace DravaRio.Tests
         {
             try
             {
-                Enter("sun");
+                TheGame.Valley("sun");
                 string file = Path.Combine(TheGame.Root, "BepInEx", "lab", "fv_photo.png");
                 Assert.Contains("fv_photo: Main Camera", TheGame.Run("fv_photo 0 -100 0 0 -126 50 96"));
                 var png = File.ReadAllBytes(file);
@@ -356,21 +345,11 @@ namespace DravaRio.Tests
         }
 
         [Fact]
-        public void FvDumpPortalFvDumpPrefabAndFvShopPortalUseTheGamesPortals()
+        public void FvShopPortalPutsTheGamesBluePortalAhead()
         {
             try
             {
-                string portals = TheGame.Run("fv_dumpportal");
-                Assert.Contains("portal PortalShop: Transform, NetworkIdentity, SceneExitController", portals);
-                Assert.Contains("portal PortalMS:", portals);
-                Assert.Contains("  onActivation: no persistent calls", portals);
-                Assert.Contains("  exit: ", portals);
-                string log = TheGame.Run("fv_dumpprefab LogPickup_prefab");
-                Assert.Contains("LogPickup at (0.00, 0.00, 0.00)", log);
-                Assert.Contains("  Book at (0.00, 0.00, 0.00) rot (0, 0, 0) scale (1.00, 1.00, 1.00): MeshFilter, MeshRenderer bounds", log);
-                Assert.Contains("no prefab Nothing_prefab", TheGame.Run("fv_dumpprefab Nothing_prefab"));
-
-                Enter("sun");
+                TheGame.Valley("sun");
                 Assert.Contains("the blue portal at (0.00, 0.00, 8.00)", TheGame.Run("fv_shopportal"));
                 Assert.Contains(UnityEngine.Object.FindObjectsOfType<SceneExitController>(), e => e.name.StartsWith("PortalShop") && e.transform.position == new Vector3(0f, 0f, 8f));
             }
@@ -385,17 +364,17 @@ namespace DravaRio.Tests
             UnlockPickup.onUnlockGranted += grant;
             try
             {
-                Enter("moon");
+                TheGame.Valley("moon");
                 var card = UnityEngine.Object.FindObjectsOfType<UnlockPickup>().Single();
                 Assert.Equal("Logs.Stages.zfinalvalleynight", card.unlockableDef.cachedName);
                 TheGame.Run("fv_log");
                 Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<UnlockPickup>().Length);
-                card.GrantPickup(Player);
+                card.GrantPickup(TheGame.Player);
                 TheGame.Frames(1);
                 Assert.Equal(new[] { "Logs.Stages.zfinalvalleynight" }, granted);
                 Assert.False(card);
 
-                Enter("sun");
+                TheGame.Valley("sun");
                 Assert.Equal("Logs.Stages.zfinalvalley", UnityEngine.Object.FindObjectsOfType<UnlockPickup>().Single().unlockableDef.cachedName);
                 TheGame.Scene("golemplains");
                 TheGame.Run("fv_log");

@@ -1,4 +1,4 @@
-// The Final Valley stage (issue 7): content, the seal and its portal, the stage's build, monsters, chests, the duel,
+// The Final Valley stage: content, the seal and its portal, the stage's build, monsters, chests, the duel,
 // the reward, routes and rides, nodes, and the fv_ commands.
 using System;
 using System.IO;
@@ -21,17 +21,9 @@ namespace DravaRio.Tests
         static object Get(string type, string name) => M(type, name) is FieldInfo f ? f.GetValue(null) : ((PropertyInfo)M(type, name)).GetValue(null);
         static object Call(string type, string name, params object[] args) => ((MethodInfo)M(type, name)).Invoke(null, args);
         static GameObject[] Named(string prefix) => UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name.StartsWith(prefix) && g.activeInHierarchy).ToArray();
-        static CharacterBody Player => PlayerCharacterMasterController.instances[0].master.GetBody();
 
         // A run with the Allavo expansion on (the seal needs it), seeded.
-        static void StartRun(ulong seed = 7)
-        {
-            TheGame.Scene("title");
-            var book = new RuleBook();
-            book.ApplyChoice(((RoR2.ExpansionManagement.ExpansionDef)Get("AllavoExpansion", "def")).enabledChoice);
-            var body = Enumerable.Range(0, BodyCatalog.bodyCount).Select(i => BodyCatalog.GetBodyPrefab((BodyIndex)i)).First(b => b.name.EndsWith("NarutoSixPathsBody"));
-            Run.Begin(body, seed: seed, ruleBook: book);
-        }
+        static void StartRun() => TheGame.StartRun(null, expansion: true, seed: 7);
 
         // The valley with its nodes: baked over the level once in this process (the baked file is dropped, so
         // every test process starts as a fresh install does, with none).
@@ -42,14 +34,14 @@ namespace DravaRio.Tests
             StartRun();
             TheGame.Scene(from);
             if (!baked) TheGame.Run("fv_bake");
-            string printed = TheGame.Run("fv_valley " + mark);
+            string printed = TheGame.Valley(mark);
             if (!baked) File.Delete(NodesFile);
             baked = true;
             TheGame.Wait(1f);
             return printed;
         }
 
-        static Interactor Hands() => Player.GetComponent<Interactor>();
+        static Interactor Hands() => TheGame.Player.GetComponent<Interactor>();
 
         [Fact]
         public void ContentPutsBothStagesTheirLogsAndTextsInTheCatalogs()
@@ -96,7 +88,7 @@ namespace DravaRio.Tests
                 TheGame.Scene(lent);
                 var seal = Named("FinalValleySeal").Single();
                 Assert.True(TeleporterInteraction.instance);
-                Player.master.money = 10000;
+                TheGame.Player.master.money = 10000;
                 Assert.True(Hands().AttemptInteraction(seal));
                 Assert.False(seal.GetComponent<PurchaseInteraction>().available);
                 Assert.True(seal.GetComponent<PortalSpawner>().WillSpawn);
@@ -144,7 +136,7 @@ namespace DravaRio.Tests
         {
             ToValley();
             Assert.NotEmpty(Monsters);
-            var fallen = Player;
+            var fallen = TheGame.Player;
             Kill(fallen);
             TheGame.Run("fv_duel");
             Assert.Empty(Monsters);
@@ -161,7 +153,7 @@ namespace DravaRio.Tests
             string said = Defeat(rival);
             Assert.Contains(Language.GetString("QUANENIA_FINALVALLEY_DUEL_WON"), said);
             Assert.Single(Named("FinalValleyReward"));
-            Assert.True(Player && Player != fallen);
+            Assert.True(TheGame.Player && TheGame.Player != fallen);
             Assert.Empty(Named("FinalValleyPortalExit"));
             TheGame.Wait(3f);
             Assert.Single(Named("FinalValleyPortalExit"));
@@ -214,7 +206,7 @@ namespace DravaRio.Tests
             TheGame.Wait(3.5f);
             Defeat(Monsters.Single());
             var reward = Named("FinalValleyReward").Single();
-            var inventory = Player.master.inventory;
+            var inventory = TheGame.Player.master.inventory;
             int before = Enumerable.Range(0, ItemCatalog.itemCount).Sum(i => inventory.GetItemCount((ItemIndex)i));
             Assert.True(Hands().AttemptInteraction(reward));
             Assert.False(Hands().AttemptInteraction(reward));
@@ -324,7 +316,7 @@ namespace DravaRio.Tests
             {
                 StartRun();
                 TheGame.Scene("golemplains");
-                var body = Player;
+                var body = TheGame.Player;
                 body.transform.position = Vector3.zero;
                 body.transform.rotation = Quaternion.identity;
                 Assert.Contains("portal to the valley at (0.00, 0.00, 8.00)", TheGame.Run("fv_portal moon"));
@@ -391,7 +383,7 @@ namespace DravaRio.Tests
             try
             {
                 ToValley();
-                var body = Player;
+                var body = TheGame.Player;
                 var routes = (Array)Get("ValleyRoutes", "routes");
                 Assert.Equal(20, routes.Length);
                 var route = routes.GetValue(3);
