@@ -53,15 +53,6 @@ namespace DravaRio.Tests
         // The plug-in's own (internal) component of that type on the object.
         static MonoBehaviour Own(GameObject go, string type) => go.GetComponents<MonoBehaviour>().FirstOrDefault(c => c && c.GetType().Name == type);
 
-        // The example's body as a survivor's is: with a motor (standing) and an interactor.
-        static CharacterBody Walker()
-        {
-            var body = TheGame.Player;
-            if (!body.GetComponent<CharacterMotor>()) body.gameObject.AddComponent<CharacterMotor>().isGrounded = true;
-            if (!body.GetComponent<Interactor>()) body.gameObject.AddComponent<Interactor>();
-            return body;
-        }
-
         [Fact]
         public void FvNightSwitchesTheHourAndTheHourCheckPutsTheSealsBackForThirtySeconds()
         {
@@ -178,7 +169,7 @@ namespace DravaRio.Tests
             try
             {
                 TheGame.Valley("sun");
-                var body = Walker();
+                var body = TheGame.Player;
                 body.transform.position = new Vector3(30f, -126f, -20f);
                 TheGame.Frames(2);
                 Assert.Equal(0, LiveRingsNear(body.transform.position, 4f));
@@ -210,7 +201,7 @@ namespace DravaRio.Tests
                 var koi = way.Find("Koi");
                 var middle = way.position;
                 // The camera comes within the koi's reach.
-                Walker().transform.position = middle + new Vector3(0f, 0f, -10f);
+                TheGame.Player.transform.position = middle + new Vector3(0f, 0f, -10f);
                 float highest = float.MinValue;
                 bool swam = false, ringed = false;
                 for (int i = 0; i < 60 * 12; i++)
@@ -241,7 +232,7 @@ namespace DravaRio.Tests
             try
             {
                 TheGame.Valley("sun");
-                var body = Walker();
+                var body = TheGame.Player;
                 var spot = UnityEngine.Object.FindObjectsOfType<NetworkIdentity>().Where(n => Own(n.gameObject, "ValleyKoiSpot")).OrderBy(s => Vector3.Distance(s.transform.position, new Vector3(0f, -126f, 62f))).First();
                 body.transform.position = spot.transform.position;
                 Assert.True(body.GetComponent<Interactor>().AttemptInteraction(spot.gameObject));
