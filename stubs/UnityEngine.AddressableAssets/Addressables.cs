@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
-
     // A load that is already finished: WaitForCompletion gives the asset or null.
     public struct AsyncOperationHandle<TObject>
     {
