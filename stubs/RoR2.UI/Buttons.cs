@@ -49,15 +49,13 @@ namespace RoR2.UI
         }
     }
 
-    // The glyph text (a TMP sprite tag) for an action's binding per input source; an action with no binding gives "".
+    // The glyph text (a TMP sprite tag) for an action's binding per input source: no action has a glyph here, so "".
     public static class Glyphs
     {
-        static readonly Dictionary<(MPEventSystem.InputSource, string, AxisRange), string> bindings = new Dictionary<(MPEventSystem.InputSource, string, AxisRange), string>();
-
         public static string GetGlyphString(MPEventSystem eventSystem, string actionName, AxisRange axisRange = AxisRange.Full)
             => GetGlyphString(eventSystem, actionName, axisRange, eventSystem ? eventSystem.currentInputSource : MPEventSystem.InputSource.MouseAndKeyboard, false);
         public static string GetGlyphString(MPEventSystem eventSystem, string actionName, AxisRange axisRange, MPEventSystem.InputSource currentInputSource, bool forceRefresh = false)
-            => actionName != null && bindings.TryGetValue((currentInputSource, actionName, axisRange), out var glyph) ? "<sprite name=\"" + glyph + "\">" : "";
+            => "";
     }
 
     // Writes its action's glyph into the label on the same object.

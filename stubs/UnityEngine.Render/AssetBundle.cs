@@ -10,7 +10,6 @@ namespace UnityEngine
     public sealed class AssetBundle : Object
     {
         static readonly List<AssetBundle> loaded = new List<AssetBundle>();
-        readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
         readonly List<string> scenes = new List<string>();
         string path;
         // A blank placeholder bundle's scene: what makes its plainest form.
@@ -49,13 +48,8 @@ namespace UnityEngine
             if (bundle) SceneManagement.SceneManager.MoveGameObjectToScene(bundle.placeholderScene(), scene);
         }
 
-        public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
-        public Object LoadAsset(string name, Type type)
-        {
-            if (name == null) return null;
-            var hit = assets.FirstOrDefault(kv => (kv.Key.Equals(name, StringComparison.OrdinalIgnoreCase) || Path.GetFileNameWithoutExtension(kv.Key).Equals(name, StringComparison.OrdinalIgnoreCase)) && type.IsInstanceOfType(kv.Value) && kv.Value);
-            return hit.Value;
-        }
+        // The blank placeholder bundles hold no assets.
+        public T LoadAsset<T>(string name) where T : Object => null;
         public string[] GetAllScenePaths() => scenes.ToArray();
     }
 }

@@ -27,18 +27,18 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), tapped = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), tapped = new HashSet<KeyCode>();
 
-        // Host/test side: press a key for the next frame only, or hold / release it.
+        // Host/test side: press a key for the next frame only.
         public static void Press(KeyCode key) { down.Add(key); tapped.Add(key); }
         internal static void EndFrame()
         {
             down.Clear(); up.Clear();
-            foreach (var k in tapped) if (!held.Contains(k)) up.Add(k);
+            up.UnionWith(tapped);
             tapped.Clear();
         }
 
-        public static bool GetKey(KeyCode key) => held.Contains(key) || tapped.Contains(key);
+        public static bool GetKey(KeyCode key) => tapped.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
     }
