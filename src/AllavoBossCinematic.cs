@@ -170,8 +170,10 @@ namespace DravaRio
             // the bars out over 0.1 s.
             if (bars) bars.Close(blend);
             bars = null;
-            if (boss && playing.TryGetValue(boss.gameObject, out var current) && current == this)
-                playing.Remove(boss.gameObject);
+            GameObject key = null;
+            foreach (var entry in playing)
+                if (ReferenceEquals(entry.Value, this)) key = entry.Key;
+            if ((object)key != null) playing.Remove(key);
             // The host object lives briefly past the hand-back; OnDestroy then sees done and does
             // nothing.
             Destroy(gameObject, 0.05f);
