@@ -38,7 +38,7 @@ namespace DravaRio
             scene.right = Vector3.Cross(Vector3.up, scene.forward).normalized;
             scene.sasukeMark = Allavo.Ground(where + scene.right * 1.9f, 2f, 4f);
             scene.middle = (where + scene.sasukeMark) * 0.5f;
-            scene.clash = scene.middle - scene.forward * 40f + Vector3.up * 17f;
+            scene.clash = scene.middle + scene.forward * 40f + Vector3.up * 17f;
             scene.FindWatchers();
 
             scene.Open(nar, "NarutoSixPathsBody", where, false);
