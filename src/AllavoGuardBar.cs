@@ -80,6 +80,7 @@ namespace DravaRio {
                 // Resetting to -1 makes the next fight start at its true level, with no easing and
                 // no flash.
                 shown = -1;
+                flash = 0;
             }
 
             internal void Show(HUDBossHealthBarController bar, float share, Color color) {
