@@ -340,7 +340,7 @@ namespace DravaRio
             Parameter(rateParameter, 1f);
             if (perch != null) Play(perch);
             else if (fullLayerIndex >= 0) animator.CrossFadeInFixedTime("BufferEmpty", haltTime, fullLayerIndex);
-            if (bodyLayerIndex >= 0 && animator.HasState(bodyLayerIndex, Animator.StringToHash("Idle")))
+            if ((perch == null || perch.fullBody) && bodyLayerIndex >= 0 && animator.HasState(bodyLayerIndex, Animator.StringToHash("Idle")))
                 animator.CrossFadeInFixedTime("Idle", haltTime, bodyLayerIndex);
         }
 
