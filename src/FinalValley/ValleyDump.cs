@@ -112,7 +112,7 @@ namespace DravaRio.FinalValley
                     text.AppendLine("key " + key + " = " + path);
                     // For Group.Member keys, the prefab choice comes from the member name instead:
                     // a member such as Group.Thing_prefab loads as a GameObject tree.
-                    prefab = parts[1].EndsWith("_prefab");
+                    if (path is string) prefab = parts[1].EndsWith("_prefab");
                     // If the group or member is not found, the key stays as typed and is tried as
                     // an address.
                     key = path as string ?? key;
