@@ -158,6 +158,19 @@ namespace DravaRio.FinalValley
                 Log.Warning("the stage's post-processing has no RampFog: no haze");
                 return;
             }
+            if (liveFog != fog)
+            {
+                // Records the stage's own fog so that a haze of zero can give it back.
+                baseFogIntensity = fog.fogIntensity.value;
+                baseFogPower = fog.fogPower.value;
+                baseFogZero = fog.fogZero.value;
+                baseFogOne = fog.fogOne.value;
+                baseFogHeight = fog.fogHeightIntensity.value;
+                baseFogSkybox = fog.skyboxStrength.value;
+                baseFogStart = fog.fogColorStart.value;
+                baseFogMid = fog.fogColorMid.value;
+                baseFogEnd = fog.fogColorEnd.value;
+            }
             liveFog = fog;
             Log.Info("the stage's fog as it came: " + Describe(fog));
             ApplyHaze();
@@ -261,8 +274,20 @@ namespace DravaRio.FinalValley
         {
             if (!liveFog || haze == null) return;
             float amount = Mathf.Clamp01(haze.Value);
-            // At an amount of zero or less, the fog's values are left as they are.
-            if (amount <= 0f) return;
+            // At an amount of zero or less, the stage's own fog values are put back.
+            if (amount <= 0f)
+            {
+                liveFog.fogIntensity.Override(baseFogIntensity);
+                liveFog.fogPower.Override(baseFogPower);
+                liveFog.fogZero.Override(baseFogZero);
+                liveFog.fogOne.Override(baseFogOne);
+                liveFog.fogHeightIntensity.Override(baseFogHeight);
+                liveFog.skyboxStrength.Override(baseFogSkybox);
+                liveFog.fogColorStart.Override(baseFogStart);
+                liveFog.fogColorMid.Override(baseFogMid);
+                liveFog.fogColorEnd.Override(baseFogEnd);
+                return;
+            }
             Color colour = HazeColour;
             // With the defaults, 240 / 4000 gives a fogZero of 0.06.
             liveFog.fogZero.Override(Mathf.Clamp01(hazeStart.Value / CameraFar));
@@ -334,6 +359,9 @@ namespace DravaRio.FinalValley
 
         /// <summary>The stage's own fog (so a Look re-applies on it rather than a fresh copy).</summary>
         private static RampFog liveFog;
+        /// <summary>The fog's own values as the stage has them.</summary>
+        private static float baseFogIntensity, baseFogPower, baseFogZero, baseFogOne, baseFogHeight, baseFogSkybox;
+        private static Color baseFogStart, baseFogMid, baseFogEnd;
 
         /// <summary>The stage's own colour grading, on its own profile (so a Look re-applies on it, and
         /// the grading is the valley's even where the stage has none).</summary>

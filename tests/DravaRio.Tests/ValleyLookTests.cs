@@ -91,6 +91,10 @@ namespace DravaRio.Tests
                 // The haze ends no nearer than it starts.
                 Assert.Equal(0.1f, fog.fogZero.value, 4);
                 Assert.Equal(0.101f, fog.fogOne.value, 4);
+                // A haze of zero gives the stage's own fog back.
+                File.WriteAllText(Cfg, saved.Replace("Distance haze = 1", "Distance haze = 0"));
+                TheGame.Run("fv_look");
+                Assert.Equal((0f, 0f, 1f), (fog.fogIntensity.value, fog.fogZero.value, fog.fogOne.value));
             }
             finally
             {
