@@ -364,6 +364,8 @@ namespace DravaRio.FinalValley
         /// <summary>A splash and a wide ring at once.</summary>
         internal void Burst(Vector3 at, float size)
         {
+            // splashes is null until Setup has run, and the rings are missing with it.
+            if (splashes == null) return;
             Splash(at, size, 0.6f);
             Spawn(at, size, size * 6f, 1.5f, 0.8f);
         }
