@@ -281,8 +281,8 @@ namespace DravaRio.FinalValley {
             var uv0 = new List<Vector2>();
             var uv1 = new List<Vector2>();
             var colours = new List<Color32>();
-            // Attribute lists can be shorter than the vertex list when the mesh lacks a channel,
-            // so the copy loop checks each index against the list's count.
+            // Attribute lists are empty when the mesh lacks a channel, so the copy loop extends
+            // only the channels the mesh has.
             source.GetVertices(vertices);
             source.GetNormals(normals);
             source.GetUVs(0, uv0);
@@ -311,11 +311,11 @@ namespace DravaRio.FinalValley {
                     // Lifted a scrap outward so the copies do not flicker against the surface
                     // behind them.
                     vertices.Add(turn * (centre + axis * 0.01f + (vertices[i] - centre) * MarkGrow));
-                    normals.Add(turn * (i < normals.Count ? normals[i] : axis));
-                    uv0.Add(i < uv0.Count ? uv0[i] : Vector2.zero);
-                    uv1.Add(i < uv1.Count ? uv1[i] : Vector2.zero);
+                    if (normals.Count > 0) normals.Add(turn * normals[i]);
+                    if (uv0.Count > 0) uv0.Add(uv0[i]);
+                    if (uv1.Count > 0) uv1.Add(uv1[i]);
                     // The copies' colours run deeper than the model's own.
-                    colours.Add(Deepen(i < colours.Count ? colours[i] : new Color32(255, 255, 255, 255)));
+                    if (colours.Count > 0) colours.Add(Deepen(colours[i]));
                 }
                 // Indices are remapped through map, so each copy's triangles point at its own new
                 // vertices. The original mark's triangles are dropped, because the last sub-mesh
@@ -327,10 +327,10 @@ namespace DravaRio.FinalValley {
             // at 65535.
             if (vertices.Count > 65000) mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
             mesh.SetVertices(vertices);
-            mesh.SetNormals(normals);
-            mesh.SetUVs(0, uv0);
-            mesh.SetUVs(1, uv1);
-            mesh.SetColors(colours);
+            if (normals.Count > 0) mesh.SetNormals(normals);
+            if (uv0.Count > 0) mesh.SetUVs(0, uv0);
+            if (uv1.Count > 0) mesh.SetUVs(1, uv1);
+            if (colours.Count > 0) mesh.SetColors(colours);
             // Sub-meshes before the mark keep their triangles, which still point at the original
             // vertices at the front of the list.
             mesh.subMeshCount = source.subMeshCount;
