@@ -284,7 +284,7 @@ internal static class IchirakuStand
         foreach (UnityEngine.UI.Graphic graphic in panel.GetComponentsInChildren<UnityEngine.UI.Graphic>(true))
         {
             if (graphic is TMPro.TMP_Text) continue; // glyph shapes
-            MPButton owner = graphic.GetComponentInParent<MPButton>();
+            MPButton owner = graphic.GetComponentInParent<MPButton>(true);
             if (owner && owner.gameObject != panel) continue; // a row keeps its own palette
             Color c = graphic.color;
             // Red is kept, green is cut to 62% and blue to 28%, with alpha unchanged. A white
@@ -341,7 +341,7 @@ internal static class IchirakuStand
             // highlight.
             GameObject mesh = UnityEngine.Object.Instantiate(model, station.transform, false);
             mesh.name = "Model";
-            picked = mesh.GetComponentInChildren<Renderer>();
+            picked = mesh.GetComponentInChildren<Renderer>(true);
             // Materials on the valley's storm shader get the valley's look.
             foreach (Material m in picked.sharedMaterials)
             {
@@ -350,13 +350,13 @@ internal static class IchirakuStand
             }
             // Each mesh gets a collider built from its own shared mesh, so the body is solid
             // wherever it is drawn.
-            foreach (MeshFilter filter in mesh.GetComponentsInChildren<MeshFilter>())
+            foreach (MeshFilter filter in mesh.GetComponentsInChildren<MeshFilter>(true))
             {
                 filter.gameObject.AddComponent<MeshCollider>().sharedMesh = filter.sharedMesh;
             }
             // One station, one interactable: every collider in the mesh gets the
             // station's locator and layer, or the body is solid but nothing to look at.
-            foreach (Collider collider in mesh.GetComponentsInChildren<Collider>())
+            foreach (Collider collider in mesh.GetComponentsInChildren<Collider>(true))
             {
                 collider.gameObject.layer = LayerIndex.world.intVal;
                 collider.gameObject.AddComponent<EntityLocator>().entity = station;
