@@ -774,8 +774,8 @@ namespace DravaRio
             if (perch != null) Play(perch);
             else if (fullLayerIndex >= 0) animator.CrossFadeInFixedTime("BufferEmpty", haltTime, fullLayerIndex);
 
-            // Idle is played only where the body layer has that state.
-            if (bodyLayerIndex >= 0 && animator.HasState(bodyLayerIndex, Animator.StringToHash("Idle")))
+            // Idle is played only where the body layer has that state and no body-layer perch clip holds it.
+            if ((perch == null || perch.fullBody) && bodyLayerIndex >= 0 && animator.HasState(bodyLayerIndex, Animator.StringToHash("Idle")))
                 animator.CrossFadeInFixedTime("Idle", haltTime, bodyLayerIndex);
         }
 
