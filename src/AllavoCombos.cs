@@ -83,13 +83,13 @@ namespace DravaRio
         public const string OutOfTime = "OutOfTime";
         /// <summary>
         /// Eight ring clones. NineCloneSpot spaces clones 45 degrees apart, and NineShurikenSpot,
-        /// NineStrikeSpot and NineDiveStart hard-code 8 as the index where the ring stops and the
+        /// NineStrikeSpot and NineDiveStart take it as the index where the ring stops and the
         /// single central ninth entry begins.
         /// </summary>
         public const int nineClones = 8;
         /// <summary>
         /// Nine orbs. EclipseOrb starts orb i at 40 × i degrees, and nine such steps fill 360,
-        /// while TruthOrbPlace divides the blade into nine slots by dividing by 9.
+        /// while TruthOrbPlace divides the blade into nine slots by dividing by it.
         /// </summary>
         public const int orbCount = 9;
         /// <summary>
@@ -624,7 +624,7 @@ namespace DravaRio
         /// </summary>
         public static Vector3 NineShurikenSpot(AllavoCombo combo, Vector3 target, Vector3 forward, int i)
         {
-            if (i >= 8)
+            if (i >= nineClones)
             {
                 return target + Vector3.up * (combo["ringHeight"] + 1.5f);
             }
@@ -639,7 +639,7 @@ namespace DravaRio
         /// </summary>
         public static Vector3 NineStrikeSpot(AllavoCombo combo, Vector3 target, Vector3 forward, int i)
         {
-            if (i >= 8)
+            if (i >= nineClones)
             {
                 return target;
             }
@@ -653,7 +653,7 @@ namespace DravaRio
         /// </summary>
         public static float NineDiveStart(AllavoCombo combo, int i)
         {
-            if (i >= 8)
+            if (i >= nineClones)
             {
                 return combo["impact"] - combo["dive"];
             }
@@ -978,7 +978,7 @@ namespace DravaRio
             // Nine evenly spaced slots with half a slot at each end: i = 0 is 1/18 of the way down
             // and i = 8 is 17/18. With bladeLength 12, that is 0.67 and 11.33 below the hilt, the
             // same nine as orbCount.
-            float along = (i + 0.5f) / 9f;
+            float along = (i + 0.5f) / orbCount;
             // Even i go orbSpread (0.9) to the right and odd i to the left, zigzagging down the
             // blade.
             Vector3 offset = RightOf(forward) * ((i % 2 == 0 ? 1f : -1f) * combo["orbSpread"]);

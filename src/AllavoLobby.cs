@@ -327,7 +327,7 @@ namespace DravaRio
 
             cache[sprite] = greyed;
             // True only when a grey sprite was made; the cache then serves it on later calls.
-            return (bool)greyed;
+            return greyed;
         }
 
         /// <summary>A raw image that doesn't catch clicks.</summary>
@@ -931,10 +931,10 @@ namespace DravaRio
             spiralImage.rectTransform.anchorMin = spiralImage.rectTransform.anchorMax = new Vector2(0f, 0.5f);
             spiralImage.rectTransform.pivot = new Vector2(0.5f, 0.5f);
             // The spiral, band and area are handed to AllavoButtonLook, added to the copy.
-            var lean = copied.gameObject.AddComponent<AllavoButtonLook>();
-            lean.spiral = spiralImage.rectTransform;
-            lean.band = band.rectTransform;
-            lean.area = shineArea;
+            var look = copied.gameObject.AddComponent<AllavoButtonLook>();
+            look.spiral = spiralImage.rectTransform;
+            look.band = band.rectTransform;
+            look.area = shineArea;
         }
 
         /// <summary>Solid alpha, same colour.</summary>
@@ -1493,7 +1493,7 @@ namespace DravaRio
             // yet.
             float width = detail.rect.width > 1f ? detail.rect.width : 1056f;
             float height = detail.rect.height > 1f ? detail.rect.height : 728f;
-            var pair = ColorOf(giver);
+            var giverColor = ColorOf(giver);
             bool own = giver == character;
             bool receives = AllavoPlugin.receiveGifts == null || AllavoPlugin.receiveGifts.Value;
             // hidden means ShownGift returned false; gift then supplies no name or text of its
@@ -1502,8 +1502,8 @@ namespace DravaRio
 
             // The giver's colour fades across the top three quarters of the pane, behind the
             // portrait and titles.
-            Place(Picture("Fade", detail, Fade(), new Color(pair.r, pair.g, pair.b, 0.22f)).rectTransform, 0, 0, width * 0.75f, 178);
-            Place(Picture("Spiral", detail, Spiral(), new Color(pair.r, pair.g, pair.b, 0.06f)).rectTransform, width - 230, -30, 220, 220);
+            Place(Picture("Fade", detail, Fade(), new Color(giverColor.r, giverColor.g, giverColor.b, 0.22f)).rectTransform, 0, 0, width * 0.75f, 178);
+            Place(Picture("Spiral", detail, Spiral(), new Color(giverColor.r, giverColor.g, giverColor.b, 0.06f)).rectTransform, width - 230, -30, 220, 220);
 
             Portrait(detail, giver, 32, 28, 120, false);
             float textLeft = 180;
@@ -1512,7 +1512,7 @@ namespace DravaRio
             var from = Label("From", detail, own
                 ? AllavoBook.Pick("TU REGALO · lo das a todos tus aliados", "YOUR GIFT · you give it to all your allies")
                 : AllavoBook.Pick("REGALO DE " + NameOf(giver).ToUpperInvariant(), NameOf(giver).ToUpperInvariant() + "'S GIFT"),
-                16f, Color.Lerp(pair, Color.white, 0.25f), TextAlignmentOptions.Left);
+                16f, Color.Lerp(giverColor, Color.white, 0.25f), TextAlignmentOptions.Left);
             from.fontStyle = FontStyles.Bold;
             from.characterSpacing = 5f;
             Place(from.rectTransform, textLeft, 40, width - textLeft - 32, pad);
@@ -1534,7 +1534,7 @@ namespace DravaRio
             Place(card, 32, cardTop, width - 64, 210);
 
             // The giver's colour down the card's edge.
-            Place(Rounded("Bar", card, pair, 3), 0, 16, 5, 178);
+            Place(Rounded("Bar", card, giverColor, 3), 0, 16, 5, 178);
 
             // Hidden gifts get the dim "revealed later" line; a shown gift with no text leaves the
             // card empty.
@@ -1616,7 +1616,7 @@ namespace DravaRio
 
             // Every giver becomes a row with the bond flag set, so none of the list's portraits
             // are greyed.
-            var givers = GiversOf(character).ConvertAll(giver => (character: giver, own: true));
+            var givers = GiversOf(character).ConvertAll(giver => (giver, bond: true));
 
             var heading = Label("Heading", list, AllavoBook.Pick("REGALOS", "GIFTS"), 15f, dimText, TextAlignmentOptions.Left);
             heading.fontStyle = FontStyles.Bold;
@@ -1659,7 +1659,7 @@ namespace DravaRio
             // Rows are built in giver order, and each row's index sets its position and scroll
             // target.
             for (int i = 0; i < givers.Count; i++)
-                rows.Add(BuildRow(givers[i].character, i, givers[i].own, character));
+                rows.Add(BuildRow(givers[i].giver, i, givers[i].bond, character));
 
             // Up and down move between the rows.
             for (int i = 0; i < rows.Count; i++)
@@ -1746,9 +1746,9 @@ namespace DravaRio
             if (row == null || !row.back) return;
 
             bool hot = row.partner == selected;
-            var pair = ColorOf(row.partner);
+            var partnerColor = ColorOf(row.partner);
             // The selected row is tinted 16% towards its partner's colour and wins over hover.
-            row.back.color = hot ? Color.Lerp(rowColor, pair, 0.16f) : (row.hovered ? rowHover : rowColor);
+            row.back.color = hot ? Color.Lerp(rowColor, partnerColor, 0.16f) : (row.hovered ? rowHover : rowColor);
             if (row.bar) row.bar.SetActive(hot);
         }
 
@@ -1780,10 +1780,10 @@ namespace DravaRio
         {
             if (!listViewport || !listContent) return;
 
-            // 82 is the row stride, rowHeight plus rowGap. Example: a 672 viewport and row 9 give
+            // The row stride is rowHeight plus rowGap, 82. Example: a 672 viewport and row 9 give
             // a top of 738 and a bottom of 812; from position 0, the bottom is past 672, so the
             // list scrolls to 140.
-            float top = row.index * 82f, bottom = top + rowHeight;
+            float top = row.index * (rowHeight + rowGap), bottom = top + rowHeight;
             float span = listViewport.rect.height;
             float position = listContent.anchoredPosition.y;
             if (top < position) position = top;
