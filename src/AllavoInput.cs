@@ -30,10 +30,10 @@ namespace DravaRio {
                 // While a UI element is selected for that user, the press is left to the UI.
                 if (user == null || user.eventSystem && user.eventSystem.currentSelectedGameObject) continue;
                 if (!keyed && !DPadDownPressed(user)) continue;
-                CharacterBody o = user.cachedBody;
+                CharacterBody body = user.cachedBody;
                 // Bodies owned by another machine, or playing no listed character, send nothing.
-                if (!o || !o.hasEffectiveAuthority || Allavo.CharacterOf(o) == null) continue;
-                new PressMessage(AllavoNet.IdOf(o), AimPoint(o)).Send(NetworkDestination.Server);
+                if (!body || !body.hasEffectiveAuthority || Allavo.CharacterOf(body) == null) continue;
+                new PressMessage(AllavoNet.IdOf(body), AimPoint(body)).Send(NetworkDestination.Server);
             }
         }
 
