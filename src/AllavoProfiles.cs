@@ -48,10 +48,10 @@ namespace DravaRio
             string xml = null;
             var renamed = new List<string>();
 
-            foreach (var el in Allavo.OwnBodies())
+            foreach (var own in Allavo.OwnBodies())
             {
-                var mine = el.Key ? el.Key.name : null;
-                var old = el.Value;
+                var mine = own.Key ? own.Key.name : null;
+                var old = own.Value;
                 if (mine == null || mine == old) continue;                                  //nothing of ours, or already the old one
                 if (RoR2.BodyCatalog.FindBodyIndex(old) != BodyIndex.None) continue;        //the old one still has a body of its own
 
