@@ -369,12 +369,12 @@ namespace DravaRio
             Color a = AllavoLobby.ColorOf(teamUp.a);
             Color b = AllavoLobby.ColorOf(teamUp.b);
 
-            var itself = Label("Word", frame,
+            var word = Label("Word", frame,
                 "TEAM-UP", 15f,
                 new Color(0.95f, 0.6f, 0.23f, 1f), TextAlignmentOptions.Center);
-            itself.fontStyle = FontStyles.Bold;
-            itself.characterSpacing = 10f;
-            AllavoLobby.Place(itself.rectTransform, 0f, 0f, 700f, 22f);
+            word.fontStyle = FontStyles.Bold;
+            word.characterSpacing = 10f;
+            AllavoLobby.Place(word.rectTransform, 0f, 0f, 700f, 22f);
 
             // The name is graded between both characters' colours, so it reads as a pair.
             var name = Label("Name", frame, teamUp.name.Now, 34f, Color.white, TextAlignmentOptions.Center);
