@@ -306,7 +306,7 @@ namespace DravaRio
 
             // Holds the extra type names to remove, matched against each component's short type
             // name. A null array gives an empty set.
-            HashSet<string> kept = new HashSet<string>(dropComponents ?? new string[0]);
+            HashSet<string> dropped = new HashSet<string>(dropComponents ?? new string[0]);
 
             // Two passes: joints and the game's boxes and handlers first, then the colliders and rigidbodies
             // the joints may still depend on.
@@ -318,7 +318,7 @@ namespace DravaRio
                     if (c && !(c is Transform))
                     {
                         bool joints = c is Joint || c is HurtBox || c is HurtBoxGroup || c is HitBox ||
-                                      c is HitBoxGroup || c is AimAnimator || c is FootstepHandler || kept.Contains(c.GetType().Name);
+                                      c is HitBoxGroup || c is AimAnimator || c is FootstepHandler || dropped.Contains(c.GetType().Name);
                         bool bodies = c is Collider || c is Rigidbody;
                         // DestroyImmediate removes each component at once, before the copy is
                         // switched on.
