@@ -260,9 +260,9 @@ namespace DravaRio
         /// <summary>The foot of a statue's top: down from above its crown onto the statue's own collider.</summary>
         private Vector3 Feet(Transform statue, Vector3 crown)
         {
-            Vector3 palm = statues.transform.TransformPoint(crown + Vector3.up * 30f);
-            MeshCollider bow = statue ? statue.GetComponentInChildren<MeshCollider>() : null;
-            if (bow && bow.Raycast(new Ray(palm, Vector3.down), out RaycastHit hit, 60f * statueScale)) return hit.point;
+            Vector3 above = statues.transform.TransformPoint(crown + Vector3.up * 30f);
+            MeshCollider statueCollider = statue ? statue.GetComponentInChildren<MeshCollider>() : null;
+            if (statueCollider && statueCollider.Raycast(new Ray(above, Vector3.down), out RaycastHit hit, 60f * statueScale)) return hit.point;
             return statues.transform.TransformPoint(crown);
         }
 
@@ -465,14 +465,14 @@ namespace DravaRio
                 case AllavoValleyActor.Moment.Run:
                     // the run speed, measured against the distance to the stop and the run's time, so the
                     // two reach their stops on time in any valley
-                    float removed = 1.5999999f; // the run's time
+                    float runTime = 1.5999999f; // the run's time
                     foreach (AllavoValleyActor a in new[] { naruto, sasuke })
                         if (a != null && a.model)
                         {
                             bool left = a == naruto == narutoLeft;
                             Vector3 from = left ? leftStart : rightStart;
                             Stand(a, from, from + (left ? across : -across), clashScale);
-                            a.runSpeed = Vector3.Distance(from, Stop(left)) * 0.9f / (0.8f * removed) / clashScale;
+                            a.runSpeed = Vector3.Distance(from, Stop(left)) * 0.9f / (0.8f * runTime) / clashScale;
                             a.Show(true);
                             a.At(moment);
                         }
@@ -542,11 +542,11 @@ namespace DravaRio
             }
             else if (t >= 1.95f && t < 3.5f)
             {
-                float egress = t - 1.95f;
+                float sinceMeet = t - 1.95f;
                 float sign   = left ? -1f : 1f;
-                float brace  = Mathf.Sin(egress * 3.1f) * struggle * clashScale * Mathf.Clamp01(egress * 2f) * sign;
-                Vector3 tremor  = new Vector3(Mathf.PerlinNoise(egress * 30f, sign * 7f) - 0.5f, 0f,
-                                              Mathf.PerlinNoise(sign * 5f, egress * 30f) - 0.5f) * shake * clashScale * 2f;
+                float brace  = Mathf.Sin(sinceMeet * 3.1f) * struggle * clashScale * Mathf.Clamp01(sinceMeet * 2f) * sign;
+                Vector3 tremor  = new Vector3(Mathf.PerlinNoise(sinceMeet * 30f, sign * 7f) - 0.5f, 0f,
+                                              Mathf.PerlinNoise(sign * 5f, sinceMeet * 30f) - 0.5f) * shake * clashScale * 2f;
                 spot = stop + their * brace + tremor;
             }
             else spot = stop;
@@ -570,7 +570,7 @@ namespace DravaRio
                 // his side of them, and how far to slide along it this frame, eased without a jump
                 Vector3 their  = (actor == naruto) == narutoLeft ? across : -across;
                 float want = Mathf.Clamp(Vector3.Dot(core - their * ballReach * clashScale - actor.Hand(), across), -0.8f * clashScale, 0.8f * clashScale);
-                actor.step = Mathf.Lerp(actor.step, want, 1f - Mathf.Exp(-6f * Time.deltaTime));
+                actor.step = Mathf.Lerp(actor.step, want, 1f - Mathf.Exp(-stepEase * Time.deltaTime));
                 actor.model.transform.position += across * actor.step * near;
                 actor.Follow(clashTime, core);
             }
@@ -582,13 +582,13 @@ namespace DravaRio
         {
             if (coreLevelled) return;
             coreLevelled = true;
-            float height = 0f; int hung = 0;
+            float height = 0f; int found = 0;
             foreach (AllavoValleyActor actor in new[] { naruto, sasuke })
             {
                 float shoulders = actor != null ? actor.ShoulderHeight : -1f;
-                if (shoulders > 0f) { height += shoulders; hung++; }
+                if (shoulders > 0f) { height += shoulders; found++; }
             }
-            if (hung > 0) core = clashFeet + Vector3.up * (height / hung);
+            if (found > 0) core = clashFeet + Vector3.up * (height / found);
             if (glow) glow.transform.position = core;
         }
 
