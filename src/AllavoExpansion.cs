@@ -90,7 +90,7 @@ namespace DravaRio
                 {
                     // The first other expansion's Off that has art, by sprite or by reference, is kept for ours.
                     if (vanillaOff == null
-                        && ((Sprite)off.sprite || (SpriteReference(off) is AssetReference a && a.RuntimeKeyIsValid())))
+                        && (off.sprite || (SpriteReference(off) is AssetReference a && a.RuntimeKeyIsValid())))
                         vanillaOff = off;
                     return rule;
                 }

@@ -256,7 +256,7 @@ namespace DravaRio {
                         Vector3 foot = body.footPosition;
 
                         bool ground = Physics.Raycast(foot + Vector3.up * 1.5f, Vector3.down, 500f,
-                            (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
+                            LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
                         // Down past the arena floor, the falling position is tracked
                         // at the arena's own height.
                         var arena = AllavoArena.current;

@@ -46,7 +46,7 @@ namespace DravaRio
         /// <summary>Safe to call over and over. Builds what it can and leaves the rest for the next time.</summary>
         internal static void Build(MainMenuController menu)
         {
-            if (!(bool)menu || !(bool)menu.titleMenuScreen) return;
+            if (!menu || !menu.titleMenuScreen) return;
             Transform screen = menu.titleMenuScreen.transform;
 
             // The language switch, in its own column to the left of the two.
@@ -85,7 +85,7 @@ namespace DravaRio
             if (screen.Find(holderName)) return;
 
             var template = Template(screen);
-            if (!(bool)template)
+            if (!template)
             {
                 Log.Warning("Valley: no title button to copy for the switches");
                 return;
@@ -212,7 +212,7 @@ namespace DravaRio
             }
 
             var labelText = go.GetComponentInChildren<TextMeshProUGUI>(true);
-            if ((bool)labelText)
+            if (labelText)
             {
                 labelText.enableAutoSizing = true;
                 labelText.fontSizeMin = labelText.fontSizeMax = fontSize;
@@ -234,7 +234,7 @@ namespace DravaRio
 
             void Refresh()
             {
-                if ((bool)labelText) labelText.text = text();
+                if (labelText) labelText.text = text();
             }
 
             // Every switch's label is refreshed on any press.
@@ -291,7 +291,7 @@ namespace DravaRio
         {
             yield return null;
             yield return new WaitForEndOfFrame();
-            if ((bool)label && (bool)rect) Fit(label, rect, height, words);
+            if (label && rect) Fit(label, rect, height, words);
         }
 
         private static readonly Color orange = new Color(1f, 0.55f, 0.15f);
