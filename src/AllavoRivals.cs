@@ -79,7 +79,7 @@ namespace DravaRio
                 int levels = 0;
                 // A throwing callback leaves levels at 0, so the player is logged but no chat line
                 // is sent.
-                try { levels = mastery.addLevels(master, 5); } catch (Exception e) { DravaRio.Log.Error($"rival reward for {character}: {e}"); }
+                try { levels = mastery.addLevels(master, rewardLevels); } catch (Exception e) { DravaRio.Log.Error($"rival reward for {character}: {e}"); }
                 DravaRio.Log.Info($"rival {rival.pair} {(rival.naruto ? "Naruto" : "Sasuke")} beaten: {character} +{levels} mastery");
                 // The subject's name fills {0} of the reward text and the level count fills {1}.
                 if (levels > 0) Chat.SendBroadcastChat(new Chat.SubjectFormatChatMessage { subjectAsNetworkUser = player.networkUser, baseToken = rewardToken, paramTokens = new[] { levels.ToString() } });
