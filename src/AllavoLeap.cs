@@ -158,7 +158,7 @@ public class AllavoLeap
             over = Mathf.Max(over, ground[i]);
         }
 
-        float sky = Mathf.Max(over, Mathf.Max(from.y, to.y)) + 6f;
+        float sky = Mathf.Max(over, Mathf.Max(from.y, to.y)) + clearance;
         float peak = Mathf.Min(hop, 6f);
 
         if (current < 0 && target < 0)
