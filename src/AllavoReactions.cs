@@ -64,21 +64,21 @@ namespace DravaRio
         {
             new TeamUp
             {
-                id = "TeamUp.ForestFire", a = "MadaraBody", b = "HashiramaBody", touch = MadaraFire, mark = HashiramaForest, lockout = 8,
+                id = ForestFire, a = "MadaraBody", b = "HashiramaBody", touch = MadaraFire, mark = HashiramaForest, lockout = 8,
                 name = new Text("Bosque en llamas", "Forest Ablaze"),
                 recipe = new Text("El fuego de Madara prende el bosque de Hashirama: arde unos segundos y quema todo lo que hay dentro.",
                                   "Madara's fire sets Hashirama's forest alight: it burns for a few seconds, scorching everything inside.")
             },
             new TeamUp
             {
-                id = "TeamUp.IceDragon", a = "ZabuzaBody", b = "HakuBody", touch = ZabuzaDragon, mark = HakuMirror, lockout = 4,
+                id = IceDragon, a = "ZabuzaBody", b = "HakuBody", touch = ZabuzaDragon, mark = HakuMirror, lockout = 4,
                 name = new Text("Dragón de hielo", "Ice Dragon"),
                 recipe = new Text("El dragón de agua de Zabuza se congela al cruzar un espejo de Haku (o su cúpula): golpea más fuerte, congela y estalla en esquirlas.",
                                   "Zabuza's water dragon freezes as it passes one of Haku's mirrors (or his dome): it hits harder, freezes and bursts into shards.")
             },
 
             //the Sage's Rasen-Shuriken and Taka's Amaterasu, on the same enemy: the sphere darkens and grows stronger
-            new TeamUp { id = "TeamUp.BlackShuriken", a = "SasukeMangekyouBody", b = "NarutoSageBody", lockout = 10,
+            new TeamUp { id = BlackShuriken, a = "SasukeMangekyouBody", b = "NarutoSageBody", lockout = 10,
                 name = new Text("Rasen-Shuriken: Enton", "Rasen-Shuriken: Enton"),
                 recipe = new Text("El Rasen-Shuriken del Sabio y el Amaterasu de Taka sobre el mismo enemigo: la esfera vuelve a empezar, más larga, negra y más fuerte.",
                                   "The Sage's Rasen-Shuriken and Taka's Amaterasu on the same enemy: the sphere starts over, longer, black and stronger.") },
