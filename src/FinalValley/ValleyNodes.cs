@@ -196,7 +196,7 @@ namespace DravaRio.FinalValley
             // Room for a character's body above the point.
             if (Physics.CheckCapsule(point + Vector3.up * 0.6f, point + Vector3.up * 1.6f, 0.45f, WorldMask, QueryTriggerInteraction.Ignore)) continue;
             // Keep clear of the trunks.
-            if (NearTrunk(point + Vector3.up, 3f)) continue;
+            if (NearTrunk(point + Vector3.up, TrunkClear)) continue;
             points.Add(point);
             water.Add(IsWater(hit.collider));
             steep.Add(hit.normal.y < FlatGround);
@@ -389,13 +389,13 @@ namespace DravaRio.FinalValley
         // drops to match.
         var indexes = new Dictionary<MapNode, int>();
         for (int i = 0; i < nodes.Count; i++) indexes[nodes[i]] = i;
-        var root2 = new int[nodes.Count];
-        for (int i = 0; i < root2.Length; i++) root2[i] = i;
+        var parent = new int[nodes.Count];
+        for (int i = 0; i < parent.Length; i++) parent[i] = i;
         Func<int, int> find = null;
-        find = i => root2[i] == i ? i : root2[i] = find(root2[i]);
+        find = i => parent[i] == i ? i : parent[i] = find(parent[i]);
         for (int i = 0; i < nodes.Count; i++)
           foreach (var link in nodes[i].links)
-            if ((link.hullMask & 1) != 0) root2[find(i)] = find(indexes[link.nodeB]);
+            if ((link.hullMask & 1) != 0) parent[find(i)] = find(indexes[link.nodeB]);
         var sizes = new Dictionary<int, int>();
         for (int i = 0; i < nodes.Count; i++) { int r = find(i); sizes.TryGetValue(r, out int s); sizes[r] = s + 1; }
         for (int i = 0; i < nodes.Count; i++)
