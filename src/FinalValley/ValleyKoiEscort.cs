@@ -125,8 +125,8 @@ namespace DravaRio.FinalValley {
             foreach (Koi one in koi) {
                 // each koi circles the heading line at its own distance ahead, phase and radius, easing toward that spot
                 float turn = one.angle + Time.time * Spin + Mathf.Sin(Time.time * 1.3f + one.flight) * 0.5f;
-                Vector3 mirrored = heading * one.ahead + (side * Mathf.Cos(turn) + up * Mathf.Sin(turn)) * one.radius;
-                one.offset = Vector3.Lerp(one.offset, mirrored, 1f - Mathf.Exp(-9f * dt));
+                Vector3 target = heading * one.ahead + (side * Mathf.Cos(turn) + up * Mathf.Sin(turn)) * one.radius;
+                one.offset = Vector3.Lerp(one.offset, target, 1f - Mathf.Exp(-Follow * dt));
                 Vector3 goal = at + one.offset;
                 // Velocity comes from this frame's displacement, so Place can face the koi along
                 // its motion and Dive starts from the last swimming speed; the 0.001 floor avoids
