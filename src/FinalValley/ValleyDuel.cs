@@ -63,10 +63,10 @@ namespace DravaRio.FinalValley
             duelPrefab = DuelPrefab();
             ValleyReward.Init();
             // the smoke the cleared monsters vanish in; without it they just vanish
-            var miloSmoke = ValleyMonsters.Key("Bandit2SmokeBomb_prefab");
+            var smokeKey = ValleyMonsters.Key("Bandit2SmokeBomb_prefab");
             // A null key skips the load, and the null smoke is then checked before every use in
             // Clear.
-            smoke = miloSmoke != null ? Addressables.LoadAssetAsync<GameObject>(miloSmoke).WaitForCompletion() : null;
+            smoke = smokeKey != null ? Addressables.LoadAssetAsync<GameObject>(smokeKey).WaitForCompletion() : null;
             if (!smoke) Log.Warning("no smoke effect: the monsters just vanish");
             sealEffect = LegacyResourcesAPI.Load<GameObject>("Prefabs/Effects/ShrineUseEffect");
             MusicController.pickTrackHook += BossMusic;
@@ -138,14 +138,14 @@ namespace DravaRio.FinalValley
             // Rebuilt against the current run before the duel, so the boss-tier choices reflect
             // the run's current state.
             if (Run.instance) bossItems.RegenerateDropTable(Run.instance);
-            var held = Object.Instantiate(duelPrefab, ValleyArena.RivalLanding, Quaternion.identity);
-            var arrival = held.GetComponent<BossGroup>();
+            var duel = Object.Instantiate(duelPrefab, ValleyArena.RivalLanding, Quaternion.identity);
+            var bossGroup = duel.GetComponent<BossGroup>();
             // These overrides apply to this instance only, before it is spawned to clients.
-            if (arrival) { arrival.dropTable = bossItems; arrival.bossDropChance = 1f; arrival.dropPosition = null; }
-            NetworkServer.Spawn(held);
+            if (bossGroup) { bossGroup.dropTable = bossItems; bossGroup.bossDropChance = rivalItemChance; bossGroup.dropPosition = null; }
+            NetworkServer.Spawn(duel);
             // Fight only starts a coroutine. The controller's Start, which subscribes to the
             // squad's defeat events, runs well before the rival joins ArriveDelay seconds later.
-            held.GetComponent<ValleyDuelController>().Fight(mark);
+            duel.GetComponent<ValleyDuelController>().Fight(mark);
             Log.Info($"the duel begins ({mark}): {cleared} monsters gone, {directors} combat directors stopped");
         }
 
@@ -399,9 +399,9 @@ namespace DravaRio.FinalValley
                     var body = master ? master.GetBodyObject() : null;
                     // A AllavoRivalBoss with its own table takes precedence over the body's
                     // DeathRewards boss table.
-                    var dilation = body ? body.GetComponent<AllavoRivalBoss>() : null;
+                    var rivalBoss = body ? body.GetComponent<AllavoRivalBoss>() : null;
                     var deathRewards = body ? body.GetComponent<DeathRewards>() : null;
-                    if (dilation && dilation.rewardTable) rewardTable = dilation.rewardTable;
+                    if (rivalBoss && rivalBoss.rewardTable) rewardTable = rivalBoss.rewardTable;
                     else if (deathRewards && deathRewards.bossDropTable) rewardTable = deathRewards.bossDropTable;
                 };
                 // Won runs once the whole squad has been defeated, after the per-member handler
