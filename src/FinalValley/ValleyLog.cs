@@ -40,8 +40,8 @@ namespace DravaRio.FinalValley {
             foreach (Rigidbody body in prefab.GetComponentsInChildren<Rigidbody>(true)) { body.isKinematic = true; body.useGravity = false; body.velocity = Vector3.zero; }
             // ToArray takes a snapshot before anything is destroyed; VelocityRandomOnStart is
             // matched by its type name, the other two by type.
-            foreach (Component joke in prefab.GetComponentsInChildren<Component>(true).Where(c => c && (c.GetType().Name == "VelocityRandomOnStart" || c is DestroyOnTimer || c is GravitatePickup)).ToArray()) UnityEngine.Object.DestroyImmediate(joke);
-            foreach (Collider body in prefab.GetComponents<Collider>()) body.enabled = false;  // no solid collider on the root: only the children's trigger volumes stay
+            foreach (Component unwanted in prefab.GetComponentsInChildren<Component>(true).Where(c => c && (c.GetType().Name == "VelocityRandomOnStart" || c is DestroyOnTimer || c is GravitatePickup)).ToArray()) UnityEngine.Object.DestroyImmediate(unwanted);
+            foreach (Collider collider in prefab.GetComponents<Collider>()) collider.enabled = false;  // no solid collider on the root: only the children's trigger volumes stay
             UnlockPickup unlock = prefab.GetComponentInChildren<UnlockPickup>(true);
             BoxCollider touch = unlock ? unlock.GetComponent<BoxCollider>() : null;
             // Example: with a lossy scale of 0.5 on every axis the local size becomes 6 / 0.5 =
@@ -52,9 +52,9 @@ namespace DravaRio.FinalValley {
             if (book && book.sharedMesh) {
                 Vector3 b = book.sharedMesh.bounds.size;
                 // stand the book up when its thin axis is up
-                if (b.y < b.x && b.y < b.z) ((Component)book).transform.localRotation = Quaternion.Euler(Spin, 0, 0) * ((Component)book).transform.localRotation;
-                ((Component)book).transform.localScale *= Size;
-                ((Component)book).gameObject.AddComponent<ValleyLogSpin>().speed = Spin;  // pickup tables spin the visual
+                if (b.y < b.x && b.y < b.z) book.transform.localRotation = Quaternion.Euler(Spin, 0, 0) * book.transform.localRotation;
+                book.transform.localScale *= Size;
+                book.gameObject.AddComponent<ValleyLogSpin>().speed = Spin;  // pickup tables spin the visual
             }
             // Light ranges grow by the same factor as the book, so the glow keeps pace with it.
             foreach (Light light in prefab.GetComponentsInChildren<Light>(true)) light.range *= Size;
@@ -97,7 +97,7 @@ namespace DravaRio.FinalValley {
             Transform mine = cam.transform;
             Vector3 pos = mine.position;
             Quaternion rot = mine.rotation;
-            RenderTexture goal = cam.targetTexture;
+            RenderTexture previousTarget = cam.targetTexture;
             RenderTexture shot = new RenderTexture(px, px, 24, RenderTextureFormat.ARGBHalf);  // half-float, so bright scenery doesn't clip white
             mine.SetPositionAndRotation(eye, Quaternion.LookRotation(target - eye));
             cam.targetTexture = shot;
@@ -108,7 +108,7 @@ namespace DravaRio.FinalValley {
             png.ReadPixels(new Rect(0, 0, px, px), 0, 0);
             png.Apply();
             RenderTexture.active = null;
-            cam.targetTexture = goal;
+            cam.targetTexture = previousTarget;
             mine.SetPositionAndRotation(pos, rot);
             string dir = Path.Combine(Paths.BepInExRootPath, "lab");
             Directory.CreateDirectory(dir);
