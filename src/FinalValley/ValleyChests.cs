@@ -16,7 +16,7 @@ using RoR2;
 using RoR2BepInExPack;
 using UnityEngine;
 using UnityEngine.Networking;
-using AddressablesPath = UnityEngine.AddressableAssets.Addressables;
+using UnityEngine.AddressableAssets;
 
 namespace DravaRio.FinalValley
 {
@@ -171,7 +171,7 @@ namespace DravaRio.FinalValley
                     {
                         Log.Error("the Final Valley's chests failed, Titanic Plains' interactables instead: " + error);
                         // The fallback is cached too, so a failed Build is not retried.
-                        pool = AddressablesPath.LoadAssetAsync<DccsPool>(GameAssetPathsBetter.RoR2_Base_golemplains.dpGolemplainsInteractables_asset).WaitForCompletion();
+                        pool = Addressables.LoadAssetAsync<DccsPool>(GameAssetPathsBetter.RoR2_Base_golemplains.dpGolemplainsInteractables_asset).WaitForCompletion();
                     }
                 return pool;
             }
@@ -184,7 +184,7 @@ namespace DravaRio.FinalValley
             // call.
             if (cards.TryGetValue(address, out var card) && card)
                 return card;
-            card = AddressablesPath.LoadAssetAsync<InteractableSpawnCard>(address).WaitForCompletion();
+            card = Addressables.LoadAssetAsync<InteractableSpawnCard>(address).WaitForCompletion();
             if (!card)
                 Log.Error("no chest card at " + address);
             cards[address] = card;
@@ -265,9 +265,7 @@ namespace DravaRio.FinalValley
             // Nodes at or below StatueFloor skip the statue test whatever their distance.
             if (at.y > StatueFloor)
             {
-                var heads = ValleyArena.HashiramaHead;
-                var madara = ValleyArena.MadaraHead;
-                foreach (var head in new[] { heads, madara })
+                foreach (var head in new[] { ValleyArena.HashiramaHead, ValleyArena.MadaraHead })
                 {
                     var from = at - head;
                     from.y = 0f;
@@ -309,7 +307,7 @@ namespace DravaRio.FinalValley
         {
             // This local dictionary is keyed by spawn card name and is separate from the static
             // card cache.
-            var standard = AddressablesPath.LoadAssetAsync<DccsPool>(GameAssetPathsBetter.RoR2_Base_golemplains.dpGolemplainsInteractables_asset).WaitForCompletion();
+            var standard = Addressables.LoadAssetAsync<DccsPool>(GameAssetPathsBetter.RoR2_Base_golemplains.dpGolemplainsInteractables_asset).WaitForCompletion();
             var cards = new Dictionary<string, DirectorCard>();
             // Flattens every category's three entry lists, treating null lists as empty and
             // skipping null selections.
