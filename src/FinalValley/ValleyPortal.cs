@@ -233,12 +233,11 @@ namespace DravaRio.FinalValley
                 : new[] { new Color(0, 0, 0, 0), new Color(0.50f, 0.06f, 0.02f, 0.50f),
                           new Color(1f, 0.45f, 0.10f, 0.85f), new Color(1f, 0.80f, 0.35f, 1f),
                           new Color(1f, 0.97f, 0.86f, 1f) };
-            var ramp = new Texture2D(256, 4, TextureFormat.RGBA32, false)
+            cached = new Texture2D(256, 4, TextureFormat.RGBA32, false)
             {
                 name = moon ? "texValleyPortalRampMoon" : "texValleyPortalRampSun",
                 wrapMode = TextureWrapMode.Clamp,
             };
-            cached = ramp;
             for (int x = 0; x < 256; x++)
             {
                 // Maps x onto the four gaps between the five stops, for example x = 128 gives
@@ -280,9 +279,9 @@ namespace DravaRio.FinalValley
             // Both seal models must load from the props bundle, otherwise the portal is left
             // unchanged and Init falls back.
             var assets = ValleyContent.Props;
-            var seal = assets ? assets.LoadAsset<GameObject>("FinalValleySealSunModel") : null;
-            var statue = assets ? assets.LoadAsset<GameObject>("FinalValleySealMoonModel") : null;
-            if (!seal || !statue) return false;
+            var sunModel = assets ? assets.LoadAsset<GameObject>("FinalValleySealSunModel") : null;
+            var moonModel = assets ? assets.LoadAsset<GameObject>("FinalValleySealMoonModel") : null;
+            if (!sunModel || !moonModel) return false;
 
             var swirls = Swirls(portal);
             // Every other renderer, inactive children included, is disabled rather than removed.
@@ -297,7 +296,7 @@ namespace DravaRio.FinalValley
             // With moon null, both looks are built, sun first and then moon; otherwise only the
             // given side is built.
             foreach (var mark in moon == null ? new[] { false, true } : new[] { (bool)moon })
-                looks.Add(Look(portal.transform, bounds, mark ? statue : seal, mark));
+                looks.Add(Look(portal.transform, bounds, mark ? moonModel : sunModel, mark));
             if (moon != null)
             {
                 // A single-seal portal is coloured now; the two-look exit is coloured later by
@@ -386,10 +385,10 @@ namespace DravaRio.FinalValley
             var materials = from ? from.sharedMaterials : new Material[0];
             // The seal model's material at index 2 is used for the stone; if the model has fewer
             // materials, the frame and plinth get a null material.
-            var ground = materials.Length > 2 && materials[2] ? new Material(materials[2]) : null;
-            if (ground) ground.name = "matValleyPortalStone";
+            var stone = materials.Length > 2 && materials[2] ? new Material(materials[2]) : null;
+            if (stone) stone.name = "matValleyPortalStone";
             // A white shadow texture keeps the stone from darkening.
-            if (ground && ground.HasProperty("_ShadowTex")) ground.SetTexture("_ShadowTex", Texture2D.whiteTexture);
+            if (stone && stone.HasProperty("_ShadowTex")) stone.SetTexture("_ShadowTex", Texture2D.whiteTexture);
             // The vertex colour comes from submesh 2, the part of the seal drawn with that same
             // stone material.
             var shade = Shade(src ? src.sharedMesh : null, 2);
@@ -398,13 +397,13 @@ namespace DravaRio.FinalValley
             // 0.3 and 0.65; for example, ry = 6.25 gives 0.344.
             float rx = Mathf.Max(1.2f, swirl.extents.x), ry = Mathf.Max(1.2f, swirl.extents.y);
             float thickness = Mathf.Clamp(0.055f * ry, 0.3f, 0.65f);
-            var parent = new GameObject("Frame");
-            parent.transform.SetParent(look.transform, false);
-            parent.transform.localPosition = new Vector3(swirl.center.x, swirl.center.y, swirl.center.z);
+            var frame = new GameObject("Frame");
+            frame.transform.SetParent(look.transform, false);
+            frame.transform.localPosition = new Vector3(swirl.center.x, swirl.center.y, swirl.center.z);
             // The ring's radii grow by 0.35 of the tube so the tube sits just outside the swirl's
             // edge.
-            parent.AddComponent<MeshFilter>().sharedMesh = Ring(rx + thickness * 0.35f, ry + thickness * 0.35f, thickness, shade);
-            parent.AddComponent<MeshRenderer>().sharedMaterial = ground;
+            frame.AddComponent<MeshFilter>().sharedMesh = Ring(rx + thickness * 0.35f, ry + thickness * 0.35f, thickness, shade);
+            frame.AddComponent<MeshRenderer>().sharedMaterial = stone;
 
             // Continuing the example with centre y 5.7, bottom = 5.7 - 6.25 - 0.344 = -0.894 and
             // height = max(0.45, -0.894 + 0.481) = 0.45.
@@ -419,7 +418,7 @@ namespace DravaRio.FinalValley
             // depth plus 0.8, but at least 1.6.
             plinth.AddComponent<MeshFilter>().sharedMesh = Plinth(new Vector3(rx * 2.3f, height - Mathf.Min(0f, bottom) + 0.2f,
                 Mathf.Max(1.6f, swirl.size.z + 0.8f)), shade);
-            plinth.AddComponent<MeshRenderer>().sharedMaterial = ground;
+            plinth.AddComponent<MeshRenderer>().sharedMaterial = stone;
 
             // The mark sits above the frame, once facing front and once facing back.
             var square = src ? Submesh(src.sharedMesh, 3) : null;
@@ -531,7 +530,7 @@ namespace DravaRio.FinalValley
             // start to end without jumping back.
             const int ring = 96, cap = 16;
             var positions = new List<Vector3>();
-            var tints = new List<Vector3>();
+            var normals = new List<Vector3>();
             var uv = new List<Vector2>();
             var triangles = new List<int>();
             float across = 0f;
@@ -554,7 +553,7 @@ namespace DravaRio.FinalValley
                     // direction and the z axis.
                     var normal = outward * Mathf.Cos(around) + Vector3.forward * Mathf.Sin(around);
                     positions.Add(line + normal * tube);
-                    tints.Add(normal);
+                    normals.Add(normal);
                     uv.Add(new Vector2(across / 2f, j / (float)cap));
                 }
             }
@@ -568,14 +567,14 @@ namespace DravaRio.FinalValley
                     triangles.AddRange(new[] { a1, a2, a1 + 1, a1 + 1, a2, a2 + 1 });
                 }
             }
-            return Finish("FinalValleyPortalRing", positions, tints, uv, triangles, shade);
+            return Finish("FinalValleyPortalRing", positions, normals, uv, triangles, shade);
         }
 
         /// <summary>A box standing on its base, each face mapped flat on its own axes.</summary>
         private static Mesh Plinth(Vector3 size, Color32 shade)
         {
             var positions = new List<Vector3>();
-            var tints = new List<Vector3>();
+            var normals = new List<Vector3>();
             var uv = new List<Vector2>();
             var triangles = new List<int>();
             var half = size * 0.5f;
@@ -590,15 +589,15 @@ namespace DravaRio.FinalValley
                 var along = Mathf.Abs(direction.y) > 0.5f ? Vector3.right : Vector3.up;
                 var across = Vector3.Cross(direction, along);
                 int start = positions.Count;
-                for (int ring = 0; ring < 4; ring++)
+                for (int corner = 0; corner < 4; corner++)
                 {
                     // The corners run (-1,-1), (1,-1), (1,1), (-1,1) in along and across, tracing
                     // the face's edge so the two triangles split it.
-                    float u = ring == 0 || ring == 3 ? -1f : 1f;
-                    float w = ring < 2 ? -1f : 1f;
+                    float u = corner == 0 || corner == 3 ? -1f : 1f;
+                    float w = corner < 2 ? -1f : 1f;
                     var point = centre + Vector3.Scale(direction + along * u + across * w, half);
                     positions.Add(point);
-                    tints.Add(direction);
+                    normals.Add(direction);
                     // Each face is mapped flat on its own two axes, with one texture repeat every
                     // 2 units.
                     uv.Add(new Vector2(Vector3.Dot(point, along) / 2f, Vector3.Dot(point, across) / 2f));
@@ -610,7 +609,7 @@ namespace DravaRio.FinalValley
                     face = new[] { start, start + 2, start + 1, start, start + 3, start + 2 };
                 triangles.AddRange(face);
             }
-            return Finish("FinalValleyPortalPlinth", positions, tints, uv, triangles, shade);
+            return Finish("FinalValleyPortalPlinth", positions, normals, uv, triangles, shade);
         }
 
         /// <summary>Builds the mesh, with a fixed second UV set and every vertex in the one shade.</summary>
