@@ -57,21 +57,20 @@ namespace DravaRio.FinalValley
             string what = args.Count > 0 ? args[0] : "scene";
             int depth = args.Count > 1 ? int.Parse(args[1]) : 3;
             StringBuilder text = new StringBuilder();
-            // Despite its name, this holds the active scene.
-            var values = SceneManager.GetActiveScene();
+            var scene = SceneManager.GetActiveScene();
             if (what == "scene")
             {
-                text.AppendLine("scene " + values.name);
+                text.AppendLine("scene " + scene.name);
                 // Scene mode ignores the depth argument: depth 1 with no fields lists only the
                 // root objects and their component types.
-                foreach (var root in values.GetRootGameObjects()) Tree(text, root.transform, 0, 1, false);
+                foreach (var root in scene.GetRootGameObjects()) Tree(text, root.transform, 0, 1, false);
             }
             else if (what.StartsWith("name:"))
             {
                 // Drops the five-character "name:" prefix. The search includes inactive objects,
                 // and every object with that exact name gets its own tree with fields.
                 string target = what.Substring(5);
-                foreach (var root in values.GetRootGameObjects())
+                foreach (var root in scene.GetRootGameObjects())
                     foreach (var found in root.GetComponentsInChildren<Transform>(true))
                         if (found.name == target) Tree(text, found, 0, depth, true);
             }
@@ -80,7 +79,7 @@ namespace DravaRio.FinalValley
                 // Matches the short type name exactly, without a namespace, so a subclass is not
                 // found by its base class's name.
                 string target = what.Substring(5);
-                foreach (var root in values.GetRootGameObjects())
+                foreach (var root in scene.GetRootGameObjects())
                     foreach (var found in root.GetComponentsInChildren<Component>(true))
                         if (found && found.GetType().Name == target)
                         {
@@ -107,8 +106,8 @@ namespace DravaRio.FinalValley
                     var constant = group != null ? group.GetField(parts[1], BindingFlags.Public | BindingFlags.Static) : null;
                     // The member is looked up as a property only when no public static field of
                     // that name exists.
-                    var wall = group != null && constant == null ? group.GetProperty(parts[1], BindingFlags.Public | BindingFlags.Static) : null;
-                    var path = constant != null ? constant.GetValue(null) : wall != null ? wall.GetValue(null) : null;
+                    var property = group != null && constant == null ? group.GetProperty(parts[1], BindingFlags.Public | BindingFlags.Static) : null;
+                    var path = constant != null ? constant.GetValue(null) : property != null ? property.GetValue(null) : null;
                     text.AppendLine("key " + key + " = " + path);
                     // For Group.Member keys, the prefab choice comes from the member name instead:
                     // a member such as Group.Thing_prefab loads as a GameObject tree.
