@@ -556,8 +556,8 @@ namespace DravaRio.FinalValley
                     {
                         // The alpha is 0.85 for drop materials and 0.7 for other ripples, by day
                         // and by night.
-                        float added = materialName.StartsWith("matValley_drop") ? 0.85f : 0.7f;
-                        material.SetColor("_Color", night ? new Color(0.45f, 0.5f, 0.6f, added) : new Color(0.95f, 0.98f, 1f, added));
+                        float alpha = materialName.StartsWith("matValley_drop") ? 0.85f : 0.7f;
+                        material.SetColor("_Color", night ? new Color(0.45f, 0.5f, 0.6f, alpha) : new Color(0.95f, 0.98f, 1f, alpha));
                     }
                     else if (materialName.StartsWith("matValley_skybelow")) material.SetColor("_Color", HazeColour);
                     else if (materialName.StartsWith("matValley_sky_"))
