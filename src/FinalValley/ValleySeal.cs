@@ -145,8 +145,8 @@ namespace DravaRio.FinalValley {
                 purchase.contextToken = "QUANENIA_FINALVALLEY_DUEL_CONTEXT";
                 purchase.setUnavailableOnTeleporterActivated = false;
                 // The duel seal shows no hologram.
-                var float_ = seal.GetComponent("HologramProjector");
-                if (float_) UnityEngine.Object.DestroyImmediate(float_);
+                var hologram = seal.GetComponent("HologramProjector");
+                if (hologram) UnityEngine.Object.DestroyImmediate(hologram);
                 seal.AddComponent<ValleyDuelSeal>().mark = mark;
                 return seal;
             }
@@ -179,10 +179,10 @@ namespace DravaRio.FinalValley {
             // Only an undressed figure is tinted. Each renderer with a _Color gets its own copy of
             // the material, so the Newt prefab's shared materials are left as they are, and the
             // copy's name records the mark.
-            if (!dressed) foreach (var matter in seal.GetComponentsInChildren<Renderer>(true)) {
-                var material = matter.sharedMaterial;
+            if (!dressed) foreach (var renderer in seal.GetComponentsInChildren<Renderer>(true)) {
+                var material = renderer.sharedMaterial;
                 if (material && material.HasProperty("_Color"))
-                    matter.sharedMaterial = new Material(material) { name = material.name + mark, color = ColourOf(mark) };
+                    renderer.sharedMaterial = new Material(material) { name = material.name + mark, color = ColourOf(mark) };
             }
             return seal;
         }
@@ -209,11 +209,11 @@ namespace DravaRio.FinalValley {
                 // and the SetValue after them writes it back.
                 var page = info.GetValue(asset) ?? Activator.CreateInstance(info.FieldType, true);
                 var type = page.GetType();
-                var mood = "QUANENIA_FINALVALLEY_" + (duel ? "DUEL" : "SEAL") + "_INSPECT";
+                var descriptionToken = "QUANENIA_FINALVALLEY_" + (duel ? "DUEL" : "SEAL") + "_INSPECT";
                 // Each field lookup is null-conditional, so a page type lacking that field just
                 // skips it.
                 type.GetField("TitleToken")?.SetValue(page, "QUANENIA_FINALVALLEY_" + (duel ? "DUEL_NAME" : "SEAL_NAME"));
-                type.GetField("DescriptionToken")?.SetValue(page, mood);
+                type.GetField("DescriptionToken")?.SetValue(page, descriptionToken);
                 type.GetField("FlavorToken")?.SetValue(page, "QUANENIA_FINALVALLEY_" + (mark == Mark.Sun ? "LORE" : "NIGHT_LORE"));
                 type.GetField("TitleColor")?.SetValue(page, ColourOf(mark));
                 var texture = ValleyContent.Preview(mark == Mark.Sun);
@@ -291,11 +291,11 @@ namespace DravaRio.FinalValley {
             var last = source.subMeshCount - 1;
             var triangles = source.GetTriangles(last);
             // Every vertex index that the mark sub-mesh uses, each listed once.
-            var cap = triangles.Distinct().ToArray();
-            if (cap.Length == 0) return source;
+            var markVertices = triangles.Distinct().ToArray();
+            if (markVertices.Length == 0) return source;
             var centre = Vector3.zero;
-            foreach (var i in cap) centre += vertices[i];
-            centre /= cap.Length;
+            foreach (var i in markVertices) centre += vertices[i];
+            centre /= markVertices.Length;
             // The horizontal direction from the model's vertical axis out to the mark's centre. A
             // centre on the axis normalizes to zero, so no lift is applied.
             var axis = new Vector3(centre.x, 0f, centre.z).normalized;
@@ -306,7 +306,7 @@ namespace DravaRio.FinalValley {
             for (var copy = 0; copy < 3; copy++) {
                 var turn = Quaternion.Euler(0f, 120f * copy, 0f);
                 var map = new Dictionary<int, int>();
-                foreach (var i in cap) {
+                foreach (var i in markVertices) {
                     map[i] = vertices.Count;
                     // Lifted a scrap outward so the copies do not flicker against the surface
                     // behind them.
