@@ -317,9 +317,9 @@ namespace DravaRio.FinalValley
                 if (Stage.instance && sleepingDirector)
                 {
                     Log.Warning("the Stage came before the scene's setup: the Director wakes late");
-                    Transform pack2 = sleepingDirector.transform.parent;
+                    Transform sleepingParent = sleepingDirector.transform.parent;
                     sleepingDirector.transform.SetParent(null, true);
-                    UnityEngine.Object.Destroy(pack2.gameObject);
+                    UnityEngine.Object.Destroy(sleepingParent.gameObject);
                     sleepingDirector = null;
                 }
             }
