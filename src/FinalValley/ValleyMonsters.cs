@@ -254,35 +254,35 @@ namespace DravaRio.FinalValley
             // per monster: its category and its card
             Dictionary<string, KeyValuePair<string, DirectorCard>> found = new Dictionary<string, KeyValuePair<string, DirectorCard>>();
             Dictionary<string, float> weights = new Dictionary<string, float>();
-            Dictionary<string, int> counts = new Dictionary<string, int>();
+            Dictionary<string, int> commonWeights = new Dictionary<string, int>();
             foreach (string source in sources)
             {
                 DirectorCardCategorySelection asset = Load<DirectorCardCategorySelection>(source);
                 if (!asset) continue;
                 // Only the first source sets category weights, and its cards keep their own
                 // weights.
-                bool named = source == sources[0];
+                bool firstSource = source == sources[0];
                 foreach (DirectorCardCategorySelection.Category category in asset.categories)
                 {
                     DirectorCard[] cards = category.cards ?? new DirectorCard[0];
-                    if (named && !weights.ContainsKey(category.name))
+                    if (firstSource && !weights.ContainsKey(category.name))
                     {
                         weights[category.name] = category.selectionWeight;
                         // The most common card weight in that category: cards weighted 1, 1 and 2
                         // give 1, and on a tie the weight seen first wins.
-                        if (cards.Length > 0) counts[category.name] = cards.GroupBy(c => c.selectionWeight).OrderByDescending(g => g.Count()).First().Key;
+                        if (cards.Length > 0) commonWeights[category.name] = cards.GroupBy(c => c.selectionWeight).OrderByDescending(g => g.Count()).First().Key;
                     }
                     foreach (DirectorCard card in cards)
                     {
                         string name = NameOf(card);
                         if (name == null || !monstersDefs.Contains(name) || found.ContainsKey(name)) continue;
                         DirectorCard own = (DirectorCard)clone.Invoke(card, null);
-                        if (!named)
+                        if (!firstSource)
                         {
                             // A card from a later source takes that common weight for its category
                             // name, or 1 when the first source has no such category or that
                             // category has no cards.
-                            own.selectionWeight = counts.TryGetValue(category.name, out int w) ? w : 1;
+                            own.selectionWeight = commonWeights.TryGetValue(category.name, out int w) ? w : 1;
                         }
                         // Zero makes every roster monster able to spawn from the start.
                         own.minimumStageCompletions = 0;
@@ -316,19 +316,19 @@ namespace DravaRio.FinalValley
             List<DccsPool.Category> categories = new List<DccsPool.Category>();
             // Adds up the weights of the non-family categories that Standard replaces: 0.5 and 0.3
             // would give Standard 0.8.
-            float floor = 0f;
+            float replacedWeight = 0f;
             if (plains)
                 foreach (DccsPool.Category category in plains.poolCategories)
                 {
                     if (IsFamily(category)) categories.Add(category);
-                    else floor += category.categoryWeight;
+                    else replacedWeight += category.categoryWeight;
                 }
             // Standard goes first and gets 0.98 when the fallback pool did not load or had no
             // other categories.
             categories.Insert(0, new DccsPool.Category
             {
                 name = "Standard",
-                categoryWeight = floor > 0 ? floor : 0.98f,
+                categoryWeight = replacedWeight > 0 ? replacedWeight : 0.98f,
                 alwaysIncluded = new[] { new DccsPool.PoolEntry { dccs = selection, weight = 1 } },
                 includedIfConditionsMet = new DccsPool.ConditionalPoolEntry[0],
                 includedIfNoConditionsMet = new DccsPool.PoolEntry[0],
