@@ -80,10 +80,10 @@ namespace DravaRio.FinalValley
 
     private void LateUpdate()
     {
-      Vector3? across = Listener();
-      if (!across.HasValue) return;
+      Vector3? listener = Listener();
+      if (!listener.HasValue) return;
 
-      Vector3 ear = across.Value;
+      Vector3 ear = listener.Value;
       // A reach of 0 keeps emitters at the listener and 1 puts them on their box. A listener at
       // (0, 22, -100) against the second box clamps to (0, 22, -212); with a reach of 0.5, the
       // emitter sits at (0, 22, -156).
