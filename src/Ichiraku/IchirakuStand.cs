@@ -79,23 +79,23 @@ internal static class IchirakuStand
     internal static void Init()
     {
         // Dressed on our OWN copies: Addressables hands back shared instances.
-        GameObject roll = Addressables.LoadAssetAsync<GameObject>(
+        GameObject teuchiPanel = Addressables.LoadAssetAsync<GameObject>(
             RoR2BepInExPack.GameAssetPathsBetter.RoR2_DLC1_OptionPickup.OptionPickerPanel_prefab).WaitForCompletion();
         // The pot's panel comes from the scrapper picker and the cart's from the option picker.
         // Dressed returns null for a missing source, and the pot then falls back to the cart's
         // panel.
-        GameObject swap = Addressables.LoadAssetAsync<GameObject>(
+        GameObject potPanel = Addressables.LoadAssetAsync<GameObject>(
             RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Scrapper.ScrapperPickerPanel_prefab).WaitForCompletion();
 
-        roll = Dressed(roll, "IchirakuTeuchiPanel", Token + "TEUCHI_PANEL");
-        swap = Dressed(swap, "IchirakuPotPanel", Token + "POT_PANEL");
+        teuchiPanel = Dressed(teuchiPanel, "IchirakuTeuchiPanel", Token + "TEUCHI_PANEL");
+        potPanel = Dressed(potPanel, "IchirakuPotPanel", Token + "POT_PANEL");
 
         // With no bundle, every model is null, so Station builds placeholder cubes at the given
         // sizes and the figure and the steam are skipped.
         AssetBundle models = FinalValley.ValleyContent.Props;
         GameObject cart = Station("IchirakuCart",
             models ? models.LoadAsset<GameObject>("IchirakuCartModel") : null,
-            roll, Token + "TEUCHI_NAME", Token + "TEUCHI_CONTEXT", new Vector3(5.8f, 2.8f, 3f));
+            teuchiPanel, Token + "TEUCHI_NAME", Token + "TEUCHI_CONTEXT", new Vector3(5.8f, 2.8f, 3f));
         // Added to the prefab, so every spawned cart carries its own trade state.
         cart.AddComponent<IchirakuTrade>();
         cart.AddComponent<IchirakuShelter>();
@@ -103,7 +103,7 @@ internal static class IchirakuStand
 
         potPrefab = Station("IchirakuPot",
             models ? models.LoadAsset<GameObject>("IchirakuPotModel") : null,
-            swap ? swap : roll, Token + "POT_NAME", Token + "POT_CONTEXT", new Vector3(1.8f, 1.5f, 1.8f));
+            potPanel ? potPanel : teuchiPanel, Token + "POT_NAME", Token + "POT_CONTEXT", new Vector3(1.8f, 1.5f, 1.8f));
         potPrefab.AddComponent<IchirakuPot>();
         potPrefab.AddComponent<IchirakuShelter>();
         if (models) IchirakuPot.Steam(potPrefab);
