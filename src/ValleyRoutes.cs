@@ -141,10 +141,10 @@ namespace DravaRio
                     GameObject go = new GameObject("Launcher");
                     go.transform.SetParent(obj.transform, false);
                     go.layer = layer;
-                    BoxCollider zone = go.AddComponent<BoxCollider>();
+                    BoxCollider trigger = go.AddComponent<BoxCollider>();
                     // a 5×4×5 box with its centre raised 2, so its floor sits on the grounded
                     // start point and it reaches 4 up from there.
-                    zone.isTrigger = true; zone.size = new Vector3(5f, 4f, 5f); zone.center = new Vector3(0f, 2f, 0f);
+                    trigger.isTrigger = true; trigger.size = new Vector3(5f, 4f, 5f); trigger.center = new Vector3(0f, 2f, 0f);
                     go.AddComponent<ValleyLauncher>().route = route;
                     // the koi is given both the grounded route and a leap planned between its
                     // grounded ends.
