@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Input and KeyCode (the engine): keys a host/test presses (for one frame) or holds.
+// Stand-in for UnityEngine's Input and KeyCode (the engine): keys a host/test presses, for one frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -27,18 +27,18 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), tapped = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 
-        // Host/test side: press a key for the next frame only.
-        public static void Press(KeyCode key) { down.Add(key); tapped.Add(key); }
+        // Host/test side: press a key for the next frame only; it is up the frame after.
+        public static void Press(KeyCode key) => down.Add(key);
         internal static void EndFrame()
         {
-            down.Clear(); up.Clear();
-            up.UnionWith(tapped);
-            tapped.Clear();
+            up.Clear();
+            up.UnionWith(down);
+            down.Clear();
         }
 
-        public static bool GetKey(KeyCode key) => tapped.Contains(key);
+        public static bool GetKey(KeyCode key) => down.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
     }
